@@ -1,0 +1,38 @@
+namespace PrireRa.Copters
+{
+  using PrireRa.CommShared;
+  using PrireRa.Geography;
+  using PrireRa.Mission;
+  using PrireRa.Protocols;
+  using PrireRa.Protocols.MAVLink;
+  using PrireRa.UDP.PrivateCommProtocol;
+  using PluginProtocol.Prirera;
+  using System.Collections.Concurrent;
+  using System.Threading.Tasks;
+  using static PrireRa.Protocols.MAVLink.mavlink_camera_transmission_reply_t;
+
+  /* Mission 专用方法 */
+  partial class EHCopter
+  {
+    #region 处理上传任务
+
+    /// <summary>
+    /// The mission reader and writer are kept per copter so upload state stays with this aircraft.
+    /// </summary>
+    MissionReader _missionReader;
+    MissionWriter _missionWriter;
+
+    #endregion
+
+    /// <summary>
+    /// A byte sequence number wraps from 255 back to 0.
+    /// </summary>
+    byte _cameraSeq = 0;
+
+    DoCameraCommandResult _result;
+    Task<DoCameraCommandResult> _currentTask;
+    Task<DoCameraCommandResult> _inquirCurrentTask;
+    private bool _isPerformingCameraCommand;
+    private bool _cameraFlag;
+  }
+}

@@ -1,0 +1,23 @@
+namespace PrireRa.Copters
+{
+  using PrireRa.CommShared;
+  using PrireRa.Geography;
+  using PrireRa.Protocols.MAVLink;
+  using PrireRa.UDP.PrivateCommProtocol;
+  using PluginFramework;
+  using System.Threading;
+
+
+  partial class EHCopter
+  {
+    #region 获取 PrireRa 设备参数
+
+    private bool _isRequestingParamList;
+    /// <summary>
+    /// This signal is created unset in the constructor and is readonly, so it is never replaced.
+    /// </summary>
+    private readonly ManualResetEventSlim _signalCcu;
+
+    #endregion
+  }
+}

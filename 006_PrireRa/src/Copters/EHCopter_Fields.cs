@@ -1,0 +1,24 @@
+namespace PrireRa.Copters
+{
+  using System;
+  using PrireRa.CommShared;
+  using PrireRa.FileTransfer;
+  using PrireRa.Geography;
+  using PrireRa.Protocols;
+  using PrireRa.Protocols.MAVLink;
+  // File: EHCopter_Fields.cs
+  partial class EHCopter
+  {
+    private FileSender _fileSender;
+
+    /// <summary>
+    /// Stored in double so that summing many short legs keeps its precision.
+    /// </summary>
+    private double _FlightDistance2D;
+
+    DateTime _hasBmsTimeForOldFs;
+
+
+    int _takeOffCount;
+  }
+}
