@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace PrireRa.Tests.Helpers
+{
+    /// <summary>
+    /// A small HTTP server on 127.0.0.1 for the tests: each path answers with the status and body
+    /// it was given, and unknown paths answer 404.
+    /// </summary>
+    public sealed class HttpStandIn : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly ConcurrentDictionary<string, Tuple<int, byte[]>> _replies = new ConcurrentDictionary<string, Tuple<int, byte[]>>();
+
+        public HttpStandIn()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _listener.Prefixes.Add(BaseUrl);
+            _listener.Start();
+            Task.Run(ServeAsync);
+        }
+
+        public int Port { get; }
+
+        public string BaseUrl => $"http://127.0.0.1:{Port}/";
+
+        /// <summary>Signalled after each request has been answered.</summary>
+        public SemaphoreSlim Served { get; } = new SemaphoreSlim(0);
+
+        public void Reply(string path, int status, byte[] body) => _replies[path] = Tuple.Create(status, body);
+
+        public void Reply(string path, string body) => Reply(path, 200, System.Text.Encoding.UTF8.GetBytes(body));
+
+        private async Task ServeAsync()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await _listener.GetContextAsync().ConfigureAwait(false); }
+                catch (Exception) { return; }
+                var reply = _replies.TryGetValue(context.Request.Url.AbsolutePath, out var r) ? r : Tuple.Create(404, new byte[0]);
+                context.Response.StatusCode = reply.Item1;
+                context.Response.ContentLength64 = reply.Item2.Length;
+                context.Response.OutputStream.Write(reply.Item2, 0, reply.Item2.Length);
+                context.Response.Close();
+                Served.Release();
+            }
+        }
+
+        public void Dispose() => _listener.Close();
+    }
+}
