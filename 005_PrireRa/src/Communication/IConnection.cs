@@ -1,6 +1,7 @@
 namespace PrireRa.Communication
 {
     using System;
+    using System.Threading;
     using System.Threading.Tasks;
 
     /// <summary>
@@ -20,6 +21,7 @@ namespace PrireRa.Communication
         void Close();
         Task OpenAsync();
         Task<int> ReadAsync(byte[] buffer, int offset, int count);
+        Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken token);
         Task WriteAsync(byte[] buffer, int offset, int count);
     }
 }

@@ -23,9 +23,18 @@ namespace PrireRa.Communication
             this._remotePort = port;
         }
 
+        public abstract string SuggestedId { get; }
+        public abstract string SuggestedName { get; }
+
         public abstract void Close();
         public abstract Task OpenAsync();
         public abstract Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken token);
+
+        public Task<int> ReadAsync(byte[] buffer, int offset, int count)
+        {
+            return ReadAsync(buffer, offset, count, CancellationToken.None);
+        }
+
         public abstract Task WriteAsync(byte[] buffer, int offset, int count);
 
         public virtual bool IsRaisedReceivedDataEvent

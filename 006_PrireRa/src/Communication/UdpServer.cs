@@ -47,7 +47,7 @@ namespace PrireRa.Communication
         private void RaiseConnectionEstablished(IConnection connection, string remoteAddress, int remotePort)
         {
             var handler = ConnectionEstablished;
-            handler?.Invoke(this, new ConnectionEstablishedEventArgs(connection, remoteAddress, remotePort));
+            handler?.Invoke(this, new ConnectionEstablishedEventArgs(connection, remoteAddress));
         }
 
         #region Constructors

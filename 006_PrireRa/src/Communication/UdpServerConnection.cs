@@ -13,6 +13,14 @@ namespace PrireRa.Communication
 	{
 		private readonly Func<byte[], int, IPEndPoint, Task<int>> _sendFunc;
 		public IPEndPoint RemoteEP { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public UdpServerConnection(IPEndPoint remoteEP, Func<byte[], int, IPEndPoint, Task<int>> sendFunc)
+			: base(remoteEP.Address.ToString(), remoteEP.Port)
+		{
+			RemoteEP = remoteEP;
+			_sendFunc = sendFunc;
+		}
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Close()

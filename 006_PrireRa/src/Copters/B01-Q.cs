@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using PrireRa.Geography;
 using System.Threading.Tasks;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using PrireRa.Copters;
 using PrireRa.Geography;
 using PrireRa.Playlist;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using PrireRa.TelemRepairer;
 using MissionPlanner.Log;
 using System;

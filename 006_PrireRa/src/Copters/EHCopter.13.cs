@@ -1,7 +1,7 @@
 using PrireRa.Geography;
 using PrireRa.Helpers;
 using PrireRa.Protocols;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -2,10 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using PrireRa.Geography;
-using PrireRa.Protocols.MAVLink;
-using PrireRa.Protocols.MAVLink.Messages;
-using PrireRa.Protocols.MAVLink.Messages.ArduPilotMega;
-using PrireRa.Protocols.MAVLink.Messages.Common;
+using static PrireRa.Protocols.MAVLink;
 
 namespace PrireRa.Copters
 {

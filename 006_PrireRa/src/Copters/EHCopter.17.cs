@@ -4,7 +4,7 @@ using PrireRa.Geography;
 using PrireRa.Logging;
 using PrireRa.Models;
 using PrireRa.Protocols;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using PrireRa.Utils;
 using System;
 using System.ComponentModel;

@@ -1,7 +1,6 @@
 using PrireRa.Decoder;
 using PrireRa.Geography;
-using PrireRa.Protocols.MAVLink;
-using PrireRa.Protocols.MAVLink.enums;
+using static PrireRa.Protocols.MAVLink;
 using PrireRa.Utilities;
 using PrireRa.Yumi;
 using System;

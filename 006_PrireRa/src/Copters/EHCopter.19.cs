@@ -1,6 +1,6 @@
 using PrireRa.Enums;
 using PrireRa.BO;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using PrireRa.Utility.Managers;
 using System;
 using System.Collections.Generic;

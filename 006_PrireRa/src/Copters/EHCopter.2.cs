@@ -2,7 +2,7 @@ using PrireRa.FileTransfer;
 using PrireRa.Geography;
 using PrireRa.Models;
 using PrireRa.Protocols;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

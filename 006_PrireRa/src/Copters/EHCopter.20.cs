@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using PrireRa.Geography;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using PrireRa.Devcies.UavInformationServiceDevice;
 using PrireRa.Devcies;
 using System.Net.NetworkInformation;

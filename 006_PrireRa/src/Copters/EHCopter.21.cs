@@ -4,7 +4,7 @@ using System.Diagnostics.Contracts;
 using System.Threading.Tasks;
 using PrireRa.Geography;
 using PrireRa.Models;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 
 namespace PrireRa.Copters
 {

@@ -1,4 +1,4 @@
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using PrireRa.Communication;
 using System;
 

@@ -1,6 +1,6 @@
 using PrireRa.Geography;
 using PrireRa.Models;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -8,7 +8,7 @@ using PrireRa.Linq;
 using PrireRa.Mathematics;
 using PrireRa.Models;
 using PrireRa.Models.Sensors;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 
 namespace PrireRa.Copters {
     public partial class EHCopter : 

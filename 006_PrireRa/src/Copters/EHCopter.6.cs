@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using PrireRa.Geography;
 using PrireRa.Models;
 using PrireRa.Protocols;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 
 namespace PrireRa.Copters
 {

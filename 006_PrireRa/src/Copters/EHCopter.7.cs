@@ -8,7 +8,7 @@ namespace PrireRa.Copters
     using PrireRa.Models;
     using PrireRa.Properties;
     using PrireRa.Protocols;
-    using PrireRa.Protocols.MAVLink;
+    using static PrireRa.Protocols.MAVLink;
     using PrireRa.Runtime.Serialization;
 
     /// <summary>

@@ -8,7 +8,7 @@ using PrireRa.Communication.Transport.Internet;
 using PrireRa.Geography;
 using PrireRa.Models;
 using PrireRa.Protocols;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using PrireRa.Utilities;
 
 namespace PrireRa.Copters

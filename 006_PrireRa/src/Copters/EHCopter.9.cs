@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
 using PrireRa.Geography;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 
 namespace PrireRa.Copters
 {

@@ -4,7 +4,7 @@ namespace PrireRa.Copters
   using PrireRa.FileTransfer;
   using PrireRa.Geography;
   using PrireRa.Protocols;
-  using PrireRa.Protocols.MAVLink;
+  using static PrireRa.Protocols.MAVLink;
   using PrireRa.UDP.PrivateCommProtocol;
   using System;
   using System.Collections.Concurrent;

@@ -4,7 +4,7 @@ namespace PrireRa.Copters
   using PrireRa.Geography;
   using PrireRa.Mission;
   using PrireRa.Protocols;
-  using PrireRa.Protocols.MAVLink;
+  using static PrireRa.Protocols.MAVLink;
   using PrireRa.UDP.PrivateCommProtocol;
   using PluginProtocol.Prirera;
   using System.Collections.Concurrent;

@@ -2,7 +2,7 @@ namespace PrireRa.Copters
 {
   using PrireRa.CommShared;
   using PrireRa.Geography;
-  using PrireRa.Protocols.MAVLink;
+  using static PrireRa.Protocols.MAVLink;
   using PrireRa.UDP.PrivateCommProtocol;
   using PluginFramework;
   using System.Threading;

@@ -5,7 +5,7 @@ namespace PrireRa.Copters
   using PrireRa.FileTransfer;
   using PrireRa.Geography;
   using PrireRa.Protocols;
-  using PrireRa.Protocols.MAVLink;
+  using static PrireRa.Protocols.MAVLink;
   // File: EHCopter_Fields.cs
   partial class EHCopter
   {

@@ -6,7 +6,7 @@ namespace PrireRa.Copters
   using PrireRa.FileTransfer;
   using PrireRa.Geography;
   using PrireRa.Protocols;
-  using PrireRa.Protocols.MAVLink;
+  using static PrireRa.Protocols.MAVLink;
   using System.Threading;
   using System.Threading.Tasks;
   using System.Collections.Generic;

@@ -1,6 +1,6 @@
 namespace PrireRa.Copters
 {
-  using PrireRa.Protocols.MAVLink;
+  using static PrireRa.Protocols.MAVLink;
   partial class EHCopter
   {
     int bPerTimes;

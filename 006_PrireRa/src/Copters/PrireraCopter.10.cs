@@ -1,5 +1,4 @@
-using PrireRa.Protocols.MAVLink;
-using PrireRa.Protocols.MultiRotor;
+using static PrireRa.Protocols.MAVLink;
 using System;
 using System.Diagnostics;
 using System.Net.Sockets;
@@ -102,60 +101,10 @@ namespace PrireRa.Copters
 			await GeneratePacketAsync(MAVLINK_MSG_ID.MISSION_ITEM, req);
 		}
 
-		public async Task SendRCOverridesAsync(
-			ushort? ch1 = null,
-			ushort? ch2 = null,
-			ushort? ch3 = null,
-			ushort? ch4 = null,
-			ushort? ch5 = null,
-			ushort? ch6 = null,
-			ushort? ch7 = null,
-			ushort? ch8 = null
-			)
-		{
-			var req = new mavlink_rc_channels_override_t
-			{
-				target_component = compid,
-				target_system = sysid,
-
-				chan1_raw = (UInt16)(ch1 == null ? ((this.ch1in == 0) ? ChannelTrimValue : this.ch1in) : ch1),
-				chan2_raw = (UInt16)(ch2 == null ? ((this.ch2in == 0) ? ChannelTrimValue : this.ch2in) : ch2),
-				chan3_raw = (UInt16)(ch3 == null ? ((this.ch3in == 0) ? ChannelTrimValue : this.ch3in) : ch3),
-				chan4_raw = (UInt16)(ch4 == null ? ((this.ch4in == 0) ? ChannelTrimValue : this.ch4in) : ch4),
-				chan5_raw = (UInt16)(ch5 == null ? this.ch5in : ch5),
-				chan6_raw = (UInt16)(ch6 == null ? ((this.ch6in == 0) ? ChannelTrimValue : this.ch6in) : ch6),
-				chan7_raw = (UInt16)(Configuration.IsGimbalControlledByVr ? 0 : (ch7 == null ? ((this.ch7in == 0) ? ChannelTrimValue : this.ch7in) : ch7)),
-				chan8_raw = (UInt16)(ch8 == null ? this.ch8in : ch8),
-			};
-
-			// Bit n-1 marks channel n as given. For example, ch1 and ch3 give a mask of 0b101,
-			// which is 5.
-			req.chan_mask = 0;
-			if (ch1 != null)
-				req.chan_mask |= (UInt16)(1 << 0);
-			if (ch2 != null)
-				req.chan_mask |= (UInt16)(1 << 1);
-			if (ch3 != null)
-				req.chan_mask |= (UInt16)(1 << 2);
-			if (ch4 != null)
-				req.chan_mask |= (UInt16)(1 << 3);
-			if (ch5 != null)
-				req.chan_mask |= (UInt16)(1 << 4);
-			if (ch6 != null)
-				req.chan_mask |= (UInt16)(1 << 5);
-			// Channel 7 is sent as 0 and still flagged while the gimbal is under VR control.
-			if (Configuration.IsGimbalControlledByVr || ch7 != null)
-				req.chan_mask |= (UInt16)(1 << 6);
-			if (ch8 != null)
-				req.chan_mask |= (UInt16)(1 << 7);
-
-			await SendPacketAsync(req);
-		}
-
 		/// <summary>
 		/// return param based on string
 		/// </summary>
-		public async Task<float> GetParamAsync(String paramName, int millisecondsTimeout)
+		public async Task<float> _GetParamAsync(String paramName, int millisecondsTimeout = -1)
 		{
 			if (param.ContainsKey(paramName))
 			{

@@ -9,28 +9,6 @@ namespace PrireRa.Copters
 {
     public partial class PrireraCopter : UIOperationDispatcher
     {
-        public async Task<string> GetCurrentMissionIDAsync()
-        {
-            var tasks = new string[] { "ARHZ", "ARHY", "ARHX", "MSSN" }.Select(ParseFloatFromStringAsync).ToArray();
-            await Task.WhenAll(tasks).ConfigureAwait(false);
-            // If any one parameter could not be read, no ID is built from the rest and null is
-            // returned.
-            if (tasks.Any(t => t.Result == null)) return null;
-            byte[] bytes = new byte[16];
-            int index = 0;
-            foreach (var task in tasks)
-            {
-                Array.Copy(BitConverter.GetBytes(task.Result.Value), 0, bytes, index * 4, 4);
-                index++;
-            }
-            // The four parameters fill the 16 GUID bytes in the order listed, 4 bytes each: ARHZ
-            // bytes 0-3, ARHY bytes 4-7, ARHX bytes 8-11, MSSN bytes 12-15. Reordering the names
-            // or changing the width changes the resulting ID. BitConverter uses the machine byte
-            // order.
-            string missionid = new Guid(bytes).ToString();
-            return missionid;
-        }
-
         public async Task ControlLandingGearAsync(LandGearCommand comm)
         {
             var data = new mavlink_landgear_cmd_t
@@ -275,30 +253,6 @@ namespace PrireRa.Copters
             }
         }
 
-        /// <summary>
-        /// param_type comes from param_types for this name. SetFloatParamAsync fixes it at 4
-        /// instead.
-        /// </summary>
-        public async Task SetParamAsync(string paramname, float value)
-        {
-            byte[] bytes;
-            var data = new mavlink_param_set_t
-            {
-                target_system = sysid,
-                target_component = compid,
-                param_type = (byte)param_types[paramname]
-            };
-
-            bytes = Encoding.GetEncoding("utf-8").GetBytes(paramname);
-            // Pads with zero bytes, or cuts longer names, to the 16-byte MAVLink param_id field. A
-            // name of exactly 16 bytes carries no terminating zero.
-            Array.Resize(ref bytes, 16);
-            data.param_id = bytes;
-
-            data.param_value = value;
-            await GeneratePacketAsync(23, data);
-        }
-
         public async Task SetFloatParamAsync(string paramname, float value)
         {
             byte[] bytes;
@@ -317,7 +271,7 @@ namespace PrireRa.Copters
             await GeneratePacketAsync(23, data);
         }
 
-        public async Task SetParamAsync(string paramName, float paramValue, int millisecondsTimeout)
+        public async Task _SetParamAsync(string paramName, float paramValue, int millisecondsTimeout = -1)
         {
             // Started before the packet is built so the whole call counts against
             // millisecondsTimeout.
@@ -358,7 +312,7 @@ namespace PrireRa.Copters
             } while (millisecondsTimeout == -1 || (sw.ElapsedMilliseconds < millisecondsTimeout));
             sw.Stop();
             // Reached only after the value never matched within millisecondsTimeout.
-            throw new TimeoutException(str_AttitudeTimeout);
+            throw new TimeoutException("设置参数'" + paramName + "'时超时");
         }
     }
 }

@@ -2,12 +2,9 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using TaskTools.Backers;
 using TaskTools.Utilities;
-using PrireRa.Loggers;
 using PrireRa.Protocols;
-using PrireRa.Protocols.MAVLink;
-using PrireRa.Utilities;
+using static PrireRa.Protocols.MAVLink;
 
 namespace PrireRa.Copters
 {
@@ -21,7 +18,7 @@ namespace PrireRa.Copters
         /// <param name="modein">mode input</param>
         /// <returns> No return</returns>
         [Obsolete("Dont use it any more, please use SetModeHeliCopter")]
-        public async Task SetModeAsync(Ac2modesForHelicopter modein)
+        internal async Task SetModeAsync(Ac2modesForHelicopter modein)
         {
             try
             {
@@ -38,7 +35,7 @@ namespace PrireRa.Copters
             {
                 // Any exception while translating or sending is swallowed and surfaced only as a
                 // failure message; callers cannot observe the error through the returned task.
-                RaiseMessageCreated(Strings.MsgRequestFailed);
+                RaiseMessageCreated(T(@"Request failed."));
             }
         }
 
@@ -49,7 +46,7 @@ namespace PrireRa.Copters
         /// <param name="modein">mode input</param>
         /// <returns> No return</returns>
         [Obsolete("Dont use it any more, please use SetModeFixedCopter")]
-        public async Task SetModeAsync(Ac2modesForFixedWing modein)
+        internal async Task SetModeAsync(Ac2modesForFixedWing modein)
         {
             try
             {
@@ -62,7 +59,7 @@ namespace PrireRa.Copters
             }
             catch
             {
-                RaiseMessageCreated(Strings.MsgRequestFailed);
+                RaiseMessageCreated(T(@"Request failed."));
             }
         }
 
@@ -84,7 +81,7 @@ namespace PrireRa.Copters
             }
             catch
             {
-                RaiseMessageCreated(Strings.MsgRequestFailed);
+                RaiseMessageCreated(T(@"Request failed."));
             }
         }
 
@@ -138,7 +135,7 @@ namespace PrireRa.Copters
             }
             else
             {
-                await GetWPAsyncOld(index);
+                await SendWpPullAsync(index);
             }
         }
 
@@ -188,15 +185,6 @@ namespace PrireRa.Copters
         }
 
         /// <summary>
-        /// enum specifing the different acceleration sensors, gyros and magnetomers in the vehicle's sensor suite
-        /// </summary>
-        public enum Sensoroffsetsenum
-        {
-            SENSOR_GYROSCOPE = 0,// Gyroscope (x, y, z angle offset)
-            SENSOR_ACCELEROMETER = 1,// Accelerometer (x, - , z offset)
-        };
-
-        /// <summary>
         /// trim the sensor
         /// </summary>
         public async Task<bool> DoOffsetSensor(Sensoroffsetsenum sensor, float x, float y, float z)
@@ -231,8 +219,8 @@ namespace PrireRa.Copters
             {
                 // When automatic heartbeats are off, a completed task stands in so WhenAll waits
                 // on the reader alone.
-                var sendTask = _autoSendHeartbeat ? StartSendingHeartbeatsAsync(token) : TaskUtils.CompletedTask;
-                var readTask = StartReadingPacketsAsync(token);
+                var sendTask = _autoSendHeartbeat ? SendHeatbeatAsync(new mavlink_heartbeat_t { type = (byte)MAV_TYPE.GCS, autopilot = (byte)MAV_AUTOPILOT.INVALID, mavlink_version = 3 }, token) : TaskUtils.CompletedTask;
+                var readTask = ReceivePacketsAsync(token);
                 // Completes only after both the heartbeat loop and the reader end, normally when
                 // the token is cancelled; a fault in either is reported through the catch below.
                 await Task.WhenAll(sendTask, readTask).ConfigureAwait(false);

@@ -1,11 +1,9 @@
 using PrireRa.Protocols;
 using static PrireRa.Protocols.MAVLink;
-using PrireRa.Util;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using static PrireRa.CopterEnums;
 
 namespace PrireRa.Copters
 {
@@ -21,8 +19,6 @@ namespace PrireRa.Copters
         }
 
         public event EventHandler<SocketInfoEventArgs> SocketInfoReceived;
-        public delegate void MyRevSocketInfoEvent(PrireraCopter drone);
-        public event MyRevSocketInfoEvent MyRevSocketInfo;
         #endregion
 
         //============Seat info==============
@@ -38,19 +34,17 @@ namespace PrireRa.Copters
         }
 
         public event EventHandler<SeatInfoEventArgs> SeatsInfoReceived;
-        public delegate void MyRevSeatsInfoEvent(PrireraCopter drone);
-        public event MyRevSeatsInfoEvent MyRevSeatsInfo;
         #endregion
 
         private async Task ReceivePacketsAsync(CancellationToken token)
         {
             while (_commOK)
             {
-                // The connection is checked before every read. Losing it raises ConnectionLost
+                // The connection is checked before every read. Losing it raises ConnectionBroken
                 // once on the UI thread and ends the loop.
                 if (!IsConnected)
                 {
-                    RaiseEventOnUIThread(ConnectionLost);
+                    RaiseEventOnUIThread(aig);
                     return;
                 }
                 if (token.IsCancellationRequested)
@@ -152,7 +146,7 @@ namespace PrireRa.Copters
                                 AnalyzeLandGearPacket(packet);
                                 break;
                             // Id 196 carries gimbal attitude only on fixed-wing types. On other
-                            // types it is consumed without any analyser, and PacketAnalyzed still
+                            // types it is consumed without any analyser, and PacketHandled still
                             // fires.
                             case 196:
                                 if (aptype == MAV_TYPE.FIXED_WING)
@@ -162,14 +156,14 @@ namespace PrireRa.Copters
                                 break;
                             default:
                                 handled = false;
-                                UnknownPacketReceived?.Invoke(this, new PacketReceivedEventArgs(packet));
+                                UnhandledPacketReceived?.Invoke(this, new PacketReceivedEventArgs(packet));
                                 break;
                         }
-                        // PacketAnalyzed fires for every known id, even when a conditional case
+                        // PacketHandled fires for every known id, even when a conditional case
                         // skipped its analyser. It does not fire when an analyser throws.
                         if (handled)
                         {
-                            PacketAnalyzed?.Invoke(this, new PacketReceivedEventArgs(packet));
+                            aik?.Invoke(this, new PacketReceivedEventArgs(packet));
                         }
                     }
                     catch (Exception)
@@ -250,7 +244,7 @@ namespace PrireRa.Copters
                 crc = MavlinkCRC.crc_accumulate(MAVLink.MAVLINK_MESSAGE_CRCS[messageType], crc);
             }
             // iDataCount counts every fully read frame and iErrorData counts only the ones that
-            // fail the checksum. Both are passed to ErrorDataReceived as a running ratio.
+            // fail the checksum. Both are passed to ErrorDataEvent as a running ratio.
             iDataCount++;
             if (receivedCrc == crc)
             {
@@ -259,7 +253,7 @@ namespace PrireRa.Copters
                 return _readBuffer;
             }
             iErrorData++;
-            ErrorDataEventHandle handler = ErrorDataReceived;
+            ErrorDataEventHandle handler = aih;
             if (handler != null)
             {
                 RunOnUIThread(() => handler(iErrorData, iDataCount, messageType));

@@ -1,8 +1,6 @@
 using PrireRa;
 using PrireRa.Communication;
 using PrireRa.FileTransfer;
-using PrireRa.Geographic;
-using PrireRa.MOPManager;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,12 +8,9 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using PrireRa.Protocols;
-using MissionInfo;
-using PrireRa.Protocols.AP;
-using PrireRaGcsSdk;
 using System.Threading;
 using static PrireRa.Protocols.MAVLink;
-using static TaskTools.Utilities;
+using TaskTools.Utilities;
 using TaskTools;
 
 namespace PrireRa.Copters
@@ -244,106 +239,6 @@ namespace PrireRa.Copters
             _autoRequestData = autoRequestData;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task ConnectAsync(CancellationToken token)
-        {
-            await Task.Yield();
-            packetspersecond.Clear();
-            _commOK = true;
-            #region StartConnectionThread
-            // The reader runs until DisconnectAsync clears _commOK. The token only prevents the
-            // task from starting; it is not checked inside the loop.
-            _ = Task.Run(() =>
-            {
-                while (_commOK)
-                {
-                    try
-                    {
-                        if (!Connection.IsResmoved)
-                        {
-                            lock (this)
-                            {
-                                // At most 263 bytes are read per pass, so one pass holds the lock
-                                // for a bounded time, and the heartbeat and send paths that share
-                                // this object are not starved for long.
-                                int countbytes = this.Connection.ReadBufferedBytes;
-                                // only need to process 263 bytes per call to Update()
-                                if (countbytes > 263)
-                                {
-                                    countbytes = 263;
-                                }
-                                int readcount = 0;
-                                while (readcount < countbytes)
-                                {
-                                    byte data = (byte)Connection.ReadByte();
-                                    readcount++;
-                                    // In auto mode (version 3 or 0), the first byte equal to 85 or
-                                    // to MAVLINK_STX_OLD fixes MAV.mavlinkVersion and the start
-                                    // byte to match. Later bytes go to ParseBytes only when they
-                                    // equal that start byte.
-                                    if (mavlinkversion == 3 || mavlinkversion == 0)
-                                    {
-                                        if (MAV.mavlinkVersion == 0)
-                                        {
-                                            if (data == 85)
-                                            {
-                                                MAV.mavlinkVersion = 1;
-                                                MAV.linkstate = (int)MAVLink.MAVLINK_STX.MAVLINK_STX_MAVLINK1;
-                                            }
-                                            if (data == (byte)MAVLink.MAVLINK_STX.MAVLINK_STX_OLD)
-                                            {
-                                                MAV.mavlinkVersion = 2;
-                                                MAV.linkstate = (int)MAVLink.MAVLINK_STX.MAVLINK_STX_OLD;
-                                            }
-                                        }
-                                        if (data == (byte)MAV.linkstate)
-                                        {
-                                            MAV.recvcount++;
-                                            ParseBytes(data);
-                                        }
-                                    }
-                                    else
-                                    {
-                                        // For a fixed version 2 link, only bytes equal to 85 reach
-                                        // ParseBytes.
-                                        if (mavlinkversion == 2 && data == 85)
-                                        {
-                                            MAV.recvcount++;
-                                            ParseBytes(data);
-                                            MAV.mavlinkVersion = mavlinkversion;
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                    }
-                    catch
-                    {
-                    }
-                    // The Task.Yield result is not awaited, so this does not pause the loop. With
-                    // no buffered bytes the loop polls continuously.
-                    Task.Yield();
-                }
-            }, token);
-            #endregion
-            // Heartbeats start before the stream requests, and both run after the reader task is
-            // launched, so replies can be received.
-            await StartSendingHeartbeatsAsync(token);
-            await GetCopterDataAsync();
-        }
-
-        /// <summary>
-        /// Stops reading and sending heartbeats
-        /// </summary>
-        public async Task DisconnectAsync()
-        {
-            await Task.Yield();
-            // Clearing _commOK ends both the read loop and the heartbeat loop on their next check.
-            // Neither task is awaited, so a pass in progress may still finish after this returns.
-            _commOK = false;
-            await Task.Yield();
-        }
-
         /// <summary>
         /// Gets the current data, and requests the extra stream data - gps, extra, position, etc
         /// </summary>
@@ -366,7 +261,7 @@ namespace PrireRa.Copters
             }
             else
             {
-                if (MAV.apname == (byte)MAVLink.MAV_AUTOPILOT.ASCTEC_AIRBUS)
+                if (apname == MAVLink.MAV_AUTOPILOT.ASCTEC_AIRBUS)
                 {
                     await DoCommandAsync(MAVLink.MAV_CMD.TELL_COPTER, (float)tell_copter_params.TELL_COPTER_GET_STATIC_INFO, 1, 0, 0, 0, 0, 0);
                 }
@@ -407,93 +302,14 @@ namespace PrireRa.Copters
             await Task.Yield();
             mavlink_request_data_stream_t req2 = new mavlink_request_data_stream_t
             {
-                target_system = target_system,
-                target_component = target_component,
+                target_system = sysid,
+                target_component = compid,
                 req_message_rate = rate,
                 req_stream_id = datastreamid,
                 start_stop = 1 //start
             };
 
             await GeneratePacketAsync((byte)MAVLink.MAVLINK_MSG_ID.REQUEST_DATA_STREAM, req2);
-        }
-
-        /// <summary>
-        /// 开始不停的发送心跳包
-        /// </summary>
-        public async Task StartSendingHeartbeatsAsync(CancellationToken token)
-        {
-            await Task.Yield();
-            // Setting the state to 0 lets this loop run. Any other value ends the loop after its
-            // current pass.
-            HeartbeatThreadRunningState = 0;
-            await Task.Yield();
-            //这个进程一直发送
-            _ = Task.Run(async () =>
-            {
-                while (_commOK == true && HeartbeatThreadRunningState == 0)
-                {
-                    // The removed-device check runs before the null check, so a null Connection
-                    // throws here, outside the try block.
-                    if (Connection.IsResmoved)
-                    {
-                        await API.Method.ConnectCallbackAsync(CommAPINotificationCode.CA_ACTIVE_DOWN, -1, 0);
-                        return;
-                    }
-
-                    try
-                    {
-                        if (Connection == null)
-                        {
-                            await Task.Delay(500);
-                            continue;
-                        }
-
-                        if (Connection.IsOpen)
-                        {
-                            // A heartbeat is sent only when more than 1 s has passed since the
-                            // last one. The loop also sleeps 1 s, so in practice heartbeats go out
-                            // about every 1 to 2 s.
-                            if (_autoSendHeartbeat && (DateTime.Now - Connection.LastHeartBeatTime) > TimeSpan.FromSeconds(1))
-                            {
-                                mavlink_heartbeat_t htb = new mavlink_heartbeat_t
-                                {
-                                    type = (byte)mavtype,
-                                    autopilot = (byte)MAVLink.MAV_AUTOPILOT.INVALID,
-                                    mavlink_version = 3
-                                };
-                                await GeneratePacketAsync((byte)MAVLink.MAVLINK_MSG_ID.HEARTBEAT, htb);
-                                Connection.LastHeartBeatTime = DateTime.Now;
-                            }
-                            if (_autoRequestData)
-                            {
-                                // The parameter list is requested repeatedly until at least one
-                                // parameter has arrived, at most once every 500 ms. Because the
-                                // loop sleeps 1 s, the effective rate is once per second.
-                                if (MAV.param.Count == 0 && (DateTime.Now - Connection.LastParamRequestt) > TimeSpan.FromMilliseconds(500))
-                                {
-                                    //生成一个包 进行发送
-                                    await GetParamsListAsync();
-                                    Connection.LastParamRequestt = DateTime.Now;
-                                }
-                            }
-                        }
-                        else
-                        {
-                            // -1 marks the battery reading as unknown while the link is closed.
-                            MAV.cs.Battery_RemainingA = -1;
-                        }
-
-                    }
-                    catch (Exception ex2)
-                    {
-                        Console.WriteLine(ex2);
-                        Debug.WriteLine("Heartbeat send failed");
-                    }
-                    // Cancelling the token makes this delay throw outside the try block, which
-                    // ends the heartbeat task.
-                    await Task.Delay(1000, token);
-                }
-            }, token);
         }
 
         /// <summary>
@@ -505,8 +321,8 @@ namespace PrireRa.Copters
             await Task.Yield();
             mavlink_param_request_list_t req4 = new mavlink_param_request_list_t
             {
-                target_system = target_system,
-                target_component = target_component
+                target_system = sysid,
+                target_component = compid
             };
             await GeneratePacketAsync((byte)MAVLink.MAVLINK_MSG_ID.PARAM_REQUEST_LIST, req4);
         }
@@ -536,7 +352,7 @@ namespace PrireRa.Copters
             var buffer = BuildPacketToSend(IsNewFCS, messageType, indata, afb, mavlinkversion, (byte)MAVLink.MAVLINK_STX.MAVLINK_STX_MAVLINK1);
             try
             {
-                Connection?.Write(buffer, 0, buffer.Length);
+                await Connection.WriteAsync(buffer, 0, buffer.Length);
             }
             catch (Exception ex2)
             {
@@ -564,8 +380,8 @@ namespace PrireRa.Copters
             await Task.Yield();
             mavlink_rally_point_t req54 = new mavlink_rally_point_t
             {
-                target_component = target_component,
-                target_system = target_system,
+                target_component = compid,
+                target_system = sysid,
                 alt = (short)location.Altitude,
                 lat = (int)(Math.Round(location.Latitude * 1e7, MidpointRounding.AwayFromZero)),
                 lng = (int)(Math.Round(location.Longitude * 1e7, MidpointRounding.AwayFromZero)),
@@ -914,14 +730,11 @@ namespace PrireRa.Copters
         {
             await Task.Yield();
             // The result is always true because it only means the packet was queued, never that
-            // the vehicle accepted it. When useUdpHil is set, the given command is replaced by a
-            // fixed COMPONENT_ARM_DISARM packet.
-            if (!SerialThread.useUdpHil)
-            {
+            // the vehicle accepted it.
                 mavlink_command_long_t req = new mavlink_command_long_t
                 {
-                    target_system = this.target_system,
-                    target_component = this.target_component,
+                    target_system = sysid,
+                    target_component = compid,
                     command = (ushort)actionid,
                     confirmation = 0,
 
@@ -937,9 +750,6 @@ namespace PrireRa.Copters
                 await GeneratePacketAsync((byte)MAVLink.MAVLINK_MSG_ID.COMMAND_LONG, req);
 
                 return true;
-            }
-            await GeneratePacketAsync((byte)MAVLink.MAVLINK_MSG_ID.COMMAND_LONG, new mavlink_command_long_t { param1 = 1, target_component = target_component, target_system = target_system, command = (ushort)MAVLink.MAV_CMD.COMPONENT_ARM_DISARM, confirmation = 0, param2 = 21196 });
-            return true;
         }
 
         /// <summary>
@@ -954,8 +764,8 @@ namespace PrireRa.Copters
             await Task.Yield();
             mavlink_mission_item_int_t req = new mavlink_mission_item_int_t
             {
-                target_system = target_system,
-                target_component = target_component,
+                target_system = sysid,
+                target_component = compid,
                 command = (ushort)MAVLink.MAV_CMD.NAV_WAYPOINT,
 
                 z = (float)gotohere.alt,
@@ -966,7 +776,7 @@ namespace PrireRa.Copters
             // without its exception catch, so a write failure here propagates to the caller. Only
             // alt is set; the position fields stay zero.
             var buffer = BuildPacketToSend(IsNewFCS, (byte)MAVLink.MAVLINK_MSG_ID.MISSION_ITEM_INT, req, afb, mavlinkversion, (byte)MAVLink.MAVLINK_STX.MAVLINK_STX_MAVLINK1);
-            Connection?.Write(buffer, 0, buffer.Length);
+            if (Connection != null) await Connection.WriteAsync(buffer, 0, buffer.Length);
             afb += 2;
             afb &= (byte)255;
         }
@@ -982,8 +792,8 @@ namespace PrireRa.Copters
             await Task.Yield();
             mavlink_mission_item_int_t req = new mavlink_mission_item_int_t
             {
-                target_system = target_system,
-                target_component = target_component,
+                target_system = sysid,
+                target_component = compid,
                 command = (byte)MAVLink.MAV_CMD.TELL_COPTER,
                 param1 = (float)tell_copter_params.TELL_COPTER_B_GUIDED_MODE,
                 z = (float)gotohere.alt,
@@ -992,7 +802,7 @@ namespace PrireRa.Copters
             };
 
             var buffer = BuildPacketToSend(IsNewFCS, (byte)MAVLink.MAVLINK_MSG_ID.MISSION_ITEM_INT, req, afb, mavlinkversion, (byte)MAVLink.MAVLINK_STX.MAVLINK_STX_MAVLINK1);
-            Connection?.Write(buffer, 0, buffer.Length);
+            if (Connection != null) await Connection.WriteAsync(buffer, 0, buffer.Length);
             afb += 2;
             afb &= (byte)255;
         }

@@ -13,13 +13,8 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 
-using PrireRa.Defaults;
 using PrireRa.Protocols;
-using PrireRa.Protocols.MAVLink;
-using PrireRa.Protocols.DroneProtocol;
-using PrireRa.CommuOperations;
-using static TaskTools.Utilities.MathUtil;
-using TaskTools.GisModels;
+using static PrireRa.Protocols.MAVLink;
 using System.Xml.Linq;
 
 namespace PrireRa.Copters
@@ -207,36 +202,6 @@ namespace PrireRa.Copters
         }
 
         /// <summary>
-        /// Sets the waypoint at the given index.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task SetWPAsync(Locationwp loc, ushort index, MAV_FRAME frame, byte current = 0, byte autoContinue = 0)
-        {
-            var packet2 = new mavlink_mission_item_int_t();
-
-            packet2.target_system = sysid;
-            packet2.target_component = 1;
-            packet2.seq = index;
-            packet2.command = 16; // MAV_CMD_NAV_WAYPOINT
-            packet2.param1 = 0;
-            packet2.param2 = 0;
-            packet2.param3 = 0;
-            packet2.param4 = 0;
-            // Degrees are scaled by 1e7 into integers. For example, 47.3977419 becomes 473977419,
-            // and the fractional rest is truncated toward zero. ±180 degrees scales to ±1.8e9,
-            // which still fits in an int.
-            packet2.x = (int)(loc.lat * 1.0e7);
-            packet2.y = (int)(loc.lng * 1.0e7);
-            // Altitude is sent as a float in whatever frame is given and is not scaled.
-            packet2.z = (float)(loc.alt);
-            packet2.frame = (byte)frame;
-            packet2.current = current;
-            packet2.autocontinue = autoContinue;
-
-            await SendPacketAsync<mavlink_mission_item_int_t>(packet2);
-        }
-
-        /// <summary>
         /// RC channel override.
         /// Values can be zero for no change.
         /// </summary>
@@ -267,67 +232,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<float> GetParamAsync(string paramName, int millisecondsTimeout = -1)
         {
-            var mp = await _GetParamAsync(paramName, millisecondsTimeout);
-            return mp.value;
-        }
-
-        /// <summary>
-        /// Fetches the unique identifier async.
-        /// </summary>
-        /// <returns>Task&lt;System.String&gt;.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task<string> FetchUniqueIdAsync()
-        {
-            await _GetParamAsync("AHRS_TRIM_X");
-
-            Stopwatch stopwatch = new Stopwatch();
-            stopwatch.Start();
-
-            // The first parameter request is expected to fill MAV.uid as a side effect. It is
-            // polled every 50 ms for up to 5 seconds.
-            while (MAV.uid == null && stopwatch.ElapsedMilliseconds < 5000)
-            {
-                await Task.Delay(50);
-            }
-            // If there is still no uid, the timer restarts and the request is resent, with at most
-            // another 5 seconds of waiting.
-            if (MAV.uid == null)
-                stopwatch.Restart();
-            while (MAV.uid == null && stopwatch.ElapsedMilliseconds < 5000)
-            {
-                await _GetParamAsync("AHRS_TRIM_X");
-
-                while (MAV.uid == null && !stopwatch.ElapsedMilliseconds.Between(1000, 5000))
-                {
-                    await Task.Delay(50);
-                }
-            }
-
-            // On timeout, the user is told and null is returned.
-            if (MAV.uid == null)
-                RaiseMessageCreated(T(@"Error msg: Invalid FlightController uid, cannot complete the unique drone identifier."));
-
-            return MAV.uid;
-        }
-
-        /// <summary>
-        /// Extends or retracts the landing gear.
-        /// </summary>
-        /// <param name="comm">The landing gear command.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task DoLandGearCommandAsync(LandGearCommand comm)
-        {
-            switch (comm.COMM)
-            {
-                case LDCOMM.RETRACT:
-                    // Retract sends a single parameter of 0.
-                    await DoCmdLongAsync(MAV_CMD.MAV_CMD_AIRFRAME_CONFIGURATION, new int[] { 0 });
-                    break;
-                case LDCOMM.EXTEND:
-                    // Extend passes 2500 along with a parameter of 50 to the long-command helper.
-                    await DoCmdLongAsync(MAV_CMD.MAV_CMD_AIRFRAME_CONFIGURATION, 2500, new int[] { 50 });
-                    break;
-            }
+            return await _GetParamAsync(paramName, millisecondsTimeout);
         }
 
         /// <summary>
@@ -338,82 +243,9 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task SendPacketAsync<TMavlinkPacket>(TMavlinkPacket indata)
         {
-            // Frame layout built below: byte 0 is the start marker, byte 1 the payload length,
-            // bytes 4 and 5 the sender ids, bytes 6 to 8 the 24-bit message id, and the payload
-            // from byte 10. The buffer is 13 bytes longer than the payload: 10 header bytes, 2
-            // checksum bytes and 1 byte for the message CRC extra.
-            byte[] data = MavlinkUtil.StructureToByteArray(indata);
-
-            byte mavlinkVersion2 = 0xFD;
-
-            // Only the low three bytes of the id are put in the header. For example, id 0x01020304
-            // masks to 0x01020304 and the header gets 0x04, 0x03, 0x02.
-            uint msgid = MavlinkUtil.GetPacketMsgId<TMavlinkPacket>() & (uint)0x7fffffff;
-
-            byte[] packet = new byte[data.Length + 12 + 1];
-            packet[0] = mavlinkVersion2;
-            packet[1] = (byte)data.Length;
-
-            // Bytes 2, 3 and 9 stay zero from the array allocation.
-            packet[4] = 255;
-            packet[5] = 240;//compid==240 to avoid filter
-            packet[6] = (byte)(msgid & 0xff);
-            packet[7] = (byte)((msgid >> 8) & 0xff);
-            packet[8] = (byte)((msgid >> 16) & 0xff);
-            int i = 0;
-            for (i = 0; i < data.Length; i++)
-            {
-                packet[i + 10] = data[i];
-            }
-
-            // This checksum covers bytes 0 to 9 plus the payload and then folds in the per-message
-            // CRC extra. It is stored at packet[len+10..len+11], but those bytes fall in the last
-            // three, which the writes below leave out.
-            ushort checksum = MavlinkCRC.crc_calculate(packet, data.Length + 10);
-            checksum = MavlinkCRC.crc_accumulate(MAVLINK_MESSAGE_CRCS.MAVLINK_MESSAGE_CRCS_DATA[msgid], checksum);
-
-            packet[i + 10] = (byte)(checksum & 0xFF);
-            packet[i + 11] = (byte)(checksum >> 8);
-
-            // The checksum that is actually sent covers bytes 1 through len+9, so the start marker
-            // is excluded and the CRC extra is not folded in. For an 8-byte payload that is 17
-            // bytes.
-            byte[] checkbuffer = new byte[data.Length + 9];
-            for (i = 0; i < data.Length + 9; i++)
-            {
-                checkbuffer[i] = packet[i + 1];
-            }
-            ushort checkout = MavlinkCRC.crc_calculate(checkbuffer, data.Length + 9);
-            packet[data.Length + 12] = (byte)MAVLINK_MESSAGE_CRCS.MAVLINK_MESSAGE_CRCS_DATA[msgid];
-
-            // BitConverter uses machine byte order, so on a little-endian host the low byte goes
-            // first.
-            byte[] c2b = BitConverter.GetBytes(checkout);
-            // Blocks until a link is chosen, so chosedcomm and mEnbledCommos are valid for the
-            // writes below.
-            WaitFetchComm();
-
-            var indexInCoList = mEnbledCommos[chosedcomm].Item3;
-
-            // The header plus payload and the two checksum bytes are written in two calls under
-            // one lock, so frames from concurrent senders cannot interleave on the stream.
-            lock (commStreams[chosedcomm])
-            {
-                if (UseUAC)
-                {
-                    // commWriteDone stays false while a UAC write is in progress, so other code
-                    // can tell that a frame is partly written.
-                    commWriteDone[chosedcomm] = false;
-                    commStreams[indexInCoList].Write(packet, 0, packet.Length - 3);
-                    commStreams[indexInCoList].Write(c2b, 0, 2);
-                    commWriteDone[chosedcomm] = true;
-                }
-                else
-                {
-                    commStreams[chosedcomm].Write(packet, 0, packet.Length - 3);
-                    commStreams[chosedcomm].Write(c2b, 0, 2);
-                }
-            }
+            // The message id is the one of the struct type; the frame is built and written
+            // through Connection as GeneratePacketAsync does for every other message.
+            await GeneratePacketAsync((byte)MavlinkUtil.GetPacketMsgId<TMavlinkPacket>(), indata);
         }
 
         /// <summary>
@@ -424,7 +256,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task RequestDatastreamAsync(MAV_DATA_STREAM id, byte hzrate)
         {
-            await _RequestDatastreamAsync(id, hzrate);
+            await RequestDataStreamAsync(id, hzrate);
         }
 
         /// <summary>
@@ -435,7 +267,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task StopDatastreamAsync(MAV_DATA_STREAM id, byte hzrate)
         {
-            await _StopDatastreamAsync(id, hzrate);
+            await StopDataStreamAsync(id);
         }
 
         /// <summary>
@@ -482,74 +314,6 @@ namespace PrireRa.Copters
         }
 
         /// <summary>
-        /// Sets the mode async.
-        /// </summary>
-        /// <param name="modein">The modein.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task SetModeAsync(ac2modes modein)
-        {
-            await Task.Run(() =>
-            {
-                var packet = new mavlink_set_mode_t();
-
-                // A false result was already reported inside TranslateMode for the helicopter and
-                // string overloads, so the message may appear twice there.
-                if (TranslateMode(modein, ref packet))
-                    _SetMode(packet);
-                else
-                    RaiseMessageCreated(T(@"Cannot translate mode: ") + modein);
-            });
-        }
-
-        /// <summary>
-        /// Sets the mode async.
-        /// </summary>
-        /// <param name="modein">The modein.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        internal async Task SetModeAsync(Ac2modesForFixedWing modein)
-        {
-            await Task.Run(() =>
-            {
-                var packet = new mavlink_set_mode_t();
-
-                if (TranslateMode(modein, ref packet))
-                    _SetMode(packet);
-                else
-                    RaiseMessageCreated(T(@"Cannot translate mode: ") + modein);
-            });
-        }
-
-        /// <summary>
-        /// Sets the mode asynchronous.
-        /// </summary>
-        /// <param name="modein">The mode in.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        internal async Task SetModeAsync(Ac2modesForHelicopter modein)
-        {
-            await Task.Run(() =>
-            {
-                var packet = new mavlink_set_mode_t();
-
-                if (TranslateMode(modein, ref packet))
-                    _SetMode(packet);
-                else
-                    RaiseMessageCreated(T(@"Cannot translate mode: ") + modein);
-            });
-        }
-
-        /// <summary>
-        /// Sets the mode async.
-        /// </summary>
-        /// <param name="mode">The mode.</param>
-        /// <param name="base_mode">The base_mode.</param>
-        /// <returns>Task.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task SetModeAsync(mavlink_set_mode_t mode, MAV_MODE_FLAG base_mode = 0)
-        {
-            // base_mode is not used. The packet is sent exactly as given.
-            await SendPacketAsync<mavlink_set_mode_t>(mode);
-        }
-
         /// <summary>
         /// Translates the mode.
         /// </summary>
@@ -747,105 +511,6 @@ namespace PrireRa.Copters
             await SendPacketAsync<mavlink_mission_set_current_t>(pack);
         }
 
-        #region Communication
-
-        /// <summary>
-        /// Starts the communication.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private async void StartCommunication(CancellationToken token)
-        {
-            await StartReadingPacketsAsync(token);
-        }
-
-        /// <summary>
-        /// Starts the reading packets async.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private async Task StartReadingPacketsAsync(CancellationToken token)
-        {
-            // The one-second wait gives the link time to come up before the first read. Cancelling
-            // during it ends this method with a TaskCanceledException.
-            await Task.Delay(1000, token);
-
-            var readTask = Task.Factory.StartNew(async () =>
-            {
-                // The loop also stops once UseUAC is set, so no packets are read while it is on.
-                while (!token.IsCancellationRequested && !UseUAC)
-                {
-                    try
-                    {
-                        var packet = await ReadPacketAsync(token);
-                        await HandlePacketAsync(packet);
-                    }
-                    catch
-                    {
-                        // A failed read or handle is swallowed, and the pause keeps a broken
-                        // stream from spinning the loop at full speed.
-                        await Task.Delay(250);
-                    }
-                }
-            }, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
-            await readTask;
-        }
-
-        /// <summary>
-        /// Reads the packet async.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private async Task<byte[]> ReadPacketAsync(CancellationToken token)
-        {
-            // 600 bytes holds the largest frame read here: 10 header bytes, up to 255 payload
-            // bytes and 2 checksum bytes, 267 in all.
-            byte[] buffer = new byte[600];
-            WaitFetchComm();
-
-            byte[] data = { 0 };
-
-            // Reads one byte at a time on a long-running thread, so blocking stream reads do not
-            // tie up a pool thread.
-            await Task.Factory.StartNew(() =>
-            {
-                while (!token.IsCancellationRequested && !UseUAC)
-                {
-                    var indexInCoList = chosedcomm;
-                    commStreams[indexInCoList].Read(data, 0, 1);
-                    // Bytes are discarded until a start marker of 254 is seen, which
-                    // resynchronises after garbage or a partial frame.
-                    if (data[0] != 254)
-                        continue;
-
-                    buffer[0] = 254;
-
-                    commStreams[indexInCoList].Read(data, 0, 1);
-                    // The length byte sets how many payload bytes follow; 0 is accepted and only
-                    // the checksum is read.
-                    int len = data[0];
-                    buffer[1] = data[0];
-
-                    // flags, sequence, source ids and the three message id bytes
-                    for (var i = 2; i < 10; i++)
-                    {
-                        commStreams[indexInCoList].Read(data, 0, 1);
-                        buffer[i] = data[0];
-                    }
-
-                    // payload followed by the two checksum bytes
-                    for (var j = 0; j < len + 2; j++)
-                    {
-                        commStreams[indexInCoList].Read(data, 0, 1);
-                        buffer[10 + j] = data[0];
-                    }
-                    return;
-                }
-            }, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
-
-            // If cancellation or UseUAC ends the loop before a frame is read, the zeroed buffer is
-            // returned as is.
-            return buffer;
-        }
-        #endregion
-
         /// <summary>
         /// Hzratecheck.
         /// </summary>
@@ -880,7 +545,7 @@ namespace PrireRa.Copters
             {
                 // The returned task is not awaited, so this method can finish before the request
                 // is sent.
-                _RequestDatastreamAsync(id, hzrate);
+                RequestDataStreamAsync(id, hzrate);
             });
         }
 
@@ -894,7 +559,7 @@ namespace PrireRa.Copters
             await Task.Run(() =>
             {
                 // Same as GetDatastreamAsync: the stop request is started but not awaited.
-                _StopDatastreamAsync(id, 0);
+                StopDataStreamAsync(id);
             });
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using PrireRa.Protocols;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using System.Runtime.CompilerServices;
 
 namespace PrireRa.Copters
@@ -11,30 +11,6 @@ namespace PrireRa.Copters
 
         #region Public Properties
 
-        /// <summary>
-        ///Roll,角度
-        /// </summary>
-        public float roll { get; set; }
-
-        /// <summary>
-        ///Pitch,角度
-        /// </summary>
-        public float pitch { get; set; }
-
-        /// <summary>
-        ///Yaw,角度
-        /// </summary>
-        public float yaw { get; set; }
-
-
-        /// <summary>
-        /// Milliseconds since the flight controller booted, copied from the last attitude packet
-        /// received.
-        /// </summary>
-        public uint timebootms { get; set; } 
-
-       
-        
         /// <summary>
         ///收到数据包事件
         /// </summary>
@@ -155,7 +131,7 @@ namespace PrireRa.Copters
             {
                 RunOnUIThread(() =>
                 {
-                    temp(messageId);
+                    temp(this, messageId);
                 });
             }
         }

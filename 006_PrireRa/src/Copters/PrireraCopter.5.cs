@@ -1,5 +1,5 @@
 using PrireRa.Protocols;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using System;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -31,7 +31,7 @@ namespace PrireRa.Copters
             }
             else
             {
-                relalt = (float)globalpos.relative_alt;
+                relalt = globalpos.relative_alt;
                 // Degrees times 1E7 become plain degrees, for example 399042100 becomes 39.90421.
                 lat = globalpos.lat / 1E+7;
                 lng = globalpos.lon / 1E+7;
@@ -59,7 +59,7 @@ namespace PrireRa.Copters
             gpsstatus = (byte)rawgps.fix_type;
             // HDOP arrives scaled by 100 and is rounded to two decimals, so 153 becomes 1.53.
             gpshdop = (float)Math.Round((double)rawgps.eph / 100.0, 2);
-            satcount = (int)rawgps.satellites_visible;
+            satcount = rawgps.satellites_visible;
             groundcourse = (float)rawgps.cog * 0.01f;
             RaiseReceiveDataStreamEventOnUIThread(buffer[5]);
         }
@@ -110,12 +110,12 @@ namespace PrireRa.Copters
             mode = val.custom_mode;
             // Each handler is copied to a local before the null check, so an unsubscribe between
             // the check and the call cannot cause a null invocation.
-            EventHandler eventHandler = HeartbeatReceived;
+            MyEventHandler eventHandler = ReceiveHeartBearEvent;
             if (eventHandler != null)
             {
                 RunOnUIThread((Action)delegate
                 {
-                    eventHandler(this, EventArgs.Empty);
+                    eventHandler(this, iErrorData, iDataCount);
                 });
             }
             // sendReq makes sure the automatic data request is started only once, on the first
@@ -181,7 +181,7 @@ namespace PrireRa.Copters
             }
             try
             {
-                // ParamReceived fires only when a new name is first added. Updates to a known
+                // ReceiveParamEvent fires only when a new name is first added. Updates to a known
                 // parameter change its value and type but raise no event.
                 if (!param.ContainsKey(paramID))
                 {
@@ -193,14 +193,14 @@ namespace PrireRa.Copters
             catch (IndexOutOfRangeException)
             {
             }
-            EventHandler eventHandler = ParamReceived;
+            MyEvent eventHandler = ReceiveParamEvent;
             // The non-short-circuit & gives the same result here because both sides are plain
             // booleans.
             if ((eventHandler != null) & req)
             {
                 RunOnUIThread((Action)delegate
                 {
-                    eventHandler(this, EventArgs.Empty);
+                    eventHandler(this, paramID, par.param_index, par.param_count);
                 });
             }
         }
@@ -235,12 +235,12 @@ namespace PrireRa.Copters
             mx = raw_imu.xmag;
             my = raw_imu.ymag;
             mz = raw_imu.zmag;
-            EventHandler eventHandler = RawImuReceived;
+            MyRevSensorEvent eventHandler = ReceiveSensorEvent;
             if (eventHandler != null)
             {
                 RunOnUIThread((Action)delegate
                 {
-                    eventHandler(this, EventArgs.Empty);
+                    eventHandler(this);
                 });
             }
         }
@@ -289,12 +289,12 @@ namespace PrireRa.Copters
             mx2 = scaled_imu2.xmag;
             my2 = scaled_imu2.ymag;
             mz2 = scaled_imu2.zmag;
-            EventHandler eventHandler = ScaledImu2Received;
+            MyRevScaleImu2Event eventHandler = ReceiveScaleImu2Event;
             if (eventHandler != null)
             {
                 RunOnUIThread((Action)delegate
                 {
-                    eventHandler(this, EventArgs.Empty);
+                    eventHandler(this);
                 });
             }
         }
@@ -319,12 +319,12 @@ namespace PrireRa.Copters
             accel_cal_x = sensor_offset.accel_cal_x;
             accel_cal_y = sensor_offset.accel_cal_y;
             accel_cal_z = sensor_offset.accel_cal_z;
-            EventHandler eventHandler = SensorOffsetsReceived;
+            MyRevSensorOffsetsEvent eventHandler = ReceiveSensorOffsetsEvent;
             if (eventHandler != null)
             {
                 RunOnUIThread((Action)delegate
                 {
-                    eventHandler(this, EventArgs.Empty);
+                    eventHandler(this);
                 });
             }
         }
@@ -347,7 +347,7 @@ namespace PrireRa.Copters
             // The text is captured in a local before being queued, so the UI-thread handler
             // receives this packet's string.
             string log = Encoding.ASCII.GetString(status.text, 0, index);
-            var eventHandler = StatusTextReceived;
+            var eventHandler = aii;
             if (eventHandler != null)
             {
                 RunOnUIThread((Action)delegate
@@ -423,12 +423,26 @@ namespace PrireRa.Copters
             {
                 bBarometer = false;
             }
-            EventHandler eventHandler = SysStatusReceived;
+            var eventHandler = ReceiveSysStatusEvent;
             if (eventHandler != null)
             {
+                var e = new SysStatusEventArgs
+                {
+                    StreamType = buffer[5],
+                    GPSBadHealth = bGPSBadHealth,
+                    GyroBadHealth = bGyroBadHealth,
+                    AccelBadHealth = bAccel,
+                    CompassBadHealth = bCompass,
+                    BarometerBadHealth = bBarometer,
+                    SensorsHealth = sensors_health,
+                    SensorsEnable = sensors_enabled,
+                    ErrorCount3 = sysstatus.errors_count3,
+                    ErrorCount2 = sysstatus.errors_count2,
+                    Drop_rate_comm = sysstatus.drop_rate_comm
+                };
                 RunOnUIThread((Action)delegate
                 {
-                    eventHandler(this, EventArgs.Empty);
+                    eventHandler(this, e);
                 });
             }
         }
@@ -479,12 +493,12 @@ namespace PrireRa.Copters
                     {
                         tellcopter_result = ack.result;
 
-                        EventHandler eventHandler = TellCopterAckReceived;
+                        MyRevTellCopterResultEvent eventHandler = ReceiveTellCopterResultEvent;
                         if (eventHandler != null)
                         {
                             RunOnUIThread((Action)delegate
                             {
-                                eventHandler(this, EventArgs.Empty);
+                                eventHandler(this);
                             });
                         }
                         break;
@@ -493,18 +507,18 @@ namespace PrireRa.Copters
                     {
                         filetransmode_result = ack.result;
 
-                        EventHandler eventHandler = FileTransModeAckReceived;
+                        MyRevFileTransResultEvent eventHandler = ReceiveFileTransResultEvent;
                         if (eventHandler != null)
                         {
                             RunOnUIThread((Action)delegate
                             {
-                                eventHandler(this, EventArgs.Empty);
+                                eventHandler(this);
                             });
                         }
                         break;
                     }
             }
-            CommandAckEventHandler commandAckEventHandler = CommandAckReceived;
+            var commandAckEventHandler = ReceivedCommandAck;
             if (commandAckEventHandler != null)
             {
                 // CommandAckReceived is raised only when the caller asks for it. It runs

@@ -32,12 +32,12 @@ namespace PrireRa.Copters
 
             // The delegate is copied to a local so that a listener unsubscribing on another thread
             // cannot turn it null between the check and the call.
-            var handler = socketInfoReceived;
+            var handler = ReceiveSocketInfoEvent;
             if (handler != null)
             {
                 // This lambda reads the fields when it runs on the UI thread, not when the packet
                 // is parsed, so a packet stored in between is what listeners receive.
-                this.RunOnUIThread(() => handler(min_packet_num, last_max_seq, packet_count, check_result));
+                this.RunOnUIThread(() => handler(this));
             }
         }
 
@@ -52,10 +52,10 @@ namespace PrireRa.Copters
             seats = obj.seats;
             filled_seats = obj.filled_seats;
 
-            var handler = seatsInfoReceived;
+            var handler = ReceiveSeatsInfoEvent;
             if (handler != null)
             {
-                this.RunOnUIThread(() => handler(seats, filled_seats));
+                this.RunOnUIThread(() => handler(this));
             }
         }
 
@@ -71,10 +71,10 @@ namespace PrireRa.Copters
             camerastatus = obj.status;
             // This flag is set by any downstream packet, whatever its status.
             hasballcamera = true; 
-            var handler = cameraDownStreamReceived;
+            var handler = ReceiveCameraDownStreamEvent;
             if (handler != null)
             {
-                this.RunOnUIThread(() => handler(cameralength, cameracommand, cameraresponse, camerastatus));
+                this.RunOnUIThread(() => handler(this));
             }
         }
 
@@ -83,12 +83,12 @@ namespace PrireRa.Copters
         {
             var obj = MavlinkUtil.ByteArrayToStructure<PrireRa.Protocols.MAVLink.mavlink_ballcam_rpy_t>(buffer, 6);
                       
-            var handler = canDataReplied;
+            var handler = CANDataReplied;
             if (handler != null)
             {
                 // obj is a local copy of the struct, so a later packet cannot change what this
                 // callback receives.
-                this.RunOnUIThread(() => handler(this, new CANDataRepliedEventArgs { RpyInfo = obj }));
+                this.RunOnUIThread(() => handler(this, new CANDataRepliedEventArgs { RpyStruct = obj }));
             }
 
 
@@ -100,10 +100,10 @@ namespace PrireRa.Copters
         {
             var obj = MavlinkUtil.ByteArrayToStructure<PrireRa.Protocols.MAVLink.mavlink_ballcam_trans_rpy_t>(buffer, 6);
            
-            var handler = cameraTransReplied;
+            var handler = ReceivedCameraTransReplyEvent;
             if ((handler != null))
             {
-                this.RunOnUIThread(() => handler(this, new CameraTransReplyEventArgs { TransInfo = obj })
+                this.RunOnUIThread(() => handler(this, new CameraTransReplyEventArgs { Seq = obj.seq, ID = obj.id, Data = obj.data, DataLength = obj.len })
 
                 );
             }
@@ -115,7 +115,7 @@ namespace PrireRa.Copters
         {
             var obj = MavlinkUtil.ByteArrayToStructure<PrireRa.Protocols.MAVLink.mavlink_landgear_cmd_t>(buffer, 6);
 
-            var handler = landGearReceived;
+            var handler = RecievedLandGearEvent;
             if (handler != null)
             {
                 var e = new LandGearEventArgs();
@@ -140,82 +140,6 @@ namespace PrireRa.Copters
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private Task<float?> ParseFloatAsync(string s)
-        {
-            // Task.Run keeps the Thread.Sleep waits off the caller's thread.
-            return Task.Run(() =>
-            {
-                // Input containing 零 returns 0 at once, without sending a message or reading the
-                // sensor.
-                if (s.Contains("零"))
-                {
-                    return 0;
-                }
-
-                SendMessage(s);
-                Thread.Sleep(1000);
-                // Timing: 1 s after sending, then up to three reads 1.5 s apart. The worst case is
-                // 1 + 3 × 1.5 = 5.5 s of blocking on a pool thread before null is returned.
-                for (int i = 0; i < 3; i++)
-                {
-                    Thread.Sleep(1000);
-
-                    Thread.Sleep(500);
-                    float? value = GetPressureSensorValue();
-                    // Both bounds are exclusive. A null reading fails the comparison and counts as
-                    // a failed try.
-                    if (value > 7.5 && value < 13)
-                    {
-                        return value;
-                    }
-                }
-
-                return null;
-
-                
-            });
-        }
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private Task<float?> ParseFloatFromStringAsync(string s)
-        {
-            return Task.Run(() =>
-            {
-                if (s.Contains("零"))
-                {
-                    return 0;
-                }
-
-                SendMessage(s);
-                Thread.Sleep(1000);
-                // Timing: 1 s after sending, then three rounds of 1 s plus three reads 0.5 s
-                // apart. That makes nine reads and at most 1 + 3 × 2.5 = 8.5 s before null.
-                for (int i = 0; i < 3; i++)
-                {
-
-                    Thread.Sleep(1000);
-
-                    for (int j = 0; j < 3; j++)
-                    {
-                        Thread.Sleep(500);
-
-
-
-                        float? value = GetAirSpeedSensorValue();
-                        // The bounds are exclusive, so 25 or 45 itself is rejected. A null reading
-                        // also fails and is retried.
-                        if (value > 25 && value < 45)
-                        {
-                            return value;
-                        }
-                    }
-
-
-                }
-
-                return null;
-            });
-        }
         #endregion
 
         public class PacketReceivedEventArgs : EventArgs

@@ -1,7 +1,5 @@
-using PrireRa.Exceptions;
 using PrireRa.Protocols;
-using PrireRa.Protocols.EventReporter;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +11,7 @@ namespace PrireRa.Copters
 {
   public partial class PrireraCopter : UIOperationDispatcher
   {
-    public class MAVState
+    public partial class MAVState
     {
       public byte Compid { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
       public Dictionary<string, float> Param { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
@@ -23,10 +21,11 @@ namespace PrireRa.Copters
       public MAV_AUTOPILOT Apname { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
     }
 
-    public async Task RebootAsync()
+    public async Task RebootAsync(bool bootloaderMode = false)
     {
-      // In MAVLink, a first parameter of 1 asks the autopilot to reboot.
-      await DoCommandAsync(MAV_CMD.PREFLIGHT_REBOOT_SHUTDOWN, 1, 0, 0, 0, 0, 0, 0);
+      // In MAVLink, a first parameter of 1 asks the autopilot to reboot, and 3 to reboot and
+      // stay in the bootloader.
+      await DoCommandAsync(MAV_CMD.PREFLIGHT_REBOOT_SHUTDOWN, bootloaderMode ? 3 : 1, 0, 0, 0, 0, 0, 0);
     }
 
     public async Task DoManualControlAsync(ushort? ch1 = null, ushort? ch2 = null, ushort? ch3 = null, ushort? ch4 = null, ushort? ch5 = null, ushort? ch6 = null, ushort? ch7 = null, ushort? ch8 = null, ushort? ch9 = null, ushort? ch10 = null, ushort? ch11 = null, ushort? ch12 = null, ushort? ch13 = null, ushort? ch14 = null, ushort? ch15 = null, ushort? ch16 = null)

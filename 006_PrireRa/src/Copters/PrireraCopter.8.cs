@@ -1,6 +1,4 @@
-using PrireRa.IO.MAVLink;
-using PrireRa.IO.Messages;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -21,7 +19,7 @@ namespace PrireRa.Copters
             };
             await GeneratePacketAsync(MAVLINK_MSG_ID.MISSION_REQUEST, packet);
         }
-        public async Task ConnectAsync(CancellationToken token)
+        public async Task ConnectAsync(CancellationToken token = default)
         {
             // Cleared before opening so that stream requests are sent again on the new link.
             sendReq = false;
@@ -29,7 +27,7 @@ namespace PrireRa.Copters
             // true.
             _commOK = true;
             await Connection.OpenAsync().ConfigureAwait(false);
-            StartCommunication(token);
+            SendPackets(token);
         }
 
         public async Task DisconnectAsync()

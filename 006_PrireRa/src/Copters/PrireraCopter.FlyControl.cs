@@ -1,5 +1,5 @@
 using PrireRa.Parameters.Info;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using PrireRa.Subjects;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,4 @@
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using System;
 using System.Threading.Tasks;
 

@@ -1,6 +1,5 @@
 using System;
-using PrireRa.Protocols.Types;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using PrireRa.Communication;
 using PrireRa.Protocols;
 using System.Runtime.CompilerServices;

@@ -2,7 +2,7 @@ namespace PrireRa.Copters
 {
     using PrireRa.Models;
     using PrireRa.Protocols;
-    using PrireRa.Protocols.MAVLink;
+    using static PrireRa.Protocols.MAVLink;
    using System;
    using System.Runtime.CompilerServices;
 

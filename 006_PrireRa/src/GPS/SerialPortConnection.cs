@@ -4,12 +4,12 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Prirera.GPS
+namespace PrireRa.Communication
 {
     /// <summary>
     /// Connection based on serial ports.
     /// </summary>
-    public class SerialPortConnection
+    public class SerialPortConnection : ExceptionThrownEventSource, IConnection
     {
         private bool _internalIsOpen;
         private SerialPort _port;
@@ -129,6 +129,21 @@ namespace Prirera.GPS
                 Close();
                 return 0;
             }
+        }
+
+        public Task<int> ReadAsync(byte[] buffer, int offset, int count)
+        {
+            return ReadAsync(buffer, offset, count, CancellationToken.None);
+        }
+
+        public Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken token)
+        {
+            return Task.Run(() => Read(buffer, offset, count), token);
+        }
+
+        public Task WriteAsync(byte[] buffer, int offset, int count)
+        {
+            return Task.Run(() => Write(buffer, offset, count));
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using PrireRa.Communication;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using PrireRa.Communication;
 using PrireRa.Copters;
 using PrireRa.Geography;
-using PrireRa.Protocols.MAVLink;
+using static PrireRa.Protocols.MAVLink;
 using System;
 using System.Threading.Tasks;
 

@@ -1,0 +1,49 @@
+using PrireRa.Communication;
+using PrireRa.Tests.Helpers;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace PrireRa.Tests
+{
+    public class ConnectionTests
+    {
+        [Fact]
+        public async Task UdpConnections_OnLoopback_CarryBytesFromOneToTheOther()
+        {
+            int portA = FreePorts.Udp(), portB = FreePorts.Udp();
+            IConnection a = new UdpConnection("127.0.0.1", portB, portA);
+            IConnection b = new UdpConnection("127.0.0.1", portA, portB);
+            await a.OpenAsync();
+            await b.OpenAsync();
+            try
+            {
+                await a.WriteAsync(new byte[] { 9, 1, 2, 3, 4 }, 1, 4);
+                await a.WriteAsync(new byte[] { 5, 6 }, 0, 2);
+
+                var buffer = new byte[6];
+                using (var cts = new CancellationTokenSource(5000))
+                {
+                    Assert.Equal(6, await b.ReadAsync(buffer, 0, 6, cts.Token));
+                }
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, buffer);
+            }
+            finally
+            {
+                a.Close();
+                b.Close();
+            }
+        }
+
+        [Fact]
+        public async Task UdpConnection_ReadAfterClose_ReadsNothing()
+        {
+            IConnection connection = new UdpConnection("127.0.0.1", FreePorts.Udp(), FreePorts.Udp());
+            await connection.OpenAsync();
+            connection.Close();
+
+            Assert.False(connection.IsOpen);
+            Assert.Equal(0, await connection.ReadAsync(new byte[4], 0, 4));
+        }
+    }
+}
