@@ -5,6 +5,15 @@ namespace PrireRa.Geography
     /// </summary>
     public class EHLocation : ILocation
     {
+        public EHLocation()
+        {
+        }
+
+        public EHLocation(ILocation location)
+            : this(location.Latitude, location.Longitude, location.Altitude)
+        {
+        }
+
         public EHLocation(double latitude, double longitude, float altitude)
         {
             Latitude = latitude;

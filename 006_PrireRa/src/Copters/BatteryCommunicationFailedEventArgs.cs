@@ -1,5 +1,4 @@
 using System;
-using PrireRa.Protocols.Events;
 
 namespace PrireRa.Copters
 {

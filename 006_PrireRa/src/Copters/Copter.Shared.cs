@@ -1,8 +1,6 @@
 using System.Runtime.CompilerServices;
 using PrireRa.Geography;
-using PrireRa.LowLevel;
-using PrireRa.Missions;
-using PrireRa.Services;
+using PrireRa.Logging;
 using PrireRa.Models;
 
 namespace PrireRa.Copters

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using PrireRa.Geography;
-using MavLink;
 
 namespace PrireRa.Copters
 {

@@ -501,12 +501,12 @@ namespace PrireRa.Copters
         {
             get
             {
-                return yg;
+                return _channelMidValue;
             }
 
             set
             {
-                yg = value;
+                _channelMidValue = value;
             }
         }
 
@@ -514,12 +514,12 @@ namespace PrireRa.Copters
         {
             get
             {
-                return yh;
+                return _channelMaxValue;
             }
 
             set
             {
-                yh = value;
+                _channelMaxValue = value;
             }
         }
 
@@ -527,12 +527,12 @@ namespace PrireRa.Copters
         {
             get
             {
-                return yi;
+                return _channelMinValue;
             }
 
             set
             {
-                yi = value;
+                _channelMinValue = value;
             }
         }
 
@@ -569,8 +569,8 @@ namespace PrireRa.Copters
         /// </summary>
         public List<GPS> GPSs
         {
-            get { return yj; }
-            protected set { yj = value; }
+            get { return _gpsList; }
+            protected set { _gpsList = value; }
         }
 
         /// <summary>
@@ -580,42 +580,42 @@ namespace PrireRa.Copters
         /// </summary>
         public List<Accelerometer> Accelerometers
         {
-            get { return yk; }
+            get { return _accelerometers; }
         }
 
         public List<Barometer> Barometers
         {
-            get { return yl; }
+            get { return _barometers; }
         }
 
         public List<Gyro> Gyros
         {
-            get { return ym; }
+            get { return _gyros; }
         }
 
         public List<Radar> Radars
         {
-            get { return yn; }
+            get { return _radars; }
         }
 
         public List<Compass> Compasses
         {
-            get { return yo; }
+            get { return _compasses; }
         }
 
         public List<VisualNavigation> VisNavs
         {
-            get { return yp; }
+            get { return _visualNavigations; }
         }
 
         public List<PMU> PMUs
         {
-            get { return yq; }
+            get { return _pmus; }
         }
 
         public List<PCU> PCUs
         {
-            get { return yr; }
+            get { return _pcus; }
         }
 
         /// <summary>
@@ -623,17 +623,17 @@ namespace PrireRa.Copters
         /// </summary>
         public Engine Engine
         {
-            get { return ys; }
+            get { return _engine; }
         }
 
         public PowerBattery PowerBattery
         {
-            get { return yt; }
+            get { return _powerBattery; }
         }
 
         public BMS BMS
         {
-            get { return yu; }
+            get { return _bms; }
         }
 
         /// <summary>

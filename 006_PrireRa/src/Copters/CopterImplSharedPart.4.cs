@@ -1,7 +1,5 @@
 using PrireRa.Geography;
 using PrireRa.Models;
-using PrireRa.Threading;
-using Strilanc;
 using System;
 
 namespace PrireRa.Copters

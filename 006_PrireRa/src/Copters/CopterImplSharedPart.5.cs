@@ -23,7 +23,7 @@ namespace PrireRa.Copters
             _IsMasterFC = true;
 
             // Sixteen ESC entries are created, indexed 1 to 16.
-            _escInfos = new List<StgEscInfo>()
+            _stgEscInfos = new List<StgEscInfo>()
             {
                 new StgEscInfo()
                 {
@@ -93,7 +93,7 @@ namespace PrireRa.Copters
 
 
 
-            _bcuInfo = new PrireRaSelfDevelopedBcuInfo();
+            _stgBcuInfo = new PrireRaSelfDevelopedBcuInfo();
             _isActive = true;
 
             // Channels 5 and 8 start at the minimum channel value of 1100.
@@ -639,8 +639,8 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RaiseAltitudeChanged()
         {
-            if (AltitudeChanged != null)
-                AltitudeChanged(this, EventArgs.Empty);
+            if (yv != null)
+                yv(this, EventArgs.Empty);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

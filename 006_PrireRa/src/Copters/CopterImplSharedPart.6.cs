@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using PrireRa.Models;
 using System.Runtime.CompilerServices;
 using System.Collections.Concurrent;
-using PrireRa.Copters.Models;
 using System.ComponentModel;
 
 namespace PrireRa.Copters
@@ -113,7 +112,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RaiseScaleImu2Received(EventArgs e)
         {
-            ScaledImu2Received?.Invoke(this, e);
+            ScaleImu2Received?.Invoke(this, e);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -159,14 +158,14 @@ namespace PrireRa.Copters
             // before the post runs are the ones that are called.
             this.PostToUIThread(() =>
             {
-                StateChanged?.Invoke(this, new StateChangedEventArgs(oldState, newState));
+                StateChanged?.Invoke(this, new ValueChangedEventArgs<CopterState>(oldState, newState));
             }, true);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RaiseSysStatusReceived(SystemStatusReceivedEventArgs e)
         {
-            SysStatusReceived?.Invoke(this, e);
+            SystemStatusReceived?.Invoke(this, e);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -196,7 +195,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RaiseModeChanged(ValueChangedEventArgs<FlightMode> e)
         {
-            FlightModeChanged?.Invoke(this, e);
+            ModeChanged?.Invoke(this, e);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -208,7 +207,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RaiseRadarObjectsRecieved(ExtSensorData e)
         {
-            RadarObjectsRecieved?.Invoke(this, e);
+            ExtSensorDataReceived?.Invoke(this, e);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

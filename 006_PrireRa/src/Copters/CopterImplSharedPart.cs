@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using PrireRa.Geography;
+using PrireRa.Logging;
 using PrireRa.Models;
 using System.Threading.Tasks;
 using System.Threading;
@@ -463,6 +464,11 @@ namespace PrireRa.Copters
         }
 
         /// <summary>
+        /// Sends the mobile-control channels and yaw; a null channel keeps its current value.
+        /// </summary>
+        protected abstract Task SetMobileControlAsyncInner(ushort? ch1, ushort? ch2, ushort? ch3, ushort? ch4, ushort? ch5, ushort? ch6, ushort? ch7, ushort? ch8, ushort? ch9, ushort? ch10, ushort? ch11, ushort? ch12, ushort? ch13, ushort? ch14, ushort? ch15, ushort? ch16, ushort? ch17, ushort? ch18, ushort? ch19, ushort? ch20, ushort? ch21, ushort? ch22, ushort? ch23, ushort? ch24, ushort? ch25, ushort? ch26, ushort? ch27, ushort? ch28, float? yaw);
+
+        /// <summary>
         /// Reserved command.
         /// @EN Reserved command.
         /// @CN 保留命令。
@@ -557,45 +563,6 @@ ushort? ch13 = null, ushort? ch14 = null, ushort? ch15 = null, ushort? ch16 = nu
             // Unlocking always resets the state to Idle and locking sets it to Locked, whatever
             // state or mode came before.
             State = isUnlocked ? CopterState.Idle : CopterState.Locked;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void FollowOld(
-
-            IVisibleStatus target, bool keepYawDifference = false, bool keepFacingTarget = true, bool keep3DRelativeLocations = false)
-        {
-            // The request is dropped without notice if the copter is disconnected, locked, told to
-            // follow itself, or in emergency hover.
-            if (!IsConnected || !IsUnlocked || this == target || IsEmergencyHoverActive)
-            {
-                return;
-            }
-            _followTarget = target;
-            // The offsets are captured relative to the target at this moment. For example, at 30 m
-            // with the target at 10 m, the stored difference is 20.
-            _followAltDifference = Altitude - target.Altitude;
-            _followDistance = (float)target.CalcDistance2D(this);
-            _followKeepYawDifference = keepYawDifference;
-            _followKeepFacingTarget = keepFacingTarget;
-            _followKeep3DRelativeLocations = keep3DRelativeLocations;
-            // The bearing from the target to this copter is stored in degrees, while the direction
-            // is computed in radians.
-            _followSelfDirectionFromTarget = (float)target.CalcDirection2D(this).RadToDeg();
-            // The target's yaw is normalized before it is stored, so later yaw differences compare
-            // values from one common range.
-            _followTargetOriginalYaw = target.Yaw.NormalizeDirection();
-
-
-            // If a follow is already running, the fields above are simply overwritten and no
-            // second loop is started.
-            if (this.State == CopterState.Following)
-            {
-                return;
-            }
-
-            // The loop is started on the thread pool and not awaited, so this method returns
-            // before following has begun.
-            Task.Run(() => RunFollowLoopAsync());
         }
         #endregion
     }
