@@ -44,19 +44,19 @@ namespace PrireRa.Copters
 				{
 					Info = ToInfo(ackResult)
 				};
-			}).OnEntryFrom(MissionWritingTrigger.Cancel, delegate
+			}).OnEntryFrom(MissionWritingTrigger.Cancel, () =>
 			{
 				this._result = MissionReadWriteResult.CreateCanceledResult();
-			}).OnEntryFrom(MissionWritingTrigger.Timeout, delegate
+			}).OnEntryFrom(MissionWritingTrigger.Timeout, () =>
 			{
 				this._result = MissionReadWriteResult.CreateTimeoutResult();
-			}).OnEntryFrom(MissionWritingTrigger.ConsiderSucceeded, delegate
+			}).OnEntryFrom(MissionWritingTrigger.ConsiderSucceeded, () =>
 			{
 				this._result = new MissionReadWriteResult(MissionReadWriteResultType.Succeeded)
 				{
 					Info = "Overtime succeeded"
 				};
-			}).OnEntry(delegate
+			}).OnEntry(() =>
 			{
 				this._result.Info += $"Exeucted elapsed:{this._stopwatch.Elapsed}";
 				// The task handed out by WriteMissionsAsync is created unstarted; running it here
