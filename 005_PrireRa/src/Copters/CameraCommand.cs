@@ -36,6 +36,8 @@ namespace PrireRa.Copters
         SetVideoResolution = 5,
         SetWiFiStatus = 0x1f,
         StartRecord = 1,
-        StopRecord = 2
+        StopRecord = 2,
+        CameraPower_ON = 0x23,
+        CameraPower_OFF = 0x24
     }
 }

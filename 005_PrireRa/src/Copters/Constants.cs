@@ -15,5 +15,6 @@ namespace PrireRa.Copters
         public const float MAX_VEL = 5f;
         public const ushort MIN_CHANNEL = 1100;
         public const ushort MIN_HOVER_CHANNEL = 1470;
+        public const byte CMD_GET_OR_SET_GIMBAL_CONFIGS = 0x13;
     }
 }

@@ -9,7 +9,7 @@ namespace PrireRa.Copters
         /// <summary>
         /// The defaults face the target and do not keep a yaw offset or 3D relative positions.
         /// </summary>
-        void Follow(IVisibleStatus target, bool keepYawDifference = false, bool keepFacingTarget = true, bool keep3DRelativeLocations = false);
+        Task FollowAsync(IVisibleStatus target, bool keepYawDifference = false, bool keepFacingTarget = true, bool keep3DRelativeLocations = false);
         Task GetCopterDataAsync();
         Task StopAllCopterDataAsync();
         Task RequestSpecialDataAsync(byte datastreamid, byte rate);
@@ -24,7 +24,7 @@ namespace PrireRa.Copters
         Task StartPairingAsync();
         Task StopPairingAsync();
 
-        Task SendFileInfoAsync(float filetype, float operatecode, float packetnumber, float filesizelow, float filesizehigh);
+        Task SendFileInfoAsync(float filetype, float operatecode, float packetnumber, float filesizelow, float filesizehigh, float crcLow, float crcHigh);
         Task SendFileTransModeAsync(float filetransmode);
         Task SendSocketInfoAsync(
             UInt16 min_packet_num, UInt16 max_packet_num, UInt16 last_max_seq, byte packet_count, byte check_result);
@@ -35,7 +35,6 @@ namespace PrireRa.Copters
         /// The defaults are ack 1 and length 2, and data may be null.
         /// </summary>
         Task DoCameraAsync(byte seq, CameraCommand command, byte ack = 1, byte length = 2, Byte[] data = null);
-        Task<String> GetGimbalVersionAsync(byte seq, byte type, int millisecondsTimeout = 10000);
         Task InterruptLowPowerReturn();
         Task RecoverLowPowerReturn();
 

@@ -20,19 +20,14 @@ namespace PrireRa.Copters
         /// <summary>
         /// Each channel is optional, and null leaves that channel unspecified.
         /// </summary>
-        Task SetChannelsAsync(ushort? ch1 = new ushort?(), ushort? ch2 = new ushort?(), ushort? ch3 = new ushort?(), ushort? ch4 = new ushort?(), ushort? ch5 = new ushort?(), ushort? ch6 = new ushort?(), ushort? ch7 = new ushort?(), ushort? ch8 = new ushort?());
+        Task SetChannelsAsync(ushort? ch1 = new ushort?(), ushort? ch2 = new ushort?(), ushort? ch3 = new ushort?(), ushort? ch4 = new ushort?(), ushort? ch5 = new ushort?(), ushort? ch6 = new ushort?(), ushort? ch7 = new ushort?(), ushort? ch8 = new ushort?(), ushort? ch9 = new ushort?(), ushort? ch10 = new ushort?(), ushort? ch11 = new ushort?(), ushort? ch12 = new ushort?(), ushort? ch13 = new ushort?(), ushort? ch14 = new ushort?(), ushort? ch15 = new ushort?(), ushort? ch16 = new ushort?());
         Task SetMobileControlAsync(ushort? ch1 = new ushort?(), ushort? ch2 = new ushort?(), ushort? ch3 = new ushort?(), ushort? ch4 = new ushort?(), ushort? ch5 = new ushort?(), ushort? ch6 = new ushort?(), ushort? ch7 = new ushort?(), ushort? ch8 = new ushort?(), float? yaw = new float?());
         Task StartEmergencyHoverAsync();
-        /// <summary>
-        /// A null interval leaves the choice of period to the implementation.
-        /// </summary>
-        void StartMobileControl(int? millisecondsInterval = new int?());
         void StopEmergencyHover();
-        void StopMobileControl();
         /// <summary>
         /// The default takeoff altitude is 10.
         /// </summary>
-        Task TakeOffAsync(float alt = 10f);
+        Task<bool> TakeOffAsync(float alt = 10f);
         Task UnlockAsync();
     }
 }

@@ -1,5 +1,6 @@
 namespace PrireRa.Copters
 {
+    using PrireRa.Models;
     using System;
 
     public interface ICopterEvents
@@ -31,7 +32,7 @@ namespace PrireRa.Copters
         event EventHandler<ValueChangedEventArgs<CopterState>> StateChanged;
         event EventHandler<SystemStatusReceivedEventArgs> SystemStatusReceived;
 
-        event EventHandler BatteryErrorOccurred;
+        event EventHandler<BMSErrorsInfo> BatteryErrorOccurred;
         event EventHandler CameraDownStreamReceived;
         event EventHandler CameraStatusChanged; 
     }

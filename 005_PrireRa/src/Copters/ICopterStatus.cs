@@ -11,7 +11,6 @@ namespace PrireRa.Copters
     public interface ICopterStatus : IVisibleStatus, ILocation, ILocation2D, IAttitude
     {
         float AirSpeed { get; }
-        byte BatteryPer { get; }
         bool CanTakeOff { get; }
         bool LowBatteryLand { get; }
         bool LowBatteryReturn { get; }
@@ -37,17 +36,14 @@ namespace PrireRa.Copters
         ushort Channel7 { get; }
         ushort Channel8 { get; }
         ushort CurrentMissionSeq { get; }
-        float Elevation { get; }
         /// <summary>
         /// Null until a version has been reported.
         /// </summary>
-        int? FirmwareVersion { get; }
+        uint? FirmwareVersion { get; }
         string FirmwareVersionText { get; }
         double FlightDistance { get; }
         double FlightDistance2D { get; }
         TimeSpan FlightTimeSpan { get; }
-        GpsFixType GpsFixType { get; }
-        float GpsHdop { get; }
         float GroundSpeed { get; }
         bool HasSwitchedToGpsMode { get; }
         ulong HeartbeatCount { get; }
@@ -60,7 +56,6 @@ namespace PrireRa.Copters
         /// Null until a mission count is known.
         /// </summary>
         ushort? MissionCount { get; }
-        byte SatCount { get; }
         CopterState State { get; }
         string StatusText { get; }
         /// <summary>
@@ -68,7 +63,6 @@ namespace PrireRa.Copters
         /// </summary>
         ILocation TakeOffPoint { get; }
         string UniqueId { get; }       
-        float Voltage { get; }
 
         byte Tellcopter_Result { get; set; }
         byte Filetransmode_Result { get; set; }
@@ -85,9 +79,9 @@ namespace PrireRa.Copters
         byte Filled_Seats { get; set; }
 
         byte CameraLength { get; set; }
-        byte CameraCommand { get; set; }
-        byte CameraResponse { get; set; }
-        byte CameraStatus { get; set; }
+        CameraCommand CameraCommand { get; set; }
+        CameraResponseType CameraResponse { get; set; }
+        CameraStatusType CameraStatus { get; set; }
         bool HasBallCamera { get; set; }
         String GimbalVersion { get; set; }
 

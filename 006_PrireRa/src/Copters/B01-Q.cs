@@ -16,8 +16,7 @@ namespace PrireRa.Copters
 		/// synchronization context; RaiseHeartbeatReceived runs only after the parameter reads
 		/// above finish or time out.
 		/// </summary>
-		async void mavlink_internalCopter_HeartbeatReceived(
-			Instance internalCopter, ulong iCount, uint heartbeat)
+		async void ReadSystemStatusCore(ulong iCount)
 		{
 			IsUnlocked = _internalCopter.armed;
 			switch (_internalCopter.aptype)
@@ -85,14 +84,14 @@ namespace PrireRa.Copters
                 {
 					ArmState = IsUnlocked
 						? ArmStateType.Armed
-						: ArmStateType.Disarmed;
+						: ArmStateType.Disarm;
 				}
 			}
 			else if (ApType == ApType.FixedWing)
 			{
 				ArmState = IsUnlocked
 					? ArmStateType.Armed
-					: ArmStateType.Disarmed;
+					: ArmStateType.Disarm;
 				if (ConvertMavlinkModeToFlightModeForFixedWing(
 					_internalCopter.mode, out FlightMode mode))
 				{
@@ -103,7 +102,7 @@ namespace PrireRa.Copters
 			{
 				ArmState = IsUnlocked
 					? ArmStateType.Armed
-					: ArmStateType.Disarmed;
+					: ArmStateType.Disarm;
 				if (ConvertMavlinkModeToFlightModeForHelicopter(
 					_internalCopter.mode, out FlightMode mode))
 				{
@@ -136,10 +135,10 @@ namespace PrireRa.Copters
 				finally { this._fetchingFirmwareVersion = false; }
 			}
 
-			// CopterType stays None after a timeout, so the read is repeated on later heartbeats
+			// CopterType stays Unknown after a timeout, so the read is repeated on later heartbeats
 			// until it succeeds.
 			if (ApType == ApType.Polymax
-				&& CopterType == PrireRaCopterType.None
+				&& CopterType == PrireRaCopterType.Unknown
 				&& !_fetchingCopterType)
 			{
 				try
@@ -164,7 +163,7 @@ namespace PrireRa.Copters
 				// exception from the fetch never reaches it.
 				Task.Run(async () =>
 				{
-					this.UniqueId = await _internalCopter.FetchUniqueIdAsync()
+					this.UniqueId = await _internalCopter.GetIDAsync()
 						.ConfigureAwait(continueOnCapturedContext: false);
 				});
 			}
@@ -223,7 +222,7 @@ namespace PrireRa.Copters
 				type = (byte)MAV_MISSION_RESULT.MAV_MISSION_ACCEPTED
 			};
 			await _internalCopter.GeneratePacketAsync(
-				(uint)MAVLINK_MSG_ID.MISSION_ACK, packet48)
+				MAVLINK_MSG_ID.MISSION_ACK, packet48)
 				.ConfigureAwait(false);
 		}
 
@@ -242,6 +241,10 @@ namespace PrireRa.Copters
 			Timeout = 2,
 			Failed = 3,
 			Cancelled = 4,
+			Accepted = 5,
+			Declined = 6,
+			Disconnected = 7,
+			UnknownError = 8,
 		}
 
 		public enum LoadDeviceState : int
@@ -250,6 +253,8 @@ namespace PrireRa.Copters
 			App = 0,
 			Bootloader = 1,
 			RCVersion = 2,
+			Release = 3,
+			RunningNormal = 4,
 		}
 
 		private enum Param1ForActionType : int
@@ -277,6 +282,7 @@ namespace PrireRa.Copters
 			PowerIdles = 2,
 			PowerWakeUp = 3,
 			PmuDown = 4,
+			Vindictive = 5,
 		}
 	}
 

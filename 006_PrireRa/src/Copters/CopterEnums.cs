@@ -10,6 +10,10 @@ namespace PrireRa.Copters
         FixedWing,
         Helicopter,
         Atitos,
+        BattlelineDrone = 0,
+        PassengerDrone = 1,
+        LogisticsDrone = 2,
+        ArduPilot = 3,
     }
 
     /// <summary>
@@ -18,6 +22,11 @@ namespace PrireRa.Copters
     public enum InnerMode
     {
         None = -1,
+        SXT_POS_MODE_LOITER_T1 = 1,
+        SXT_POS_MODE_LOITER_T2 = 2,
+        SXT_POS_MODE_LOITER_T3 = 3,
+        SXT_MODE_STABILIZE_LOITER_T1 = 101,
+        SXT_MODE_ALT_LOITER_T1 = 201,
     }
 
     /// <summary>
@@ -31,6 +40,7 @@ namespace PrireRa.Copters
         FirstPerson,
         Landing,
         CirclingProhibition,
+        AttitudeDeflection,
     }
 
     /// <summary>
@@ -39,6 +49,18 @@ namespace PrireRa.Copters
     public interface IAvatarSource
     {
         AvatarMode AvatarMode { get; }
+        ushort Channel1 { get; }
+        ushort Channel2 { get; }
+        ushort Channel3 { get; }
+        short Yaw { get; }
+    }
+
+    public static class CopterStateExtensions
+    {
+        /// <summary>
+        /// True for the state that the avatar source steers (see GetDesiredStateFromAvatarMode).
+        /// </summary>
+        public static bool IsAvatar(this CopterState state) => state == CopterState.Flying;
     }
 
     public enum CameraResponseType : byte
@@ -47,5 +69,8 @@ namespace PrireRa.Copters
 
     public enum CameraStatusType : byte
     {
+        Normal,
+        Init,
+        ConnectError,
     }
 }

@@ -1,8 +1,6 @@
 using PrireRa.Copters;
 using PrireRa.Geography;
-using PrireRa.Playlist;
 using static PrireRa.Protocols.MAVLink;
-using PrireRa.TelemRepairer;
 using MissionPlanner.Log;
 using System;
 using System.Collections.Concurrent;
@@ -17,8 +15,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 
-[assembly: global::System.Reflection.AssemblyCultureAttribute("")]
-[assembly: global::System.Reflection.AssemblyVersionAttribute("1.0.1.0")]
 namespace PrireRa.Copters
 {
 	public partial class EHCopter : CopterImplSharedPart

@@ -327,7 +327,7 @@ namespace PrireRa.Copters
                             {
                                 // After a timeout the pending request is released so that a later
                                 // send with the same command id can register.
-                                this._canReqNRlyMgr.TrySetReply((byte)context.IDRequest, null, isTimeout: true);
+                                this._canReqNRlyMgr.TrySetReply((byte)context.IDRequest, null, timeoutToRemove: true);
                             }
                         }
                     });

@@ -30,67 +30,6 @@ namespace PrireRa.Copters
       
         #region 获取参数列表
 
-        public async Task<bool> GetingParamListAsync(Action<string, float?> GotOneParamCallBack)
-        {
-            bool bRet = false;
-
-            // A second call while a fetch is running returns false at once and does not reset the
-            // shared state.
-            if (this._isRequestingParamList == false)
-            {
-                //正在获取飞行器参数列表
-                this._isRequestingParamList = true;
-
-                this.ParamIndex = 0;
-
-                this.ParamCount = 0;
-
-                this._GotOneParamCallBack = GotOneParamCallBack;
-
-                // The list is cleared before subscribing, so the count compared against ParamCount
-                // holds only this fetch's replies.
-                _internalCopter.param.Clear();
-
-                _internalCopter.ReceiveParamEvent += InternalCopter_ReceiveParamEvent;
-
-                //3.0飞行器在不得到此消息时会重复发此消息
-                for (int j = 3; j > 0; j--)
-                {
-                    await _internalCopter.GetParamsListAsync();
-
-                    //waiting for all param back。
-                    this._startTimeGettingParamList = System.DateTime.Now;
-
-                    // Wait up to 5 s per attempt, until the first reply has set ParamCount and
-                    // every parameter has arrived.
-                    while (DateTime.Now - this._startTimeGettingParamList < TimeSpan.FromSeconds(5)
-                        && (this.ParamCount == 0 || (_internalCopter.param.Count < this.ParamCount)))
-                    {
-                        await Task.Delay(100);
-                    }
-
-                    // Stop retrying once the list is complete; otherwise request the whole list
-                    // again, for at most 3 attempts.
-                    if (this.ParamCount != 0 && (_internalCopter.param.Count >= this.ParamCount)) break;
-                }
-
-                // Unsubscribe after the attempts so that later parameter messages do not call the
-                // callback.
-                _internalCopter.ReceiveParamEvent -= InternalCopter_ReceiveParamEvent;
-
-                //正在获取飞行器参数列表
-                this._isRequestingParamList = false;
-
-                // If no reply ever came, ParamCount is still 0, so this is true even when nothing
-                // was received.
-                if (_internalCopter.param.Count >= this.ParamCount)
-                {
-                    bRet = true;
-                }
-            }
-
-            return bRet;
-        }
 
         #endregion
 
@@ -140,78 +79,6 @@ namespace PrireRa.Copters
         }
 
         //MAVLINK 238
-        public async Task<Tuple<bool, int, int>> SetLoopTest(int millSec, CancellationToken token)
-        {
-            if (_internalCopter != null)
-            {
-                // Clear the old reply before sending, so that a stale UserContext cannot pass the
-                // id check below.
-                this._signalCmmLatency.UserContext = null;
-
-                this._signalCmmLatency.Reset();
-
-                DateTime ticksTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-
-                DateTime dt = System.DateTime.Now;
-                long ticksSend = dt.Ticks - ticksTime.Ticks;
-
-                mavlink_prirera_gcs_loop_test_t lparam = new mavlink_prirera_gcs_loop_test_t();
-                // Ticks are 100 ns, so dividing by 10 gives microseconds since the local 1970
-                // epoch. Example: 15,000,000,000,000,000 ticks becomes 1,500,000,000,000,000 µs.
-                lparam.gcs_time = (ulong)(ticksSend) / 10;
-                // The random id ties the reply to this request; a reply left over from an earlier
-                // test carries a different id and is ignored.
-                lparam.gcs_id = (ushort)new Random().Next(1000, 2000);
-
-                await _internalCopter.GeneratePacketAsync((byte)238, lparam);
-
-
-                bool bRet = false;
-
-                try
-                {
-                    bRet = await Task.Run(() =>
-                    {
-                        return _signalCmmLatency.Wait(millSec, token);
-                    });
-                }
-                catch (OperationCanceledException)
-                {
-                    var tuple = new Tuple<bool, int, int>(false, 0, 0);
-
-                    return tuple;
-                }
-
-                if (bRet == true)
-                {
-                    //表示接收到值。则成功。更新UI图。
-                    if (_signalCmmLatency.UserContext is mavlink_prirera_gcs_loop_test_t)
-                    {
-                        var dataRecived = (mavlink_prirera_gcs_loop_test_t)_signalCmmLatency.UserContext;
-                        if (dataRecived.gcs_id == lparam.gcs_id)
-                        {
-                            dt = System.DateTime.Now;
-                            long _ticksReceive = dt.Ticks - ticksTime.Ticks;
-
-                            // Send-to-receive time in milliseconds, taken from the local clock
-                            // alone.
-                            long tickssend = ((long)(_ticksReceive - ticksSend)) / TimeSpan.TicksPerMillisecond;
-                            // Round-trip in ms from the receive time minus the aircraft's echoed
-                            // fcu_time, scaled by 10 to ticks. This assumes fcu_time uses the same
-                            // microsecond-since-epoch base as gcs_time.
-                            long ticksReceiveFcu = ((long)_ticksReceive - (long)dataRecived.fcu_time * 10L) / TimeSpan.TicksPerMillisecond;
-                            var tuple = new Tuple<bool, int, int>(true, (int)tickssend, (int)ticksReceiveFcu);
-
-                            return tuple;
-                        }
-                    }
-                }
-            }
-
-            var tuple2 = new Tuple<bool, int, int>(false, 0, 0);
-
-            return tuple2;
-        }
 
         #endregion
 
@@ -325,18 +192,5 @@ namespace PrireRa.Copters
 
         #endregion
 
-        private async Task SetWriteCCUData(byte[] data, uint canId)
-        {
-            // Only 8-byte payloads are sent; any other input is dropped silently.
-            if (data != null && data.Length == 8 && _internalCopter != null)
-            {
-                mavlink_ccu_msg_t lparam = new mavlink_ccu_msg_t();
-                lparam.data = data;
-                lparam.len = (byte)data.Length;
-                lparam.can_id = canId;
-
-                await _internalCopter.GeneratePacketAsync((byte)233, lparam);
-            }
-        }
     }
 }

@@ -17,81 +17,8 @@ namespace PrireRa.Copters
     public partial class EHCopter : CopterImplSharedPart, ICopter, ICopterStatus, IVisibleStatus, ILocation, ILocation2D, IAttitude, ICopterEvents, ICopterActions, ICopterActionsSharedByCopterManager, ICopterMissionActions, ICopterCommunication, INotifyPropertyChanged, IDisposable
     {
         #region ICopterActions.ConnectAsync()
-        /// <summary>
-        /// Connect to the Fcs
-        /// </summary>
-        /// <returns></returns>
-        public async Task ConnectAsync(AdaptationType type)
-        {
-            if (!IsConnected)
-            {
-                switch (type)
-                {
-                    case AdaptationType.Standard:
-                        // Sets the start-of-frame byte that the internal copter uses for framing.
-                        // Any value of the adaptation type other than these two leaves the
-                        // previous byte in place.
-                        _internalCopter.MAVLINK_STX = 25;
-                        break;
-                    case AdaptationType.Mavlink2:
-                        _internalCopter.MAVLINK_STX = 254;
-                        break;
-                }
-                // The main loop gets a new token on each connect. DisconnectAsync cancels it, so
-                // without a fresh source here a reconnect would start out already cancelled.
-                _ctsMainLoop = new CancellationTokenSource();
-                await _internalCopter.ConnectAsync(_ctsMainLoop.Token).ConfigureAwait(false);
 
-                // The connected state is taken from the internal copter rather than assumed. If
-                // that connect did not succeed, this stays false, yet monitoring is still started
-                // below.
-                IsConnected = _internalCopter.IsConnected;
 
-                #region 监测交互状态
-
-                IsCheckingConnection = true;
-
-                StartWorking();
-
-                // Runs without being awaited, so ConnectAsync returns while monitoring continues.
-                // Exceptions thrown inside it are not seen here.
-                Task.Run(new Func<Task>(MonitorConnectionAsync));
-
-                #endregion
-            }
-        }
-
-        /// <summary>
-        /// Connect to the Fcs with the standard adaptation
-        /// </summary>
-        /// <returns></returns>
-        public async Task ConnectAsync()
-        {
-            await ConnectAsync(AdaptationType.Standard);
-        }
-
-        /// <summary>
-        /// Disconnect the <see cref="ICopter"/>
-        /// </summary>
-        /// <returns></returns>
-        public async Task DisconnectAsync()
-        {
-            await _internalCopter.DisconnectAsync();
-
-            IsConnected = _internalCopter.IsConnected;
-            IsCheckingConnection = false;
-            IsGuidedInVTOL = false;
-
-            StopWorking();
-
-            IsNewFCS = false;
-            BMS.BMSVersion = BMSVersionType.V1;
-            BMS.HasBmsError = false;
-            BMS.ErrorsInfo.Reset();
-
-            //彻底关闭主循环-----------------
-            _ctsMainLoop?.Cancel();
-        }
         #endregion
 
         #region ICopterActions.UnlockAsync()
@@ -140,77 +67,12 @@ namespace PrireRa.Copters
         #endregion
 
         #region ICopterActionsSharedByCopterManager Implementation
-        /// <summary>
-        /// Make the <see cref="ICopter"/> follow another <see cref="IVisibleStatus"/>
-        /// </summary>
-        /// <param name="target"><see cref="ILocation"/> to follow</param>
-        /// <param name="keepYawDiff"></param>
-        /// <param name="keepFacingTarget"></param>
-        /// <param name="keepAltDiff"></param>
-        /// <returns></returns>
-        public async Task FollowAsync(IVisibleStatus target, bool keepYawDiff, bool keepFacingTarget, bool keepAltDiff)
-        {
-            // Following itself would chase its own position, so that request is ignored. An active
-            // emergency hover also blocks following.
-            if (target == this || IsEmergencyHoverActive)
-            {
-                return;
-            }
-
-            _followTarget = target;//记录目标
-            // The target is cast to ILocation. A target that does not implement it throws here,
-            // before any follow state has been changed.
-            _followTargetOriginalAlt = ((ILocation)target).Altitude;
-            _followKeepYawDiff = keepYawDiff;
-            _followKeepFacingTarget = keepFacingTarget;
-            _followKeepAltDiff = keepAltDiff;
-
-            // The desired state is set before the follow message is sent. If sending fails, the
-            // state still reads Following.
-            DesiredState = CopterState.Following;
-
-            await SendFollowMessageAsync().ConfigureAwait(false);
-        }
         #endregion
 
         #region Interfaces - ICopter - Retrieve information directly from the copter
         //copter's params
-        /// <summary>
-        /// 获取 copter 数据
-        /// </summary>
-        public async Task GetCopterDataAsync()
-        {
-            await _internalCopter.GetCopterDataAsync();
-        }
-        /// <summary>
-        /// 停止获取 copter 数据
-        /// </summary>
-        public async Task StopAllCopterDataAsync()
-        {
-            await _internalCopter.StopAllCopterDataAsync();
-        }
 
-        /// <summary>
-        /// 设置request message的频率
-        /// </summary>
-        /// <param name="datastreamid"></param>
-        /// <param name="rate">消息速率hz</param>
-        /// <returns></returns>
-        public async Task RequestSpecialDataAsync(byte datastreamid, byte rate)
-        {
-            await _internalCopter.RequestSpecialDataAsync(datastreamid, rate);
-        }
 
-        /// <summary>
-        /// 获取飞控参数
-        /// </summary>
-        /// <param name="paramName"></param>
-        /// <param name="millisecondsTimeout"></param>
-        /// <returns></returns>
-        public async Task<float> GetParamAsync(string paramName, int millisecondsTimeout)
-        {
-            return await _internalCopter.GetParamAsync(paramName, millisecondsTimeout).ConfigureAwait(false);
-        }
         #endregion
 
         #region Interfaces - ISpecialCommand

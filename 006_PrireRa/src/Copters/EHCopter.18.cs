@@ -109,80 +109,16 @@ namespace PrireRa.Copters
 
         #region Task
 
-        public async Task SendFileInfo(float filetype, float operatecode, float packetnumber, float filesizelow, float filesizehigh, float crcLow, float crcHigh)
-        {
-            if (_internalCopter != null)
-            {
-                await _internalCopter.SendFileInfoAsync(filetype, operatecode, packetnumber, filesizelow, filesizehigh, crcLow, crcHigh).ConfigureAwait(false);
-            }
-        }
 
-        public async Task SendFileUpdateCode(float filetransmode)
-        {
-            if (_internalCopter != null)
-            {
-                await _internalCopter.SendFileTransModeAsync(filetransmode).ConfigureAwait(false);
-            }
-        }
 
-        public async Task NotifySocketInfo(ushort min_packet_num, ushort max_packet_num, ushort last_max_seq, byte packet_count, byte check_result)
-        {
-            if (_internalCopter != null)
-            {
-                await _internalCopter.SendSocketInfo(min_packet_num, max_packet_num, last_max_seq, packet_count, check_result).ConfigureAwait(false);
-            }
-        }
 
-        public async Task CheckSocketInfo()
-        {
-            if (_internalCopter != null)
-            {
-                await _internalCopter.CheckSocketInfo().ConfigureAwait(false);
-            }
-        }
 
-        public async Task SendEncapsulatedData(ushort seqnr, byte[] data)
-        {
-            if (_internalCopter != null)
-            {
-                await _internalCopter.SendEncapsulatedData(seqnr, data).ConfigureAwait(false);
-            }
-        }
 
-        public async Task GetSeatsInfoAsync()
-        {
-            if (_internalCopter != null)
-            {
-                await _internalCopter.GetSeatsInfoAsync().ConfigureAwait(false);
-            }
-        }
         #endregion
 
 
         #region Camera Mount
 
-        /// <summary>
-        /// 提供对相机的控制
-        /// </summary>
-        /// <param name="command"></param>
-        /// <returns></returns>
-        public async Task DoCameraAsync(byte seq, CameraCommand command, byte ack, byte length, byte[] data)
-        {
-            if (_internalCopter == null) return;
-            if (CopterType == PrireRaCopterType.CopterT1000)
-            {
-                await _internalCopter.DoCameraAsync(seq, command, ack, length, data);
-            }
-            else if (CopterType == PrireRaCopterType.CopterT1000B)
-            {
-                await _internalCopter.DoCameraAsync(seq, command, ack, length, data);
-            }
-            else if (CopterType == PrireRaCopterType.CopterP)
-            {
-                //新风行者P相机命令
-                await DoNewCameraCommandAsync(seq, ConvertOldCameraCommandToNewCommand(command), 0);
-            }
-        }
 
         #endregion Camera Mount
     }

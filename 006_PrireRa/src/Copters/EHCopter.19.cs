@@ -19,42 +19,6 @@ namespace PrireRa.Copters
         ICopterMissionActions ,
         ICopterCommunication
     {
-        /// <summary>
-        /// 读取BOOT版本号
-        /// </summary>
-        /// <param name="milliSeconds"></param>
-        public async Task<UInt32?> ReadBootVersion(int milliSeconds = 5000)
-        {
-            // The signal is created lazily on first use and reset on later calls, so a stale
-            // version from an earlier reply is not taken as this one.
-            if (_gotBoolLoaderSignal == null)
-            {
-                _gotBoolLoaderSignal = new PrireRa.Utility.Managers.ManualResetEventSlimEx(false);
-            }
-            else
-            {
-                _gotBoolLoaderSignal.Reset();
-            }
-
-            var readBootVersion = new mavlink_device_version_t()
-            {
-                device = 1,
-                num_instances = 0,
-                instance = 0
-            };
-
-            await this.SendMessageAsync<mavlink_device_version_t>(readBootVersion);
-
-            //延时读取Boot的Version
-            if (this._gotBoolLoaderSignal.Wait(milliSeconds))
-            {
-                // Returns null if the reply carried no uint, even though the signal fired.
-                return this._gotBoolLoaderSignal.UserContext as uint?;
-            }
-
-            // Null on timeout.
-            return null;
-        }
 
         #region ICopterActcions, ICopterEvents Implementation
 

@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using MAVLink;
 using System.Collections.Concurrent;
 
 namespace PrireRa.Copters
@@ -79,173 +78,9 @@ namespace PrireRa.Copters
             _canReqNRlyMgr.TrySetReply(replyId, dataReply.data, false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private async Task HandleCANTransReply(uint sid, byte[] data, byte seq,
-            mavlink_ballcam_rpy_t stuctRpy)
-        {
-            // This branch is for mission action acknowledgements. The sid matches and data bytes 4
-            // and 5 are 0x03 and 0x02.
-            if (sid == 0xffff06 && data[4] == 0x03 && data[5] == 0x02)
-            {
-                // In the reply payload, byte 0 is the mission item position and byte 4 is its
-                // status.
-                var pos = stuctRpy.data[0];
-                var success = (EHMissionActionStatus)stuctRpy.data[4];
-
-                // Replies for positions with no registered action are dropped.
-                if (_missionActions.TryGetValue(pos, out var single))
-                {
-                    await single.TrySetReply(pos, success);
-                }
-            }
-            else if (sid == 0x9fffffa0)
-            {
-
-            }
-            else
-            {
-                // The file sender sees every other reply first. The reply manager then gets it,
-                // keyed by data byte 4.
-                await _fileSender.TryProcessAsync(seq, sid, data);
-                // Masking with byte.MaxValue keeps the cast within 0..255, which is the range of
-                // request ids the reply manager is keyed by here.
-                TrySetAsReply((byte)(data[4] & byte.MaxValue), stuctRpy);
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private async void InternalCopter_CANDataReplied(object sender, CANDataRepliedEventArgs e)
-        {
-            // The 80 ms delay runs before the reply is handled. Handling then runs on a
-            // thread-pool continuation instead of the event thread.
-            await Task.Delay(80).ContinueWith((t) =>
-            {
-                try
-                {
-                    // The lock only covers starting the handler. The async work it starts runs on
-                    // after the lock is released.
-                    lock (this)
-                    {
-                        // The task is discarded, so exceptions thrown after its first await never
-                        // reach this catch.
-                        _ = HandleCANTransReply(e.replied.sid, e.replied.data, e.replied.seq, e.replied.replyData);
-                    }
-                }
-                catch
-                {
-
-                }
-            });
-        }
-
         #endregion
 
         #region ICopter implementation
-
-        public async Task<CCUResultType> SetCCU1Async(CCU1ConfigParam param, CancellationTokenSource cts, int timeoutMillSec = 5000)
-        {
-            // The request id is created before sending and carries a lifetime in seconds. For
-            // example, 5000 ms becomes 5.0 s.
-            var requestId = _canReqNRlyMgr.NewRequestID(timeoutMillSec / 1000.0);
-            var repCts = new CancellationTokenSource();
-            //发送请求数据
-            await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76,
-                new mavlink_command_long_t
-                {
-                    target_system = _internalCopter.sysid,
-                    target_component = _internalCopter.compid,
-                    command = (byte)MAV_CMD.CAN_CCU1_SET_PARAM,
-                    param1 = (float)param.BitsForCCU1,
-                    param2 = TransferToFloat(requestId),
-                    param3 = TransferToFloat(0),
-                    param4 = param.IsSetMainLightColorAsWhite1 ? 0x01 : 0x00,
-                    param5 = param.IsSetMainLightColorAsWhite2 ? 0x01 : 0x00,
-                    param6 = param.MainLightBrightness1,
-                    param7 = param.MainLightBrightness2
-                });
-            // The caller's token is linked with a local source so that either one ends the wait.
-            var isOk = await _canReqNRlyMgr.WaitReply(requestId,
-                CancellationTokenSource.CreateLinkedTokenSource(cts.Token, repCts.Token).Token);
-            // Reply codes are 1 for success, 2 for failure and 3 for cancelled. Anything else is
-            // reported as a timeout.
-            switch (isOk)
-            {
-                case 1:
-                    return CCUResultType.Succeeded;
-                case 2:
-                    return CCUResultType.Failed;
-                case 3:
-                    return CCUResultType.Cancelled;
-                default:
-                    return CCUResultType.Timeout;
-            }
-        }
-
-        public async Task<CCUResultType> SetCCU2Async(CCU2ConfigParam param, CancellationTokenSource cts, int timeoutMillSec = 5000)
-        {
-            var requestId = _canReqNRlyMgr.NewRequestID(timeoutMillSec / 1000.0);
-            var repCts = new CancellationTokenSource();
-            await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76,
-                new mavlink_command_long_t
-                {
-                    target_system = _internalCopter.sysid,
-                    target_component = _internalCopter.compid,
-                    command = (byte)MAV_CMD.CAN_CCU2_SET_PARAM,
-                    param1 = (float)param.BitsForCCU2,
-                    param2 = TransferToFloat(requestId),
-                    param3 = TransferToFloat(0),
-                    param4 = 0,
-                    param5 = 0,
-                    param6 = 0,
-                    param7 = 0
-                });
-            var isOk = await _canReqNRlyMgr.WaitReply(requestId,
-                CancellationTokenSource.CreateLinkedTokenSource(cts.Token, repCts.Token).Token);
-            switch (isOk)
-            {
-                case 1:
-                    return CCUResultType.Succeeded;
-                case 2:
-                    return CCUResultType.Failed;
-                case 3:
-                    return CCUResultType.Cancelled;
-                default:
-                    return CCUResultType.Timeout;
-            }
-        }
-
-        public async Task<CCUResultType> SetCCU1ExAsync(CCU1ConfigParamEx param, CancellationTokenSource cts, int timeoutMillSec = 5000)
-        {
-            var requestId = _canReqNRlyMgr.NewRequestID(timeoutMillSec / 1000.0);
-            var repCts = new CancellationTokenSource();
-            await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76,
-                new mavlink_command_long_t
-                {
-                    target_system = _internalCopter.sysid,
-                    target_component = _internalCopter.compid,
-                    command = (byte)MAV_CMD.CAN_CCU1_SET_PARAM_EX,
-                    param1 = param.Param1Mask,
-                    param2 = param.Param1Value,
-                    param3 = TransferToFloat(requestId),
-                    param4 = 0,
-                    param5 = 0,
-                    param6 = 0,
-                    param7 = 0
-                });
-            var isOk = await _canReqNRlyMgr.WaitReply(requestId,
-                CancellationTokenSource.CreateLinkedTokenSource(cts.Token, repCts.Token).Token);
-            switch (isOk)
-            {
-                case 1:
-                    return CCUResultType.Succeeded;
-                case 2:
-                    return CCUResultType.Failed;
-                case 3:
-                    return CCUResultType.Cancelled;
-                default:
-                    return CCUResultType.Timeout;
-            }
-        }
 
         public async Task<CCUGettingParamResult> GetCCUAsync(Param2ForCCUNumber ccuNumber, CancellationTokenSource cts,
             int timeoutMillSec = 5000)
@@ -294,89 +129,18 @@ namespace PrireRa.Copters
             }
         }
 
-        public async Task<CCUResultType> LockCCU(CancellationTokenSource cts, int timeoutMillSec = 5000)
-        {
-            var requestId = _canReqNRlyMgr.NewRequestID(timeoutMillSec / 1000.0);
-            var repCts = new CancellationTokenSource();
-            await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76,
-                new mavlink_command_long_t
-                {
-                    target_system = _internalCopter.sysid,
-                    target_component = _internalCopter.compid,
-                    command = (byte)MAV_CMD.CAN_CCU_CONFIG_PLUS,
-                    param1 = (float)AircraftControlConfigPlus.Lock,
-                    param2 = TransferToFloat(requestId),
-                    param3 = TransferToFloat(0),
-                    param4 = 0,
-                    param5 = 0,
-                    param6 = 0,
-                    param7 = 0
-                });
-            var isOk = await _canReqNRlyMgr.WaitReply(requestId,
-                CancellationTokenSource.CreateLinkedTokenSource(cts.Token, repCts.Token).Token);
-            switch (isOk)
-            {
-                case 1:
-                    return CCUResultType.Succeeded;
-                case 2:
-                    return CCUResultType.Failed;
-                case 3:
-                    return CCUResultType.Cancelled;
-                default:
-                    return CCUResultType.Timeout;
-            }
-        }
-
-        public async Task<CCUResultType> UnlockCCU(CancellationTokenSource cts, int timeoutMillSec = 5000)
-        {
-            var requestId = _canReqNRlyMgr.NewRequestID(timeoutMillSec / 1000.0);
-            var repCts = new CancellationTokenSource();
-            await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76,
-                new mavlink_command_long_t
-                {
-                    target_system = _internalCopter.sysid,
-                    target_component = _internalCopter.compid,
-                    command = (byte)MAV_CMD.CAN_CCU_CONFIG_PLUS,
-                    param1 = (float)AircraftControlConfigPlus.Unlock,
-                    param2 = TransferToFloat(requestId),
-                    param3 = TransferToFloat(0),
-                    param4 = 0,
-                    param5 = 0,
-                    param6 = 0,
-                    param7 = 0
-                });
-            var isOk = await _canReqNRlyMgr.WaitReply(requestId,
-                CancellationTokenSource.CreateLinkedTokenSource(cts.Token, repCts.Token).Token);
-            switch (isOk)
-            {
-                case 1:
-                    return CCUResultType.Succeeded;
-                case 2:
-                    return CCUResultType.Failed;
-                case 3:
-                    return CCUResultType.Cancelled;
-                default:
-                    return CCUResultType.Timeout;
-            }
-        }
-
         public async Task DoCCUDataAsync(uint canId, byte[] data)
         {
-            // The payload rides after the command, and param2 carries its length so the receiver
-            // can frame it. A null data array throws here.
-            await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76, new mavlink_command_long_t
+            // Only 8-byte payloads are sent; any other input is dropped silently.
+            if (data != null && data.Length == 8 && _internalCopter != null)
             {
-                target_system = _internalCopter.sysid,
-                target_component = _internalCopter.compid,
-                command = (byte)MAV_CMD.CAN_TRANSMIT_LARGE,
-                param1 = canId,
-                param2 = data.Length,
-                param3 = 0,
-                param4 = 0,
-                param5 = 0,
-                param6 = 0,
-                param7 = 0
-            }, data);
+                mavlink_ccu_msg_t lparam = new mavlink_ccu_msg_t();
+                lparam.data = data;
+                lparam.len = (byte)data.Length;
+                lparam.can_id = canId;
+
+                await _internalCopter.GeneratePacketAsync((byte)233, lparam);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -495,24 +259,75 @@ namespace PrireRa.Copters
 
         public async Task<Tuple<bool, int, int>> TestCommLatencyAsync(CancellationToken token, int millSec = 3000)
         {
-            var data = new byte[80];
-            for (int i = 0; i < data.Length; i++)
+            if (_internalCopter != null)
             {
-                data[i] = (byte)i;
+                // Clear the old reply before sending, so that a stale UserContext cannot pass the
+                // id check below.
+                this._signalCmmLatency.UserContext = null;
+
+                this._signalCmmLatency.Reset();
+
+                DateTime ticksTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+
+                DateTime dt = System.DateTime.Now;
+                long ticksSend = dt.Ticks - ticksTime.Ticks;
+
+                mavlink_prirera_gcs_loop_test_t lparam = new mavlink_prirera_gcs_loop_test_t();
+                // Ticks are 100 ns, so dividing by 10 gives microseconds since the local 1970
+                // epoch. Example: 15,000,000,000,000,000 ticks becomes 1,500,000,000,000,000 µs.
+                lparam.gcs_time = (ulong)(ticksSend) / 10;
+                // The random id ties the reply to this request; a reply left over from an earlier
+                // test carries a different id and is ignored.
+                lparam.gcs_id = (ushort)new Random().Next(1000, 2000);
+
+                await _internalCopter.GeneratePacketAsync((byte)238, lparam);
+
+
+                bool bRet = false;
+
+                try
+                {
+                    bRet = await Task.Run(() =>
+                    {
+                        return _signalCmmLatency.Wait(millSec, token);
+                    });
+                }
+                catch (OperationCanceledException)
+                {
+                    var tuple = new Tuple<bool, int, int>(false, 0, 0);
+
+                    return tuple;
+                }
+
+                if (bRet == true)
+                {
+                    //表示接收到值。则成功。更新UI图。
+                    if (_signalCmmLatency.UserContext is mavlink_prirera_gcs_loop_test_t)
+                    {
+                        var dataRecived = (mavlink_prirera_gcs_loop_test_t)_signalCmmLatency.UserContext;
+                        if (dataRecived.gcs_id == lparam.gcs_id)
+                        {
+                            dt = System.DateTime.Now;
+                            long _ticksReceive = dt.Ticks - ticksTime.Ticks;
+
+                            // Send-to-receive time in milliseconds, taken from the local clock
+                            // alone.
+                            long tickssend = ((long)(_ticksReceive - ticksSend)) / TimeSpan.TicksPerMillisecond;
+                            // Round-trip in ms from the receive time minus the aircraft's echoed
+                            // fcu_time, scaled by 10 to ticks. This assumes fcu_time uses the same
+                            // microsecond-since-epoch base as gcs_time.
+                            long ticksReceiveFcu = ((long)_ticksReceive - (long)dataRecived.fcu_time * 10L) / TimeSpan.TicksPerMillisecond;
+                            var tuple = new Tuple<bool, int, int>(true, (int)tickssend, (int)ticksReceiveFcu);
+
+                            return tuple;
+                        }
+                    }
+                }
             }
 
-            for (int i = 0; i < 10; i++)
-            {
-                await _internalCopter.WriteStreamAsync(data);
-            }
-            DateTime now = DateTime.Now;
-            for (int count = 0; count < 883; count++)
-            {
-                await _internalCopter.WriteStreamAsync(data);
-            }
-            System.Diagnostics.Debug.WriteLine($"total time = {(DateTime.Now - now).TotalMilliseconds}");
+            var tuple2 = new Tuple<bool, int, int>(false, 0, 0);
 
-            return null;
+            return tuple2;
         }
 
         #endregion
@@ -706,128 +521,64 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<bool> GetParamListAsync(Action<string, float?> GotOneParamCallBack)
         {
-            var result = false;
-            // The handler lives only between subscribe and unsubscribe below. Each tuning message
-            // fills one named line for the callback.
-            async void InternalCopter_ReceivedPacket(object sender, MAVLink.MAVLinkMessage e)
+            bool bRet = false;
+
+            // A second call while a fetch is running returns false at once and does not reset the
+            // shared state.
+            if (this._isRequestingParamList == false)
             {
-                if (e.msgid == (byte)MAV_RMTTUN.PID)
+                //正在获取飞行器参数列表
+                this._isRequestingParamList = true;
+
+                this.ParamIndex = 0;
+
+                this.ParamCount = 0;
+
+                this._GotOneParamCallBack = GotOneParamCallBack;
+
+                // The list is cleared before subscribing, so the count compared against ParamCount
+                // holds only this fetch's replies.
+                _internalCopter.param.Clear();
+
+                _internalCopter.ReceiveParamEvent += InternalCopter_ReceiveParamEvent;
+
+                //3.0飞行器在不得到此消息时会重复发此消息
+                for (int j = 3; j > 0; j--)
                 {
-                    // Unknown tune codes map to null and are skipped.
-                    var res = (MAV_RMTTUN)(byte)e.data["tune"] switch
+                    await _internalCopter.GetParamsListAsync();
+
+                    //waiting for all param back。
+                    this._startTimeGettingParamList = System.DateTime.Now;
+
+                    // Wait up to 5 s per attempt, until the first reply has set ParamCount and
+                    // every parameter has arrived.
+                    while (DateTime.Now - this._startTimeGettingParamList < TimeSpan.FromSeconds(5)
+                        && (this.ParamCount == 0 || (_internalCopter.param.Count < this.ParamCount)))
                     {
-                        MAV_RMTTUN.PID_M => "RATE_MTOR",
-                        MAV_RMTTUN.PID_I => "ATTI_RATE",
-                        MAV_RMTTUN.PID_E => "GPS_SLOW",
-                        MAV_RMTTUN.PID_MC_X => "APOS_XY_P",
-                        MAV_RMTTUN.PID_MC_Z => "APOS_Z_P",
-                        MAV_RMTTUN.PID_MC_VX => "GPS_XY_P",
-                        MAV_RMTTUN.PID_MC_OBS => "OBSMVV_P",
-                        MAV_RMTTUN.PID_MC_ULD => "ULDQ_XY_P",
-                        MAV_RMTTUN.PID_MC_Q => "ULSQ_XY_P",
-                        _ => null
-                    };
-                    if (res != null)
-                    {
-                        var gotValues = new StringBuilder();
-                        // param_count is the number of param_N fields to read, starting at
-                        // param_1.
-                        var p = (byte)e.data["param_count"];
-                        for (int i = 0; i < p; i++)
-                        {
-                            var param = BitConverter.ToSingle(e.data.Td[$"param_{i + 1}"], 0);
-                            gotValues.Append(param).Append(",");
-                        }
-                        // The output format is the name, a space, then comma-separated values, for
-                        // example "ATTI_RATE 1.2,0.5,0".
-                        GotOneParamCallBack($"{res} {gotValues.ToString().TrimEnd(',')}", null);
+                        await Task.Delay(100);
                     }
+
+                    // Stop retrying once the list is complete; otherwise request the whole list
+                    // again, for at most 3 attempts.
+                    if (this.ParamCount != 0 && (_internalCopter.param.Count >= this.ParamCount)) break;
                 }
-                else if (e.msgid == (byte)MAV_RMTTUN.MOTO_POS_PID)
+
+                // Unsubscribe after the attempts so that later parameter messages do not call the
+                // callback.
+                _internalCopter.ReceiveParamEvent -= InternalCopter_ReceiveParamEvent;
+
+                //正在获取飞行器参数列表
+                this._isRequestingParamList = false;
+
+                // If no reply ever came, ParamCount is still 0, so this is true even when nothing
+                // was received.
+                if (_internalCopter.param.Count >= this.ParamCount)
                 {
-                    var res = (MAV_RMTTUN)(byte)e.data["tune"] switch
-                    {
-                        MAV_RMTTUN.PID_M => "MOTO_R_RATE_MTOR",
-                        MAV_RMTTUN.PID_I => "MOTO_R_ATTI_RATE",
-                        MAV_RMTTUN.PID_E => "MOTO_R_GPS_SLOW",
-                        MAV_RMTTUN.PID_MC_X => "HOVER_R_APOS_XY_P",
-                        MAV_RMTTUN.PID_MC_Z => "HOVER_R_APOS_Z_P",
-                        MAV_RMTTUN.PID_MC_VX => "HOVER_R_GPS_XY_P",
-                        MAV_RMTTUN.PID_MC_OBS => "R_OBSMVV_P",
-                        MAV_RMTTUN.PID_MC_ULD => "R_ULDQ_XY_P",
-                        MAV_RMTTUN.PID_MC_Q => "R_ULSQ_XY_P",
-                        _ => null
-                    };
-                    if (res != null)
-                    {
-                        var gotValues = new StringBuilder();
-                        var p = (byte)e.data["param_count"];
-                        for (int i = 0; i < p; i++)
-                        {
-                            var param = BitConverter.ToSingle(e.data.Td[$"param_{i + 1}"], 0);
-                            gotValues.Append(param).Append(",");
-                        }
-                        GotOneParamCallBack($"{res} {gotValues.ToString().TrimEnd(',')}", null);
-                    }
-                }
-                else if (e.msgid == (byte)MAV_RMTTUN.MOTO_KALMAN)
-                {
-                    var res = (MAV_RMTTUN)(byte)e.data["tune"] switch
-                    {
-                        MAV_RMTTUN.PID_M => "MOTO_R_AHRS_GPS_GAIN",
-                        MAV_RMTTUN.PID_I => "MOTO_R_GPS_XY_P",
-                        MAV_RMTTUN.PID_E => "MOTO_R_GPS_SLOW",
-                        MAV_RMTTUN.PID_MC_X => "MOTO_R_APOS_XY_P",
-                        MAV_RMTTUN.PID_MC_Z => "MOTO_R_APOS_Z_P",
-                        MAV_RMTTUN.PID_MC_VX => "ACC_FIX_APOS_P",
-                        MAV_RMTTUN.PID_MC_OBS => "ACC_FIX_APOS_I",
-                        MAV_RMTTUN.PID_MC_ULD => "ACC_FIX_APOS_D",
-                        MAV_RMTTUN.PID_MC_Q => "ACC_FIX_APOS_MAX",
-                        _ => null
-                    };
-                    if (res != null)
-                    {
-                        var gotValues = new StringBuilder();
-                        var p = (byte)e.data["param_count"];
-                        for (int i = 0; i < p; i++)
-                        {
-                            var param = BitConverter.ToSingle(e.data.Td[$"param_{i + 1}"], 0);
-                            gotValues.Append(param).Append(",");
-                        }
-                        GotOneParamCallBack($"{res} {gotValues.ToString().TrimEnd(',')}", null);
-                    }
+                    bRet = true;
                 }
             }
-            try
-            {
-                //订阅PID参数的返回值事件
-                _internalCopter.ReceivedPacket += InternalCopter_ReceivedPacket;
-                //通知信控发送PID参数
-                await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76, new mavlink_command_long_t
-                {
-                    target_system = _internalCopter.sysid,
-                    target_component = _internalCopter.compid,
-                    command = (byte)MAV_CMD.DO_SET_GET_PID,
-                    confirmation = 0,
-                    param1 = 1 << (byte)InnerTuneTargets.Attitude | 1 << (byte)InnerTuneTargets.Position | 1 << (byte)InnerTuneTargets.GPS | 1 << (byte)InnerTuneTargets.Motos_Attitude | 1 << (byte)InnerTuneTargets.Motos_Position | 1 << (byte)InnerTuneTargets.Motos_GPS | 1 << (byte)InnerTuneTargets.GPS_FLYING_FIXED_OFFSET,
-                    param2 = 0,
-                    param3 = 0,
-                    param4 = 0,
-                    param5 = 0,
-                    param6 = 0,
-                    param7 = 0
-                });
-                // True only means the request was sent. Replies are collected during the 2 s
-                // window that follows.
-                result = true;
-                await Task.Delay(2000);
-            }
-            finally
-            {
-                //注销订阅的PID单个参数返回值事件
-                _internalCopter.ReceivedPacket -= InternalCopter_ReceivedPacket;
-            }
-            return result;
+
+            return bRet;
         }
 
 
@@ -846,7 +597,7 @@ namespace PrireRa.Copters
             {
                 while (!cts!.IsCancellationRequested)
                 {
-                    if (await DoLandGearCommand(LandGearCommand.GEAR_UP_BY_AP, LandGearStatus.GEAR_DOWN, cts))
+                    if (await DoLandGearCommand(LandGearCommand.Open, LandGearStatus.Opened, cts))
                     {
                         break;
                     }
@@ -875,7 +626,7 @@ namespace PrireRa.Copters
             {
                 while (!cts!.IsCancellationRequested)
                 {
-                    if (await DoLandGearCommand(LandGearCommand.GEAR_DOWN_BY_AP, LandGearStatus.GEAR_UP, cts))
+                    if (await DoLandGearCommand(LandGearCommand.Close, LandGearStatus.Closed, cts))
                     {
                         break;
                     }
@@ -894,43 +645,83 @@ namespace PrireRa.Copters
             LandGearStatus OkStatus,
             CancellationTokenSource cts)
         {
-            // One command value is cast to both the MAV landing-gear code and the FlightCommand
-            // key, so the two enums must share the same numbers.
-            var secondary = (MAV_LANDING_GEAR)command;
-            var secondaryKnowCmd = (FlightCommand)command;
-            await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76, new mavlink_command_long_t
-            {
-                target_system = _internalCopter.sysid,
-                target_component = _internalCopter.compid,
-                command = (byte)MAV_CMD.TRIGGER_CAM_STABILIZE,
-                param1 = (byte)secondary
-            });
-            await Task.Delay(200, CancellationToken.None);
-            // If no acknowledgement action is registered yet, the command is sent once more before
-            // the lookup is checked again.
-            if (!_flightCommandActions.TryGetValue(secondaryKnowCmd, out var action) || action.Node == null)
-            {
-                await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76, new mavlink_command_long_t
-                {
-                    target_system = _internalCopter.sysid,
-                    target_component = _internalCopter.compid,
-                    command = (byte)MAV_CMD.TRIGGER_CAM_STABILIZE,
-                    param1 = (byte)secondary
-                });
-                await Task.Delay(200, CancellationToken.None);
-            }
+            var queue = _internalCopter;
 
-            // Without a registered action there is nothing to wait on, so the attempt counts as
-            // failed and the caller retries.
-            if (action == null)
-            {
+            // Only one gear operation runs at a time; a second call while one is active returns
+            // false at once, and the public wrappers drop that result.
+            if (queue == null || IsOperatingLandGear)
                 return false;
+
+            IsOperatingLandGear = true;
+
+            if (cts == null)
+                cts = new CancellationTokenSource();
+
+            var currentLandGearStatus = LandGearStatus.Unknown;
+            // The handler only records the latest status reported by the craft; the polling loops
+            // read it after each delay.
+            EventHandler<PrireraCopter.LandGearEventArgs> handler = (s, e) =>
+            {
+                currentLandGearStatus = e.Status;
+            };
+
+            try
+            {
+                queue.RecievedLandGearEvent += handler;
+                int tryCount = 6;
+                bool bok = false;
+                bool received = false;
+                // The post-decrement test runs the body once more than the start value: 7 sends
+                // here, and 16 status requests (up to about 32 seconds) in the second loop.
+                while (tryCount-- >= 0)
+                {
+                    await queue.ControlLandingGearAsync(command);
+                    // Cancelling the token throws TaskCanceledException, which is swallowed so the
+                    // method returns false; finally still unsubscribes and clears the busy flag.
+                    await Task.Delay(500, cts.Token);
+                    if (currentLandGearStatus == LandGearStatus.ReceivedAndDoing)
+                    {
+                        received = true;
+                        break;
+                    }
+                }
+
+                if (received)
+                {
+                    tryCount = 15;
+                    // The status is reset so that the earlier ReceivedAndDoing, or any stale
+                    // value, is not taken as the final status.
+                    currentLandGearStatus = LandGearStatus.Unknown;
+                    while (tryCount-- >= 0)
+                    {
+                        await queue.ControlLandingGearAsync(LandGearCommand.RequestStatus);
+                        await Task.Delay(2000, cts.Token);
+                        if (currentLandGearStatus == OkStatus)
+                        {
+                            bok = true;
+                            break;
+                        }
+                    }
+                }
+
+                return bok;
             }
-            // Waits up to 3 s for the gear to report OkStatus.
-            return await action.TrySetReply(command,
-                    3 * 1000,
-                    cts.Token,
-                    OkStatus);
+            catch (TaskCanceledException)
+            { }
+            finally
+            {
+                queue.RecievedLandGearEvent -= handler;
+                IsOperatingLandGear = false;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Reports a failure of an operation that is being retried.
+        /// </summary>
+        private void OnException(CopterBatchOperationType operation, Exception exception)
+        {
+            Logger?.Log($"{operation}: {exception.Message}", PrireRa.Logging.Category.Warn);
         }
 
         #endregion avoiding water
@@ -970,27 +761,6 @@ namespace PrireRa.Copters
                 param2 = alt
             });
             await Task.Delay(400);
-            return true;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        protected async Task<bool> SetModeCoreAsyncOld(FlightMode mode, int millisecondsTimeout = 5000)
-        {
-            float param1;
-            if (mode.GetMode() == EHMode.HoveringMode.Returning_to_home)
-            {
-                return true;
-            }
-            // The same mode value is packed into both 16-bit halves. Returning to home is skipped
-            // entirely above.
-            param1 = (uint)mode.GetMode() << 16 | (uint)mode.GetMode();
-            await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76, new mavlink_command_long_t
-            {
-                target_system = _internalCopter.sysid,
-                target_component = _internalCopter.compid,
-                command = 176,
-                param1 = param1
-            });
             return true;
         }
 

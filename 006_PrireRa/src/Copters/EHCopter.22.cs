@@ -63,26 +63,6 @@ namespace PrireRa.Copters
                 }
             }
         }
-        private async Task<bool> MakeSureToSetChannelsTo1500(int retryTimes)
-        {
-            if (retryTimes < 1)
-            {
-                retryTimes = 1;
-            }
-            // Pre-decrement makes the loop run exactly retryTimes passes; for example, 4 gives
-            // attempts with 3, 2, 1 and 0 left. The clamp above guarantees at least one attempt.
-            while (--retryTimes >= 0)
-            {
-                await SetChannelsAsync(ChannelTrimValue, ChannelTrimValue, ChannelTrimValue, ChannelTrimValue, null, null, null, null, null, null, null, null, null, null,
-                    null, null);
-                // The 200 ms pause gives the copter time to report its channels back before they
-                // are compared with the trim value; each failed pass costs about 200 ms.
-                await Task.Delay(200);
-                if (Channel1 == ChannelTrimValue && Channel2 == ChannelTrimValue && Channel3 == ChannelTrimValue && Channel4 == ChannelTrimValue)
-                    return true;
-            }
-            return false;
-        }
 
         private async Task FlyToCoreAsync(float alt, double lat, double lng)
         {

@@ -1,12 +1,15 @@
+using PrireRa.Utility.Managers;
 using static PrireRa.Protocols.MAVLink;
 using PrireRa.Communication;
+using PrireRa.Geography;
+using PrireRa.Models;
 using System;
 
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using PrireRa.FileTransfer;
-using PrireRa.Protocols.MavlinkAdapation.URCS_Mini;
 
 namespace PrireRa.Copters {
     public partial class EHCopter : CopterImplSharedPart,
@@ -147,6 +150,17 @@ namespace PrireRa.Copters {
         /// </summary>
         public EHCopter(IConnection connection, bool autoSendHeartbeat = true, bool autoRequestData = true) {
             _internalCopter = new PrireraCopter(connection, autoSendHeartbeat, autoRequestData);
+            this._gotBoolLoaderSignal = new ManualResetEventSlimEx(false);
+            this._signalCcu = new ManualResetEventSlim(false);
+            this._signalCmmLatency = new ManualResetEventSlimEx(false);
+            this._signalForGetFcuId = new ManualResetEventSlim(false);
+            this._signalForGetCopterId = new ManualResetEventSlim(false);
+            this._signalGetHomePosition = new ManualResetEventSlimEx(false);
+            this._signalSetHomePosition = new ManualResetEventSlimEx(false);
+            this._signalGetRallyPoint = new ManualResetEventSlimEx(false);
+            // SendCANDataAsync borrows and returns contexts here, and each context Id is sent as the
+            // CAN packet id.
+            this._canReqNRlyMgr = new RequestNReplyManager();
 
             RegisterInternalCopterEventHandlers();
 
@@ -193,20 +207,43 @@ namespace PrireRa.Copters {
         /// </summary>
         /// <param name="type">适配器类型</param>
         /// <returns>连接成功</returns>
-        public virtual async Task ConnectAsync(AdaptationType type = AdaptationType.MavLink) {
-            await _internalCopter.ScanFreqChannelAsync();
-            SignalPrireraError(ClientError.NoError);
-            switch (type) {
-                case AdaptationType.MavLink:
-                    break;
-                case AdaptationType.ZigBee:
-                    SignalPrireraError(ClientError.ConnectError);
+        public virtual async Task ConnectAsync(AdaptationType type = AdaptationType.Standard) {
+            if (!IsConnected)
+            {
+                switch (type)
+                {
+                    case AdaptationType.Standard:
+                        // Sets the start-of-frame byte that the internal copter uses for framing.
+                        // Any value of the adaptation type other than these two leaves the
+                        // previous byte in place.
+                        _internalCopter.MAVLINK_STX = 25;
+                        break;
+                    case AdaptationType.Mavlink2:
+                        _internalCopter.MAVLINK_STX = 254;
+                        break;
+                }
+                // The main loop gets a new token on each connect. DisconnectAsync cancels it, so
+                // without a fresh source here a reconnect would start out already cancelled.
+                _ctsMainLoop = new CancellationTokenSource();
+                await _internalCopter.ConnectAsync(_ctsMainLoop.Token).ConfigureAwait(false);
 
-                    break;
-                default:
-                    break;
+                // The connected state is taken from the internal copter rather than assumed. If
+                // that connect did not succeed, this stays false, yet monitoring is still started
+                // below.
+                IsConnected = _internalCopter.IsConnected;
+
+                #region 监测交互状态
+
+                IsCheckingConnection = true;
+
+                StartWorking();
+
+                // Runs without being awaited, so ConnectAsync returns while monitoring continues.
+                // Exceptions thrown inside it are not seen here.
+                _ = Task.Run(new Func<Task>(MonitorConnectionAsync));
+
+                #endregion
             }
-
         }
 
         /// <summary>
@@ -215,23 +252,28 @@ namespace PrireRa.Copters {
         /// error.
         /// </summary>
         public virtual async Task ConnectAsync() {
-            try {
-                await _internalCopter.ScanFreqChannelAsync();
-            } catch (Exception e) {
-
-                SignalPrireraError(ClientError.ConnectError);
-                Console.WriteLine(e);
-                return;
-            }
-            SignalPrireraError(ClientError.NoError);
-
+            await ConnectAsync(AdaptationType.Standard);
         }
 
         /// <summary>
         /// 与飞行器断开
         /// </summary>
         public virtual async Task DisconnectAsync() {
-            await _internalCopter.Disconnect();
+            await _internalCopter.DisconnectAsync();
+
+            IsConnected = _internalCopter.IsConnected;
+            IsCheckingConnection = false;
+            IsGuidedInVTOL = false;
+
+            StopWorking();
+
+            IsNewFCS = false;
+            BMS.BMSVersion = BMSVersionType.Gen1;
+            BMS.HasBmsError = false;
+            BMS.ErrorsInfo.Reset();
+
+            //彻底关闭主循环-----------------
+            _ctsMainLoop?.Cancel();
         }
 
 
@@ -241,18 +283,32 @@ namespace PrireRa.Copters {
         /// order; keep that order when editing. Each bool is sent as 1 or 0 as a float.
         /// </summary>
         public override async Task FollowAsync(IVisibleStatus target, bool keepYawDiff = false, bool keepFacingTarget = true, bool keepAltDiff = true) {
-            await _internalCopter.DoCommandAsync(MAV_CMD.DO_FOLLOW, Convert.ToSingle(keepYawDiff), Convert.ToSingle(keepAltDiff), Convert.ToSingle(keepFacingTarget), target.Latitude, target.Longitude, target.Altitude, target.AltReference);
+            // Following itself would chase its own position, so that request is ignored. An active
+            // emergency hover also blocks following.
+            if (target == this || IsEmergencyHoverActive)
+            {
+                return;
+            }
+
+            _followTarget = target;//记录目标
+            // The target is cast to ILocation. A target that does not implement it throws here,
+            // before any follow state has been changed.
+            _followTargetOriginalAlt = ((ILocation)target).Altitude;
+            _followKeepYawDiff = keepYawDiff;
+            _followKeepFacingTarget = keepFacingTarget;
+            _followKeepAltDiff = keepAltDiff;
+
+            // The desired state is set before the follow message is sent. If sending fails, the
+            // state still reads Following.
+            DesiredState = CopterState.Following;
+
+            await SendFollowMessageAsync().ConfigureAwait(false);
         }
 
 
         //无人机，请上报所有数据
         public async Task GetCopterDataAsync() {
-            // Requests every stream id from 0 to 254 at rate 5 with start flag 1; the byte counter
-            // stops before 0xFF, so id 255 is never sent and the loop cannot wrap around forever.
-            for (byte i = 0; i < 0xFF; i++)
-            {
-                await _internalCopter.mavlink_msg_request_data_stream_send(i, 5, 1);
-            }
+            await _internalCopter.GetCopterDataAsync();
         }
 
         /// <summary>
@@ -260,13 +316,10 @@ namespace PrireRa.Copters {
         /// to stop.
         /// </summary>
         public async Task StopAllCopterDataAsync() {
-            for (byte i = 0; i < 0xFF; i++)
-            {
-                await _internalCopter.mavlink_msg_request_data_stream_send(i, 5, 0);
-            }
+            await _internalCopter.StopAllCopterDataAsync();
         }
         public async Task RequestSpecialDataAsync(byte datastreamid, byte rate) {
-            await _internalCopter.mavlink_msg_request_data_stream_send(datastreamid, rate, 1);
+            await _internalCopter.RequestSpecialDataAsync(datastreamid, rate);
         }
 
         /// <summary>
@@ -275,85 +328,84 @@ namespace PrireRa.Copters {
         /// <returns>The parameter value</returns>
 
         public virtual async Task<float> GetParamAsync(string paramName, int millisecondsTimeout = -1) {
-            // Throws UnoperationableException unless AvatarMode is Controlled; the other methods
-            // that perform this check follow the same rule.
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-
-            return await _internalCopter.getWKParamAsync(paramName, millisecondsTimeout);
+            return await _internalCopter.GetParamAsync(paramName, millisecondsTimeout).ConfigureAwait(false);
         }
 
         /// <summary>
         /// Unlocks the copter motor
         /// </summary>
         public async Task UnlockAsync() {
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-
-            await _internalCopter.mavlink_msg_command_long_send(MAV_CMD.COMPONENT_ARM_DISARM, 1);
+            // Each airframe type has its own unlock routine. If the copter is already unlocked, or
+            // the type is none of these three, nothing happens.
+            if (!IsUnlocked
+                && ApType == ApType.FixedWing)
+            {
+                await UnlockAsFixwingAsync();
+            }
+            else if (!IsUnlocked
+                     && ApType == ApType.Helicopter)
+            {
+                await UnlockAsHelicopterAsync();
+            }
+            else if (!IsUnlocked
+                     && ApType == ApType.Polymax)//四轴
+            {
+                await UnlockAsQuadCopterAsync();
+            }
         }
 
         /// <summary>
         /// Locks the copter motor
         /// </summary>
         public async Task LockAsync() {
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-
-            await _internalCopter.mavlink_msg_command_long_send(MAV_CMD.COMPONENT_ARM_DISARM, 0);
+            await _internalCopter.DoCommandAsync(MAV_CMD.COMPONENT_ARM_DISARM, 0, 0, 0, 0, 0, 0, 0);
         }
 
         public async Task SendFileInfoAsync(float filetype, float operatecode, float packetnumber, float filesizelow, float filesizehigh, float crcLow, float crcHigh) {
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-
-            await _internalCopter.DoCommandAsync(MAV_CMD.TELL_COPTER_FILE_TYPE,
-                 filetype,
-                 operatecode,
-                 packetnumber,
-                 filesizelow,
-                 filesizehigh, crcLow, crcHigh);
+            if (_internalCopter != null)
+            {
+                await _internalCopter.SendFileInfoAsync(filetype, operatecode, packetnumber, filesizelow, filesizehigh, crcLow, crcHigh).ConfigureAwait(false);
+            }
         }
 
 
         public async Task SendFileTransModeAsync(float filetransmode) {
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-
-            await _internalCopter.DoCommandAsync(MAV_CMD.INDICATE_COPTER_TRANS_FILE_MODE,
-                 filetransmode, 0, 0,
-                 0,
-                 0, 0, 0);
+            if (_internalCopter != null)
+            {
+                await _internalCopter.SendFileTransModeAsync(filetransmode).ConfigureAwait(false);
+            }
         }
 
         /// <summary>
         /// OTA Functions
         /// </summary>
         public async Task SendSocketInfoAsync(ushort min_packet_num, ushort max_packet_num, ushort last_max_seq, byte packet_count, byte check_result) {
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-
-            await _internalCopter.mavlink_msg_socket_info_send(min_packet_num, max_packet_num, last_max_seq, packet_count, check_result);
+            if (_internalCopter != null)
+            {
+                await _internalCopter.SendSocketInfo(min_packet_num, max_packet_num, last_max_seq, packet_count, check_result).ConfigureAwait(false);
+            }
         }
 
         public async Task CheckSocketInfoAsync() {
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-
-            await _internalCopter.mavlink_msg_check_missed_packets_send();
+            if (_internalCopter != null)
+            {
+                await _internalCopter.CheckSocketInfo().ConfigureAwait(false);
+            }
         }
         /// <summary>
         /// The 253 passed with each chunk is a fixed value for every call.
         /// </summary>
         public async Task SendEncapsulatedDataAsync(ushort seqnr, byte[] data) {
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-            await _internalCopter.DoEncapsulatedDataDataAsync(seqnr, 253, data);
+            if (_internalCopter != null)
+            {
+                await _internalCopter.SendEncapsulatedData(seqnr, data).ConfigureAwait(false);
+            }
         }
         public async Task GetSeatsInfoAsync() {
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-            await _internalCopter.mavlink_msg_command_long_send(MAV_CMD.TELL_COPTER, 7, 0, 0, 0, 0, 0, 0);
+            if (_internalCopter != null)
+            {
+                await _internalCopter.GetSeatsInfoAsync().ConfigureAwait(false);
+            }
         }
         /// <summary>
         /// No Controlled check is made here, unlike GetSeatsInfoAsync, which sends the same command
@@ -368,61 +420,19 @@ namespace PrireRa.Copters {
         /// three pass length and data on; unknown commands are silently ignored.
         /// </summary>
         public async Task DoCameraAsync(byte seq, CameraCommand command, byte ack = 1, byte length = 2, byte[] data = null) {
-
-
-            switch (command) {
-                case CameraCommand.Capture:
-                    if (AvatarMode != AvatarMode.Controlled)
-                        throw new PrireRa.Exceptions.UnoperationableException();
-                    await _internalCopter.DoCommandAsync(MAV_CMD.CTRL_CAMERA_SHOOTING, 1, ack);
-                    break;
-                case CameraCommand.StartRecord:
-                    if (AvatarMode != AvatarMode.Controlled)
-                        throw new PrireRa.Exceptions.UnoperationableException();
-                    // Start flag 1 begins recording; StopRecord sends 0 with the same seq and ack.
-                    await _internalCopter.mavlink_msg_ctrl_camera_recording_time_send(seq, 1, ack);
-                    break;
-                case CameraCommand.StopRecord:
-                    if (AvatarMode != AvatarMode.Controlled)
-                        throw new PrireRa.Exceptions.UnoperationableException();
-                    await _internalCopter.mavlink_msg_ctrl_camera_recording_time_send(seq, 0, ack);
-                    break;
-                case CameraCommand.Up:
-                    await _internalCopter.DoCameraTransAsync(command, seq);
-                    break;
-                case CameraCommand.Down:
-                    await _internalCopter.DoCameraTransAsync(command, seq);
-
-                    break;
-                case CameraCommand.Right:
-                    await _internalCopter.DoCameraTransAsync(command, seq);
-
-                    break;
-                case CameraCommand.Left:
-                    await _internalCopter.DoCameraTransAsync(command, seq);
-
-                    break;
-                case CameraCommand.CameraFront:
-                    await _internalCopter.DoCameraTransAsync(command, seq);
-
-                    break;
-                case CameraCommand.CameraDown:
-                    await _internalCopter.DoCameraTransAsync(command, seq);
-                    break;
-                case CameraCommand.SwitchCamera:
-                    await _internalCopter.DoCameraTransAsync(command, seq);
-                    break;
-                case CameraCommand.Focus:
-                    await _internalCopter.DoCameraTransAsync(command, seq, length, data);
-                    break;
-                case CameraCommand.Exposure:
-                    await _internalCopter.DoCameraTransAsync(command, seq, length, data);
-                    break;
-                case CameraCommand.FieldOfView:
-                    await _internalCopter.DoCameraTransAsync(command, seq, length, data);
-                    break;
-                default:
-                    break;
+            if (_internalCopter == null) return;
+            if (CopterType == PrireRaCopterType.CopterT1000)
+            {
+                await _internalCopter.DoCameraAsync(seq, command, ack, length, data);
+            }
+            else if (CopterType == PrireRaCopterType.CopterT1000B)
+            {
+                await _internalCopter.DoCameraAsync(seq, command, ack, length, data);
+            }
+            else if (CopterType == PrireRaCopterType.CopterP)
+            {
+                //新风行者P相机命令
+                await DoNewCameraCommandAsync(seq, ConvertOldCameraCommandToNewCommand(command), 0);
             }
         }
         /// <summary>
@@ -440,14 +450,14 @@ namespace PrireRa.Copters {
             await _internalCopter.DoCommandAsync(MAV_CMD.PREFLIGHT_SET_SENSOR_OFFSETS, sensorIndex, 0, 0, 0, x, y, z);
         }
         /// <summary>
-        /// Slot 6 set to 1 selects horizontal calibration; the six-sided form sets it to 2 and adds
-        /// step as an extra argument.
+        /// Slot 6 set to 1 selects horizontal calibration; the six-sided form sets it to 2 and sends
+        /// step in slot 7.
         /// </summary>
         public async Task DoHorizontalCalibrationAsync() {
             await _internalCopter.DoCommandAsync(MAV_CMD.PREFLIGHT_CALIBRATION, 0, 0, 0, 0, 0, 1, 0);
         }
         public async Task DoSixSidedCalibrationAsync(int step) {
-            await _internalCopter.DoCommandAsync(MAV_CMD.PREFLIGHT_CALIBRATION, 0, 0, 0, 0, 0, 2, 0, step);
+            await _internalCopter.DoCommandAsync(MAV_CMD.PREFLIGHT_CALIBRATION, 0, 0, 0, 0, 0, 2, step);
         }
 
         /// <summary>
@@ -480,7 +490,7 @@ namespace PrireRa.Copters {
                                     ushort? ch15 = null,
                                     ushort? ch16 = null) {
 
-            await _internalCopter.mavlink_msg_rc_channels_override_send(
+            await _internalCopter.DoManualControlAsync(
                 ch1,
                 ch2,
                 ch3,
@@ -500,49 +510,120 @@ namespace PrireRa.Copters {
         }
 
         /// <summary>
+        /// Sends the mobile-control channels 1 to 8 and the yaw; the other channels have no slot
+        /// in that message.
+        /// </summary>
+        protected override async Task SetMobileControlAsyncInner(ushort? ch1, ushort? ch2, ushort? ch3, ushort? ch4, ushort? ch5, ushort? ch6, ushort? ch7, ushort? ch8, ushort? ch9, ushort? ch10, ushort? ch11, ushort? ch12, ushort? ch13, ushort? ch14, ushort? ch15, ushort? ch16, ushort? ch17, ushort? ch18, ushort? ch19, ushort? ch20, ushort? ch21, ushort? ch22, ushort? ch23, ushort? ch24, ushort? ch25, ushort? ch26, ushort? ch27, ushort? ch28, float? yaw)
+        {
+            await _internalCopter.DoManualYawAltCtrlAsync(ch1, ch2, ch3, ch4, ch5, ch6, ch7, ch8, yaw);
+        }
+
+        /// <summary>
         /// Set the specified GCS parameter
         /// </summary>
         public async Task SetParamAsync(string paramName, float paramValue, int millisecondsTimeout = -1)
         {
-            if (AvatarMode != AvatarMode.Controlled)
-            {
-                throw new PrireRa.Exceptions.UnoperationableException();
-            }
-
-            await _internalCopter.setWKParamAsync(paramName, paramValue, millisecondsTimeout);
-
+            await this._internalCopter.SetParam3Async(paramName, paramValue, millisecondsTimeout);
         }
 
         /// <summary>
         /// Start a rc-pairing process
         /// </summary>
         public async Task StartPairingAsync() {
-            // Start sends 0 in the first slot, and StopPairingAsync sends 1 with the same command.
-            // Only start requires Controlled mode, so pairing can be stopped from any mode.
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
+            // Repeated calls while pairing is already under way send nothing; IsPairing is set
+            // before the await so a second call that arrives meanwhile is also skipped.
+            if (!this.IsPairing)
+            {
+                this.IsPairing = true;
+                var pkt = new mavlink_set_pair_t() { pair = 1 };
 
-            await this._internalCopter.DoCommandAsync(MAV_CMD.START_RX_PAIR, 0f, 0, 0, 0, 0, 0, 0);
+                Log(string.Format("Copter[{0}]::PairAsync", this.IsConnected));
+                await this._internalCopter.GeneratePacketAsync(201, pkt).ConfigureAwait(false);
+            }
         }
         /// <summary>
         ///  Stop a rc-pairing process
         /// </summary>
         public async Task StopPairingAsync() {
-            await this._internalCopter.DoCommandAsync(MAV_CMD.START_RX_PAIR, 1, 0, 0, 0, 0, 0, 0);
+            // Cancel only sends when pairing is in progress; the same packet id 201 is used with
+            // pair set to 0.
+            if (this.IsPairing)
+            {
+                this.IsPairing = false;
+                var pkt = new mavlink_set_pair_t() { pair = 0 };
+                Log(string.Format("Copter[{0}]::PairAsync", this.IsConnected));
+                await this._internalCopter.GeneratePacketAsync(201, pkt).ConfigureAwait(false);
+            }
         }
 
 
         /// <summary>
         /// 起飞
         /// </summary>
-        public async Task<bool> TakeOffAsync(float alt = 10.0f) {
-            await _internalCopter.DoCommandAsync(MAV_CMD.TAKEOFF, 0, 0, alt);
+        public async Task<bool> TakeOffAsync(float alt = 10.0f)
+        {
+            if (this.IsNewFCS)
+            {
+                // The altitude is stored for later use, since SendTakeOffMessageAsync takes no
+                // arguments.
+                this._takeOffAlt = alt;
+                // 很多情况下，VDF发起的起飞，都是从FLYHOLDING状态下进行的。
+                this.DesiredState = CopterState.TakingOff;
 
-            return true;
+                // On these two models takeoff is sent only when channels 1 to 4 all read
+                // ChannelTrimValue; otherwise nothing is sent and the method returns false with
+                // DesiredState already set to TakingOff.
+                if (this.CopterType == PrireRaCopterType.QM4C_PATROL || this.CopterType == PrireRaCopterType.QM4C_MISSION)
+                {
+                    // 在发布起飞消息之前最好能保证遥控都是在中位位置
+                    if (this.Channel1 == ChannelTrimValue && this.Channel2 == ChannelTrimValue && this.Channel3 == ChannelTrimValue && this.Channel4 == ChannelTrimValue)
+                    {
+                        // Takeoff is sent before the sticks are re-centred, and both calls go out
+                        // together.
+                        await this.SendTakeOffMessageAsync().ConfigureAwait(false);
+
+                        // Channels 5 to 16 are null here, so only the four stick channels are set.
+                        await this.SetChannelsAsync(ChannelTrimValue,
+                                ChannelTrimValue, ChannelTrimValue, ChannelTrimValue, null, null, null, null, 
+                                null, null, null, null, null, null, null, null).ConfigureAwait(false);
+
+                        return true;
+                    }
+                }
+                else
+                { 
+                    await this.SendTakeOffMessageAsync().ConfigureAwait(false);
+                    // 合并发送
+                    await this.SetChannelsAsync(ChannelTrimValue,
+                                ChannelTrimValue, ChannelTrimValue, ChannelTrimValue, null, null, null, null,
+                                null, null, null, null, null, null, null, null).ConfigureAwait(false);
+                    return true;
+                }
+
+                return false;
+            }
+            else
+            {
+                // Older flight controllers skip the centring check and use the old takeoff path,
+                // whose result is passed through.
+                var result = await this.TakeOffAsyncOld(alt).ConfigureAwait(false);
+                return result;
+            }
         }
 
-        public override async Task CircleAsync(double lat, double lng, uint radius, short rate) {
-            await _internalCopter.DoCommandAsync(MAV_CMD.CIRCLE, lat, lng, radius, rate);
+        public override async Task CircleAsync(double lat, double lng, uint radius, short rate)
+        {
+            if (this._internalCopter != null)
+            {
+                var pkt = new mavlink_circle_cmd_t()
+                {
+                    center_lat = (int)(lat * 1e7),
+                    center_lng = (int)(lng * 1e7),
+                    radius = radius,
+                    rate = rate
+                };
+                await this._internalCopter.GeneratePacketAsync(211, pkt);
+            }
         }
 
         /// <summary>
@@ -550,16 +631,11 @@ namespace PrireRa.Copters {
         /// resume it.
         /// </summary>
         public async Task InterruptLowPowerReturn() {
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-
-            await _internalCopter.mavlink_msg_battery_low_warning_send(0x00);
+            await this._internalCopter.DoInterruptOrRecoverLowPowerReturn(true).ConfigureAwait(false);
         }
 
         public async Task RecoverLowPowerReturn() {
-            if (AvatarMode != AvatarMode.Controlled)
-                throw new PrireRa.Exceptions.UnoperationableException();
-            await _internalCopter.mavlink_msg_battery_low_warning_send(0x01);
+            await this._internalCopter.DoInterruptOrRecoverLowPowerReturn(false).ConfigureAwait(false);
         }
 
     }

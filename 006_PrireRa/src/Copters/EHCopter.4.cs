@@ -1,3 +1,4 @@
+using PrireRa.Utility.Managers;
 using PrireRa.Geography;
 using PrireRa.Models;
 using static PrireRa.Protocols.MAVLink;
@@ -10,8 +11,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using static PrireRa.Models.FixedwingMissions;
-using static PrireRa.Stream;
 
 namespace PrireRa.Copters
 {
@@ -38,77 +37,35 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<uint?> RequestBootLoaderVersionAsync(int milliSeconds = 1000)
         {
-            mavlink_request_command_t version = new mavlink_request_command_t
+            // The signal is created lazily on first use and reset on later calls, so a stale
+            // version from an earlier reply is not taken as this one.
+            if (_gotBoolLoaderSignal == null)
             {
-                command = 0x0E
+                _gotBoolLoaderSignal = new PrireRa.Utility.Managers.ManualResetEventSlimEx(false);
+            }
+            else
+            {
+                _gotBoolLoaderSignal.Reset();
+            }
+
+            var readBootVersion = new mavlink_device_version_t()
+            {
+                device = 1,
+                num_instances = 0,
+                instance = 0
             };
-            // The request is fired without awaiting the send, so the wait starts before the send
-            // has finished.
-            this.SendMessageAsync(version);
-            try
+
+            await this.SendMessageAsync<mavlink_device_version_t>(readBootVersion);
+
+            //延时读取Boot的Version
+            if (this._gotBoolLoaderSignal.Wait(milliSeconds))
             {
-                // WaitCmdAndPayloadMessage is not awaited. Unless the returned task has already
-                // finished at this point, the method returns null at once and never uses the
-                // timeout.
-                Task<PrireraCopter.VersionPackage> task = _internalCopter.WaitCmdAndPayloadMessage((byte)mavlink_version_check_t.MAVLINK_MSG_ID, version.command, milliSeconds);
-                if (task.IsCompleted == false)
-                {
-                    return null;
-                }
-                // Result is only read on a completed task. A faulted task throws an
-                // AggregateException here, not a TimeoutException, so the catch below does not
-                // handle it.
-                return task.Result.Payload.bootloader_version;
+                // Returns null if the reply carried no uint, even though the signal fired.
+                return this._gotBoolLoaderSignal.UserContext as uint?;
             }
-            catch (TimeoutException e)
-            {
-                return null;
-            }
-        }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public override async Task PauseGuidedAsync()
-        {
-            // The mission is cleared before the pause is sent so that nothing resumes it while the
-            // pause is in flight. It is then re-issued below: a plain fly-to if there is no follow
-            // target, or a follow otherwise.
-            var mission = this.MovingMission;
-            this.MovingMission = null;
-
-            await this.PauseGuidedInternalAsync();
-
-            if (mission != null)
-            {
-                var followTarget = this._followTarget;
-                if (followTarget == null)
-                {
-                    await this.FlyToCoreAsync(mission.Latitude, mission.Longitude, mission.Altitude);
-                }
-                else
-                {
-                    this.FollowTarget(followTarget, true);
-                }
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public override async Task ContinueGuidedAsync()
-        {
-            // ContinueGuided resumes only FlyingTargetMission. Any other kind of held mission is
-            // dropped and not restored.
-            var holdingPositionMission = this.MovingMission;
-            this.MovingMission = null;
-
-            await this.ContinueGuidedInternalAsync();
-
-            if (holdingPositionMission != null)
-            {
-                var flyingTarget = holdingPositionMission as FlyingTargetMission;
-                if (flyingTarget != null)
-                {
-                    await this.FlyToAsync(flyingTarget.Target, flyingTarget.Altitude);
-                }
-            }
+            // Null on timeout.
+            return null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -178,51 +135,6 @@ namespace PrireRa.Copters
                 current = 3,
             };
             await this.SendMessageAsync(droneParamItem);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task<bool> WriteRallyPointsAsync(List<IMission> locations)
-        {
-            var cancellationTokenSource = this.CreateTokenSor();
-
-            var packetResult = await this.WriteMissionCoreAsync(MissionType.RallyPoint, locations, cancellationTokenSource.Token);
-            if (packetResult == null)
-            {
-                return false;
-            }
-
-            // The first write counts as try 1, so there are at most two resends. A null result at
-            // any point, meaning the write failed or was cancelled, ends with false.
-            for (var tryCount = 1; ; ++tryCount)
-            {
-                if (tryCount > 3)
-                {
-                    return false;
-                }
-                else if (packetResult.Item1)
-                {
-                    return true;
-                }
-                else
-                {
-                    //resend all
-                    packetResult = await this.WriteMissionCoreAsync(MissionType.RallyPoint, locations, cancellationTokenSource.Token);
-                    if (packetResult == null)
-                    {
-                        return false;
-                    }
-                }
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task<Tuple<bool, List<IMission>>> ReadRallyPointsAsync(CancellationToken token = default(CancellationToken))
-        {
-            var cancellationTokenSource = this.CreateTokenSor(token);
-
-            var packetResult = await this.ReadMissionCoreAsync(MissionType.RallyPoint, cancellationTokenSource.Token);
-            // packetResult is dereferenced without a null check, unlike the write path.
-            return Tuple.Create(packetResult.Item1, packetResult.Item2);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -348,68 +260,80 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<Mission> GetHomePositionAsync(int millSeconds = 2000)
         {
-            // _mavlinkSeq is incremented but never sent in the command. It is only used to match
-            // the callback in WaitMavlinkCmdCallback.
-            int iSeq = ++_mavlinkSeq;
-            await SendMessageAsync(
-                new mavlink_command_long_t
+            if (this._internalCopter != null)
+            {
+                // The signal is created once and reset on later calls, so a result left over from
+                // an earlier request is not read as this one's.
+                if (this._signalGetHomePosition == null)
                 {
-                    command = (byte)MavCmd.MAV_CMD_GET_HOME_POSITION,
-                    param1 = 0,
-                    param2 = 0,
-                    param3 = 0,
-                    param4 = 0,
-                    param5 = 0,
-                    param6 = 0,
-                    param7 = 0,
+                    this._signalGetHomePosition = new ManualResetEventSlimEx(false);
                 }
-            );
+                else
+                {
+                    this._signalGetHomePosition.Reset();
+                }
 
-            try
-            {
-                // Any exception, including a timeout, is swallowed and the method returns null.
-                var resp = await this._internalCopter.WaitMavlinkCmdCallback(iSeq, (int)MavCmd.MAV_CMD_GET_HOME_POSITION, millSeconds);
-                if (resp != null)
-                    return new Mission(
-                        null,
-                        resp.result,
-                        resp.progress,
-                        resp.result_param2,
-                        new PointMissionDelegate(resp.result_param2, resp.progress, (float)resp.result_param1),
-                        true
-                    );
-            }
-            catch (Exception)
-            {
-            }
+                await this._internalCopter.DoCommandAsync(
+                    MAV_CMD.GET_HOME_POSITION,
+                    (float)0, (float)0, (float)0, (float)0,
+                    0, 0, 0)
+                           .ConfigureAwait(false);
 
+                var ret = false;
+                await Task
+                    .Run(() =>
+                    {
+                        // Blocks a thread-pool thread up to millSeconds until the home-position
+                        // handler sets the signal; on timeout ret stays false and null is
+                        // returned.
+                        ret = this._signalGetHomePosition.Wait(millSeconds);
+                        return ret;
+                    });
+
+                if (ret)
+                {
+                    return this._signalGetHomePosition.UserContext as Mission;
+                }
+            }
             return null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<bool> SetHomePositionAsync(double latitude, double longitude, float altitude, int millSeconds = 2000)
         {
-            int iSeq = ++_mavlinkSeq;
-            await SendMessageAsync(new mavlink_command_long_t
+            if (this.ApType == ApType.ArduPilot && this._internalCopter != null)
             {
-                command = (byte)MavCmd.MAV_CMD_DO_SET_HOME,
-                param1 = 1,
-                param2 = (float)latitude,
-                param3 = (float)longitude,
-                param5 = altitude,
-            });
+                if (this._signalSetHomePosition == null)
+                {
+                    this._signalSetHomePosition = new ManualResetEventSlimEx(false);
+                }
+                else
+                {
+                    this._signalSetHomePosition.Reset();
+                }
 
-            try
-            {
-                var resp = await this._internalCopter.WaitMavlinkCmdCallback(iSeq, (int)MavCmd.MAV_CMD_DO_SET_HOME, millSeconds);
-                if (resp != null)
-                    return resp.result == 0;
+                await this._internalCopter.DoCommandAsync(
+                    MAV_CMD.DO_SET_HOME,
+                    0, 0, 0, 0,
+                    (float)latitude,
+                    (float)longitude,
+                    (float)altitude);
 
+                var ret = false;
+                await Task
+                    .Run(() =>
+                    {
+                        ret = this._signalSetHomePosition.Wait(millSeconds);
+                        return ret;
+                    });
+
+                if (ret)
+                {
+                    // UserContext is expected to carry the MAV_RESULT of the DO_SET_HOME
+                    // acknowledgement; only ACCEPTED counts as success.
+                    return ((MAV_RESULT)this._signalSetHomePosition.UserContext) == MAV_RESULT.ACCEPTED;
+                }
             }
-            catch (Exception)
-            {
-            }
-
             return false;
         }
 
@@ -446,84 +370,11 @@ namespace PrireRa.Copters
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override async Task ReturnExAsync(RtlType type)
-        {
-            await this.ReturnExCoreAsync(type, OnlineControlCommand.RadomeDeploy);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public override async Task ForceToLandAsync()
-        {
-            using (await AutoLockRunningAsync())
-            {
-                await SendMessageAsync(new mavlink_prirera_control_t { command = (byte)OnlineControlCommand.LandingCommand, param_1 = 1 });
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task DoEHHoverCommandAsync(EHHoverCommand cmm, float p1, float p2, int seq)
         {
             using (await AutoLockRunningAsync())
             {
                 await SendMessageAsync(new mavlink_prirera_hover_t { command = (byte)cmm, param1 = p1, param2 = p2, seq = (byte)seq });
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task SendCopterIDRequest(string requestCopterID)
-        {
-            //保证消息处理的前置条件，只能在这里判断，别处判断需要再次核查
-            if (this.AreSensorsHealthy == false)
-            {
-                return;
-            }
-
-            if (this.AreLocationsHealthy == false)
-            {
-                return;
-            }
-
-            //按照协议，通过大于31字节的信息可以确认，飞控刚开机，否则消息长度最大31个字节
-            const int COPTER_ID_REQUEST_COMMAND_LENGTH_AFTER_BOOTING = 32, COPTER_ID_READ = 33;
-            // Length 31 or less means a read request. A length of 32 or more takes the after-boot
-            // path. Only length 32 and above, or exactly 32... no: at length 32 and above,
-            // willRead is false and the first branch is taken, so SetRequestIdToFloatArray is
-            // never reached for any length.
-            bool willRead = requestCopterID.Length <= 31;
-
-            using (await AutoLockRunningAsync())
-            {
-                float[] floatArray = null;
-
-                // Each character becomes one float holding its UTF-16 code value. For "AB" the
-                // result is {65f, 66f}.
-                if (requestCopterID.Length >= COPTER_ID_REQUEST_COMMAND_LENGTH_AFTER_BOOTING)
-                {
-                    var tempArray = requestCopterID.ToCharArray();
-                    floatArray = tempArray.Select(c => (float)c).ToArray();
-                }
-                else
-                {
-                    if (willRead)
-                    {
-                        floatArray = requestCopterID.ToCharArray().Select(c => (float)c).ToArray();
-                    }
-                    else
-                    {
-                        SetRequestIdToFloatArray(requestCopterID, out floatArray);
-                    }
-                }
-
-                await SendMessageAsync(
-                    new mavlink_request_command_t
-                    {
-                        command = (byte)(requestCopterID.Length >= COPTER_ID_REQUEST_COMMAND_LENGTH_AFTER_BOOTING ? COPTER_ID_READ : (willRead ? 0x11 : 0x10)),
-                        target_system = 1,
-                        target_component = 1,
-
-                        ext1 = floatArray
-                    }
-                );
             }
         }
 
@@ -534,7 +385,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async Task UnlockAsHelicopterAsync()
         {
-            this.Logger?.WriteLine("Unlocking as Helicopter...");
+            this.Logger?.Log("Unlocking as Helicopter...");
 
             // The same unlock command is sent twice, 500 ms apart. param2 selects the airframe: 4
             // here, 5 in UnlockAsFixwingAsync.
@@ -546,7 +397,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async Task UnlockAsFixwingAsync()
         {
-            this.Logger?.WriteLine("Unlocking as Fixwing...");
+            this.Logger?.Log("Unlocking as Fixwing...");
             await this.SendMessageAsync(new mavlink_command_long_t
             {
                 confirmation = 0,
@@ -573,7 +424,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async Task UnlockAsQuadCopterAsync()
         {
-            this.Logger?.WriteLine("Unlocking as QuadCopter...");
+            this.Logger?.Log("Unlocking as QuadCopter...");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -625,56 +476,23 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async Task<bool> MakeSureToSetChannelsTo1500(int retryTimes = 4)
         {
-            var tryTime = 0;
-            var success = false;
-            var tickStart = Environment.TickCount;
-
-
-            // Each try sends the override, waits 500 ms, and then checks channels 1–4 against
-            // 1480–1520. Any channel out of range resets the 1000 ms stability clock.
-            while (success == false)
+            if (retryTimes < 1)
             {
-                using (await this.AutoLockRunningAsync())
-                {
-                    const int DELAY = 500;
-                    ++tryTime;
-                    // Once the try count goes past retryTimes, this returns false. The loop only
-                    // exits normally once success is set, so the final return true is reached only
-                    // then.
-                    if (tryTime > retryTimes)
-                    {
-
-                        return success;
-                    }
-
-                    try
-                    {
-                        // 1501 is sent rather than 1500. The accepted window is ±20 around 1500.
-                        await this.SendMessageAsync(new mavlink_rc_channels_override_t { chan1_raw = 1501, chan2_raw = 1501, chan3_raw = 1501, chan4_raw = 1501 });
-                    }
-                    catch (IOException e)
-                    {
-                    }
-
-                    await Task.Delay(DELAY);
-
-                    foreach (var value in new[] { this.Channel1, this.Channel2, this.Channel3, this.Channel4 })
-                    {
-                        if (value < 1480 || value > 1520)
-                        {
-                            success = false;
-                            tickStart = Environment.TickCount;
-                            break;
-                        }
-                        else if (Environment.TickCount - tickStart > DELAY * 2)
-                        {
-                            success = true;
-                        }
-                    }
-                }
+                retryTimes = 1;
             }
-
-            return true;
+            // Pre-decrement makes the loop run exactly retryTimes passes; for example, 4 gives
+            // attempts with 3, 2, 1 and 0 left. The clamp above guarantees at least one attempt.
+            while (--retryTimes >= 0)
+            {
+                await SetChannelsAsync(ChannelTrimValue, ChannelTrimValue, ChannelTrimValue, ChannelTrimValue, null, null, null, null, null, null, null, null, null, null,
+                    null, null);
+                // The 200 ms pause gives the copter time to report its channels back before they
+                // are compared with the trim value; each failed pass costs about 200 ms.
+                await Task.Delay(200);
+                if (Channel1 == ChannelTrimValue && Channel2 == ChannelTrimValue && Channel3 == ChannelTrimValue && Channel4 == ChannelTrimValue)
+                    return true;
+            }
+            return false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -694,7 +512,7 @@ namespace PrireRa.Copters
                 custom_mode = (uint)mode
             };
 
-            this.Logger?.WriteLine($"切换到{mode}模式……");
+            this.Logger?.Log($"切换到{mode}模式……");
 
             // The message is resent through the delegate until WaitForModeAsync sees the mode or
             // the timeout passes.
@@ -738,6 +556,66 @@ namespace PrireRa.Copters
             return this._internalCopter.SendPacketAsync(message);
         }
 
+        private readonly SemaphoreSlim _runningLock = new SemaphoreSlim(1, 1);
+
+        /// <summary>
+        /// Takes the running lock, so locked sends do not interleave; disposing the result
+        /// releases it.
+        /// </summary>
+        private async Task<IDisposable> AutoLockRunningAsync()
+        {
+            await _runningLock.WaitAsync().ConfigureAwait(false);
+            return new RunningLockReleaser(_runningLock);
+        }
+
+        private sealed class RunningLockReleaser : IDisposable
+        {
+            private SemaphoreSlim _semaphore;
+
+            public RunningLockReleaser(SemaphoreSlim semaphore) => _semaphore = semaphore;
+
+            public void Dispose() => Interlocked.Exchange(ref _semaphore, null)?.Release();
+        }
+
+        /// <summary>
+        /// Sends through send every 200 ms until Mode reads mode; false once millisecondsTimeout
+        /// passes first.
+        /// </summary>
+        private async Task<bool> WaitForModeAsync(FlightMode mode, mavlink_set_mode_t message, Func<CancellationToken, Task> send, int millisecondsTimeout)
+        {
+            using (var cts = new CancellationTokenSource(millisecondsTimeout))
+            {
+                try
+                {
+                    while (Mode != mode)
+                    {
+                        await send(cts.Token).ConfigureAwait(false);
+                        await Task.Delay(200, cts.Token).ConfigureAwait(false);
+                    }
+                }
+                catch (TaskCanceledException) { }
+            }
+            return Mode == mode;
+        }
+
+        /// <summary>
+        /// Waits up to millisecondsTimeout for a battery reading that allows take-off: a voltage
+        /// has been reported and neither low-battery flag is set.
+        /// </summary>
+        private async Task<bool> WaitPreTakeOffVoltageAsync(int millisecondsTimeout = 2000)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (PowerBattery.Voltage <= 0 || LowBatteryLand || LowBatteryReturn)
+            {
+                if (watch.ElapsedMilliseconds >= millisecondsTimeout)
+                {
+                    return false;
+                }
+                await Task.Delay(100).ConfigureAwait(false);
+            }
+            return true;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Task SendSetModeMessageAsync(FlightMode mode)
         {
@@ -747,7 +625,7 @@ namespace PrireRa.Copters
                 base_mode = 1,
                 custom_mode = (uint)mode
             };
-            this.Logger?.WriteLine($"Send message to change mode to {mode}…");
+            this.Logger?.Log($"Send message to change mode to {mode}…");
             return this.SendMessageAsync(message);
         }
 
@@ -804,21 +682,15 @@ namespace PrireRa.Copters
         {
             switch (e.PropertyName)
             {
-                case nameof(IsLocked):
+                case nameof(IsUnlocked):
                     // Unlocking triggers the double unlock command only for fixed-wing. Other
                     // airframe types send nothing here.
-                    if (!IsLocked)
+                    if (IsUnlocked)
                     {
                         if (ApType == ApType.FixedWing)
                         {
                             await UnlockAsFixwingAsync();
                         }
-                    }
-                    return;
-                case nameof(_externalControlEnabled):
-                    if (_externalControlEnabled)
-                    {
-                        this.DoPromptOnce<EHCopter>(nameof(LanguageKeys.TTS_Feature_NotSupported), 2000);
                     }
                     return;
                 default: return;
@@ -884,7 +756,7 @@ namespace PrireRa.Copters
                     Channel8 = _internalCopter.ch8in;
                     this.RaiseDataStreamReceived(CopterImplSharedPart.PDataStreamType.RC_CHANNELS_RAW);
                     break;
-                case Stream.MAVLINK_MSG_ID_VFR_HUD:
+                case mavlink_vfr_hud_t.MAVLINK_MSG_ID:
                     Heading = _internalCopter.heading;
 
                     // For fixed-wing, VFR_HUD altitude is ignored and altitude comes from
@@ -898,11 +770,11 @@ namespace PrireRa.Copters
                     RaiseAltitudeChangedIfNeeded();
                     break;
 
-                case Stream.MAVLINK_MSG_ID_GLOBAL_POSITION_INT:
+                case mavlink_global_position_int_t.MAVLINK_MSG_ID:
                     if (ApType == ApType.FixedWing)
                         Altitude = _internalCopter.relalt / 1000.0f;
                     break;
-                case Stream.MAVLINK_MSG_ID_NAV_CONTROLLER_OUTPUT:
+                case mavlink_nav_controller_output_t.MAVLINK_MSG_ID:
                     NavBearing = _internalCopter.nav_bearing;
                     // This is an equal-weight running average of the previous target and the
                     // rounded current altitude plus error. Starting from 0 with a steady 100, it
@@ -910,7 +782,7 @@ namespace PrireRa.Copters
                     TargetAlt = TargetAlt * 0.5f + (float)Math.Round(Altitude + _internalCopter.alt_error, 0) * 0.5f;
                     break;
 
-                case Stream.MAVLINK_MSG_ID_RADIO:
+                case mavlink_radio_t.MAVLINK_MSG_ID:
                     RemRssi = _internalCopter.remrssi;
                     break;
             }

@@ -2,12 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-using PrireRa.Common;
 using PrireRa.Geography;
-using PrireRa.Linq;
-using PrireRa.Mathematics;
 using PrireRa.Models;
-using PrireRa.Models.Sensors;
 using static PrireRa.Protocols.MAVLink;
 
 namespace PrireRa.Copters {
@@ -69,14 +65,14 @@ namespace PrireRa.Copters {
             var apType = this.ApType;
             // Voltage and current scaling depends on the airframe. For STG16/STG8 a raw 2480
             // becomes 24.8 V and current is used as is. Other types divide by 1000 and 100, so
-            // 24800 becomes 24.8 V. UNKNOWN keeps the previous values.
+            // 24800 becomes 24.8 V. Unknown keeps the previous values.
             if (apType == ApType.BattlelineDrone) {
                 // STG航機 把電壓/電流存在apErrorCount1和apErrorCount2（從ARM來的）
                 if (CopterType == PrireRaCopterType.STG16 || CopterType == PrireRaCopterType.STG8) {
                     // The STG types report voltage in hundredths of a volt, not thousandths.
                     PowerBattery.Voltage = _internalCopter.battery_voltage / 100f;
                     PowerBattery.Current = _internalCopter.current_battery;
-                } else if (CopterType != PrireRaCopterType.UNKNOWN) { // fix #7316
+                } else if (CopterType != PrireRaCopterType.Unknown) { // fix #7316
                     PowerBattery.Voltage = _internalCopter.battery_voltage / 1000f;
                     PowerBattery.Current = _internalCopter.current_battery / 100f;
                 }
@@ -509,7 +505,7 @@ namespace PrireRa.Copters {
             _internalCopter.ReceiveSeatsInfoEvent += new PrireraCopter.MyRevSeatsInfoEvent(this.InternalCopter_ReceiveSeatsInfoEvent);
             _internalCopter.ReceiveCameraDownStreamEvent += new PrireraCopter.MyRevCameraDownStreamEvent(this.InternalCopter_ReceiveCameraDownStreamEvent);
             _internalCopter.ReceivedCameraTransReplyEvent += new EventHandler<CameraTransReplyEventArgs>(this.InternalCopter_ReceivedCameraTransReply);
-            _internalCopter.CANDataReplied += new EventHandler<CANDataRepliedEventArgs>(InternalCopter_CANDataReplied);
+            _internalCopter.CANDataReplied += new EventHandler<CANDataRepliedEventArgs>(OnCANDataReceived);
             _internalCopter.ReceivedCommandAck += new EventHandler<PrireraCopter.CommandAckEventArgs>(InternalCopter_ReceivedCommandAck);
         }
 
@@ -534,7 +530,7 @@ namespace PrireRa.Copters {
             _internalCopter.ReceiveSeatsInfoEvent -= new PrireraCopter.MyRevSeatsInfoEvent(this.InternalCopter_ReceiveSeatsInfoEvent);
             _internalCopter.ReceiveCameraDownStreamEvent -= new PrireraCopter.MyRevCameraDownStreamEvent(this.InternalCopter_ReceiveCameraDownStreamEvent);
             _internalCopter.ReceivedCameraTransReplyEvent -= new EventHandler<CameraTransReplyEventArgs>(this.InternalCopter_ReceivedCameraTransReply);
-            _internalCopter.CANDataReplied -= new EventHandler<CANDataRepliedEventArgs>(InternalCopter_CANDataReplied);
+            _internalCopter.CANDataReplied -= new EventHandler<CANDataRepliedEventArgs>(OnCANDataReceived);
             _internalCopter.ReceivedCommandAck -= new EventHandler<PrireraCopter.CommandAckEventArgs>(InternalCopter_ReceivedCommandAck);
         }
 

@@ -239,32 +239,21 @@ namespace PrireRa.Copters
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public async Task<MissionReadWriteResult> ReadMissionListAsync(int? millisecondsTimeout = null)
 		{
-			// A null or Infinite (-1) timeout waits without limit. Zero cancels at once. Any other
-			// negative value makes the CancellationTokenSource constructor throw.
-			if (millisecondsTimeout != Timeout.Infinite && millisecondsTimeout != null)
-			{
-				// The source is disposed only after the read finishes, so the timer stays live for
-				// the whole call.
-				using (CancellationTokenSource cts = new CancellationTokenSource(millisecondsTimeout.Value))
-				{
-					return await _missionReader.ReadMissionListAsync(cts.Token);
-				}
-			}
-			return await _missionReader.ReadMissionListAsync(CancellationToken.None);
+			// A null or Infinite (-1) timeout waits without limit. Zero or another negative value
+			// times out at once.
+			return await _missionReader.ReadMissionsAsync(ToMissionTimeout(millisecondsTimeout));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public async Task<MissionReadWriteResult> WriteMissionListAsync(IList<IMission> missions, int? millisecondsTimeout = null)
 		{
 			// Uses the same timeout rules as ReadMissionListAsync.
-			if (millisecondsTimeout != Timeout.Infinite && millisecondsTimeout != null)
-			{
-				using (CancellationTokenSource cts = new CancellationTokenSource(millisecondsTimeout.Value))
-				{
-					return await _missionWriter.WriteMissionListAsync(missions, cts.Token);
-				}
-			}
-			return await _missionWriter.WriteMissionListAsync(missions, CancellationToken.None);
+			return await _missionWriter.WriteMissionsAsync(missions, ToMissionTimeout(millisecondsTimeout));
+		}
+
+		private static int ToMissionTimeout(int? millisecondsTimeout)
+		{
+			return millisecondsTimeout == null || millisecondsTimeout == Timeout.Infinite ? int.MaxValue : millisecondsTimeout.Value;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -504,7 +493,7 @@ namespace PrireRa.Copters
 		{
 			switch (oldCommand)
 			{
-			case CameraCommand.Photo:
+			case CameraCommand.PhotoShoot:
 				return NewCameraCommand.Photo;
 			case CameraCommand.CameraPower_ON:
 				return NewCameraCommand.SystemReset;

@@ -2,14 +2,10 @@ namespace PrireRa.Copters
 {
     using System.Diagnostics.CodeAnalysis;
     using System.Runtime.CompilerServices;
-    using PrireRa.Data;
     using PrireRa.Geography;
-    using PrireRa.Helpers;
     using PrireRa.Models;
-    using PrireRa.Properties;
     using PrireRa.Protocols;
     using static PrireRa.Protocols.MAVLink;
-    using PrireRa.Runtime.Serialization;
 
     /// <summary>
     /// 表示无人机。
@@ -90,7 +86,7 @@ namespace PrireRa.Copters
                 this.BMS.ErrorsInfo.BMSErrorCode = bmsError;
 
                 // 目前只有新版手册更新解析BMS的报警信息，其他型号没有更新到最新版手册，解析以前的格式
-                if (this.BMS.BMSVersion >= CopterInfoModel.BMSType.SheNzhenShengpu)
+                if (this.BMS.BMSVersion >= BMSVersionType.SheNzhenShengpu)
                 {
                     // Each field here spans two bits, as the trailing comments show, and the value
                     // is cast straight to BMSAlarmLevelType. For example, bits 0 and 1 holding
@@ -104,7 +100,7 @@ namespace PrireRa.Copters
                     // BMSVersion comparisons use enum declaration order, so reordering
                     // CopterInfoModel.BMSType changes which generation decodes which meaning for a
                     // shared bit range.
-                    if (this.BMS.BMSVersion >= CopterInfoModel.BMSType.YiHangUpdated)
+                    if (this.BMS.BMSVersion >= BMSVersionType.YiHangUpdated)
                     {
                         this.BMS.ErrorsInfo.IsMOSHighTemp = (BMSAlarmLevelType)(byte)GetBitValueHelper.GetBitsAsUlong(bmsError, 10, true); //BIT10-BIT11
                     }
@@ -124,7 +120,7 @@ namespace PrireRa.Copters
 
                     this.BMS.ErrorsInfo.IsBatteryAlmChrgOcs = (BMSAlarmLevelType)(byte)GetBitValueHelper.GetBitsAsUlong(bmsError, 16, true); //BIT16-BIT17
                     this.BMS.ErrorsInfo.IsBatteryAlmBattUc = (BMSAlarmLevelType)(byte)GetBitValueHelper.GetBitsAsUlong(bmsError, 18, true); //BIT18-BIT19
-                    if (this.BMS.BMSVersion >= CopterInfoModel.BMSType.YiHangUpdated)
+                    if (this.BMS.BMSVersion >= BMSVersionType.YiHangUpdated)
                     {
                         this.BMS.ErrorsInfo.IsSampleResisitorHighTemp = (BMSAlarmLevelType)(byte)GetBitValueHelper.GetBitsAsUlong(bmsError, 20, true); //BIT20-BIT21
                     }
@@ -137,7 +133,7 @@ namespace PrireRa.Copters
                     // Bits 24 and 25 are decoded only up to the Sichuan version. For newer
                     // versions IsBatteryAlmBsuOffline is not updated here and keeps its previous
                     // value.
-                    if (this.BMS.BMSVersion <= CopterInfoModel.BMSType.Sichuan)
+                    if (this.BMS.BMSVersion <= BMSVersionType.Sichuan)
                     {
                         this.BMS.ErrorsInfo.IsBatteryAlmBsuOffline = (BMSAlarmLevelType)(byte)GetBitValueHelper.GetBitsAsUlong(bmsError, 24, true); //BIT24-BIT25
                     }
@@ -147,14 +143,14 @@ namespace PrireRa.Copters
                     this.BMS.ErrorsInfo.IsBatteryAlmDschOcs = (BMSAlarmLevelType)(byte)GetBitValueHelper.GetBitsAsUlong(bmsError, 30, true); //BIT30-BIT31
 
                     // Bit 32 follows the same version limit as the BSU offline field above.
-                    if (this.BMS.BMSVersion <= CopterInfoModel.BMSType.Sichuan)
+                    if (this.BMS.BMSVersion <= BMSVersionType.Sichuan)
                     {
                         this.BMS.ErrorsInfo.IsBatteryAlmBmuFail = GetBitValueHelper.GetBitsAsUlong(bmsError, 32) == 0 ? BMSAlarmLevelType.None : BMSAlarmLevelType.L3_SingleErrorFail; //BIT32
                     }
 
                     // Bit 33 is MOSError on the updated generation and AuxFail on others. Only the
                     // matching property is refreshed.
-                    if (this.BMS.BMSVersion >= CopterInfoModel.BMSType.YiHangUpdated)
+                    if (this.BMS.BMSVersion >= BMSVersionType.YiHangUpdated)
                     {
                         this.BMS.ErrorsInfo.IsMOSError = GetBitValueHelper.GetBitsAsUlong(bmsError, 33) == 0 ? BMSAlarmLevelType.None : BMSAlarmLevelType.L3_SingleErrorFail; //BIT33
                     }
@@ -169,7 +165,7 @@ namespace PrireRa.Copters
                     // The updated generation uses bits 36 to 39 as four single-bit timeouts, while
                     // older versions read them as two two-bit fields. The same bits therefore
                     // yield differently shaped values depending on version.
-                    if (this.BMS.BMSVersion >= CopterInfoModel.BMSType.YiHangUpdated)
+                    if (this.BMS.BMSVersion >= BMSVersionType.YiHangUpdated)
                     {
                         this.BMS.ErrorsInfo.IsIICInterfaceTimeout = (byte)GetBitValueHelper.GetBitsAsUlong(bmsError, 36) == 0 ? BMSAlarmLevelType.None : BMSAlarmLevelType.L3_SingleErrorFail; //BIT36
                         this.BMS.ErrorsInfo.IsSPIInterfaceTimeout = (byte)GetBitValueHelper.GetBitsAsUlong(bmsError, 37) == 0 ? BMSAlarmLevelType.None : BMSAlarmLevelType.L3_SingleErrorFail; //BIT37
@@ -186,7 +182,7 @@ namespace PrireRa.Copters
                     this.BMS.ErrorsInfo.IsBatteryVolDv = GetBitValueHelper.GetBitsAsUlong(bmsError, 45) == 0 ? BMSAlarmLevelType.None : BMSAlarmLevelType.L3_SingleErrorFail; //BIT45
 
                     // 以下两个是2019年新增的，AlmHallBreak在旧的手册上有
-                    if (this.BMS.BMSVersion >= CopterInfoModel.BMSType.YiHangUpdated)
+                    if (this.BMS.BMSVersion >= BMSVersionType.YiHangUpdated)
                     {
                         // On the updated generation, bit 47 is not decoded and
                         // IsBatteryAlmHvrelFail is not refreshed.
@@ -246,7 +242,7 @@ namespace PrireRa.Copters
                 // For older versions, only zero means no fault. The test uses the raw 64-bit
                 // value, not the decoded flags, so bits that are never decoded (40 to 44, 48 to
                 // 58) still affect the result.
-                if (this.BMS.BMSVersion >= CopterInfoModel.BMSType.SheNzhenShengpu && prireraStream1Stg.battery_problem_bits != 0x0000FFFFFFFFFFFF || this.BMS.BMSVersion < CopterInfoModel.BMSType.SheNzhenShengpu && prireraStream1Stg.battery_problem_bits != 0x000000000)
+                if (this.BMS.BMSVersion >= BMSVersionType.SheNzhenShengpu && prireraStream1Stg.battery_problem_bits != 0x0000FFFFFFFFFFFF || this.BMS.BMSVersion < BMSVersionType.SheNzhenShengpu && prireraStream1Stg.battery_problem_bits != 0x000000000)
                 {
                     // The flag is set before the event is raised, so handlers that read
                     // BMS.HasBmsError see the new state.

@@ -1,15 +1,10 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using PrireRa.Communication.Bluetooth;
-using PrireRa.Communication.Transport;
-using PrireRa.Communication.Transport.Bluetooth;
-using PrireRa.Communication.Transport.Internet;
 using PrireRa.Geography;
 using PrireRa.Models;
 using PrireRa.Protocols;
 using static PrireRa.Protocols.MAVLink;
-using PrireRa.Utilities;
 
 namespace PrireRa.Copters
 {
@@ -66,6 +61,26 @@ namespace PrireRa.Copters
         /// </summary>
         private Task RunMainLoop()
             => _mainLoop.RunAsync(_ctsMainLoop);
+
+        /// <summary>
+        /// Runs the main loop and keeps IsConnected in step with the link until DisconnectAsync
+        /// cancels _ctsMainLoop.
+        /// </summary>
+        private async Task MonitorConnectionAsync()
+        {
+            var cts = _ctsMainLoop;
+            var mainLoop = RunMainLoop();
+            try
+            {
+                while (!cts.IsCancellationRequested)
+                {
+                    IsConnected = _internalCopter.IsConnected;
+                    await Task.Delay(500, cts.Token).ConfigureAwait(false);
+                }
+            }
+            catch (TaskCanceledException) { }
+            await mainLoop.ConfigureAwait(false);
+        }
 
         /// <summary>
         /// Returns whatever _result holds at call time; this is meaningful only after a reply or
@@ -213,6 +228,11 @@ namespace PrireRa.Copters
             /// ccu2查询信号
             /// </summary>
             internal ManualResetEventSlim CcuGetSignal { get; }
+
+            /// <summary>
+            /// Cancelled when the reading ends, which ends the wait for the reply.
+            /// </summary>
+            internal CancellationTokenSource CcuCreator { get; } = new CancellationTokenSource();
 
             public CCUGettingParamResult()
             {

@@ -18,7 +18,7 @@ namespace PrireRa.Copters
         #region Arm Color Lights
 
         #region CCU2 配置参数相关结构体
-        public class CCU2ConfigParam
+        public partial class CCU2ConfigParam
         {
             public bool IsEnabledArmGreenLight2 { get; set; }
             public bool IsUnlocked { get; set; }
@@ -124,7 +124,7 @@ namespace PrireRa.Copters
 
             async Task CheckFollowAsync()
             {
-                if (_copter.DesiredState == CopterState.MC_LOITER && _intervalManager.ShouldFollow)
+                if (_copter.DesiredState == CopterState.Following && _intervalManager.ShouldFollow)
                 {
                     await _copter.SendFollowMessageAsync().ConfigureAwait(false);
                     _intervalManager.UpdateLastTimeFollow();
@@ -159,7 +159,7 @@ namespace PrireRa.Copters
             {
                 // Take-off is repeated only while it is wanted and the copter is not both in
                 // take-off state and unlocked.
-                if (_copter.DesiredState == CopterState.MC_TAKEOFF && !(_copter.State == CopterState.MC_TAKEOFF && _copter.IsUnlocked) && _intervalManager.ShouldTakeOff)
+                if (_copter.DesiredState == CopterState.TakingOff && !(_copter.State == CopterState.TakingOff && _copter.IsUnlocked) && _intervalManager.ShouldTakeOff)
                 {
                     await _copter.SendTakeOffMessageAsync().ConfigureAwait(false);
                     _intervalManager.UpdateLastTimeTakeOff();

@@ -19,8 +19,6 @@ namespace PrireRa.Copters
   [DebuggerDisplay("Name={Name}")]
   public partial class EHCopter : CopterImplSharedPart, ICopter, ICopterStatus, IVisibleStatus, ILocation, ILocation2D, IAttitude, ICopterEvents, ICopterActions, ICopterActionsSharedByCopterManager, ICopterMissionActions, ICopterCommunication, INotifyPropertyChanged, IDisposable
   {
-    private DateTime _preReceivedDate;
-    private int _preCount = 0;
 
     /// <summary>
     /// 获取飞机日志文件列表。
@@ -159,8 +157,6 @@ namespace PrireRa.Copters
     }
 
 
-    private ushort _startNo;
-    private ushort _endNo;
     /// <summary>
     /// 下载飞机上的日志文件。
     /// </summary>
@@ -455,9 +451,6 @@ namespace PrireRa.Copters
       return filePath;
     }
 
-    readonly ConcurrentQueue<mavlink_log_data_t> _queueLogData = new ConcurrentQueue<mavlink_log_data_t>();
-    readonly ConcurrentDictionary<int, mavlink_log_entry_t> _mapLogEntry =
-      new ConcurrentDictionary<int, mavlink_log_entry_t>();
 
     private async Task<mavlink_log_entry_t?> GetLogEntry(
       ushort startno = 0,
@@ -552,12 +545,6 @@ namespace PrireRa.Copters
       #endregion
     }
 
-    private void AnalyzeLogEntryPacket(byte[] buffer)
-    {
-      mavlink_log_entry_t o = MavlinkUtil.ByteArrayToStructure<mavlink_log_entry_t>(buffer, 6);
-
-      _mapLogEntry.TryAdd((int)o.id, o);
-    }
 
 
     private async Task<MemoryStream> GetLogInner(LogFileListItem item, CancellationTokenSource cts)
@@ -686,17 +673,6 @@ namespace PrireRa.Copters
       #endregion
     }
 
-    private void AnalyzeLogDataPacket(byte[] buffer)
-    {
-      mavlink_log_data_t o = MavlinkUtil.ByteArrayToStructure<mavlink_log_data_t>(buffer, 6);
-      _preCount += o.count;
-      if ((DateTime.Now - _preReceivedDate).TotalSeconds >= 1)
-      {
-        _preReceivedDate = DateTime.Now;
-        _preCount = 0;
-      }
-      _queueLogData.Enqueue(o);
-    }
 
     readonly List<CompassBean> _datacompass1 = new List<CompassBean> { };
     readonly List<CompassBean> _datacompass2 = new List<CompassBean> { };
@@ -1201,9 +1177,6 @@ namespace PrireRa.Copters
       return retBuffer;
     }
 
-    int _retryGetVersion = 0;
-    private Task _taskForGettingLoads;
-    private readonly List<LoadDevice> _loadDevices = new List<LoadDevice>();
 
     public async Task<IEnumerable<LoadDevice>> GetLoadVersionAsync(int millisecondsTimeout = 5000)
     {

@@ -1,15 +1,10 @@
 namespace PrireRa.Copters
 {
-  using PrireRa.CommShared;
   using PrireRa.Geography;
-  using PrireRa.Mission;
   using PrireRa.Protocols;
   using static PrireRa.Protocols.MAVLink;
-  using PrireRa.UDP.PrivateCommProtocol;
-  using PluginProtocol.Prirera;
   using System.Collections.Concurrent;
   using System.Threading.Tasks;
-  using static PrireRa.Protocols.MAVLink.mavlink_camera_transmission_reply_t;
 
   /* Mission 专用方法 */
   partial class EHCopter

@@ -1,10 +1,7 @@
 namespace PrireRa.Copters
 {
-  using PrireRa.CommShared;
   using PrireRa.Geography;
   using static PrireRa.Protocols.MAVLink;
-  using PrireRa.UDP.PrivateCommProtocol;
-  using PluginFramework;
   using System.Threading;
 
 

@@ -1,11 +1,9 @@
 namespace PrireRa.Copters
 {
-  using PrireRa.CommShared;
   using PrireRa.Protocols;
   using static PrireRa.Protocols.MAVLink;
-  using PrireRa.UDP.PrivateCommProtocol;
-  using PluginFramework;
   using System;
+  using PrireRa.Utility.Managers;
   using System.Threading;
 
   partial class EHCopter

@@ -1,7 +1,6 @@
 namespace PrireRa.Copters
 {
   using System;
-  using PrireRa.CommShared;
   using PrireRa.FileTransfer;
   using PrireRa.Geography;
   using PrireRa.Protocols;
@@ -20,5 +19,16 @@ namespace PrireRa.Copters
 
 
     int _takeOffCount;
+
+    // Backing delegates of the events with explicit accessors, and of HasSdCard.
+    private EventHandler<string> awl;
+    private EventHandler awm;
+    private EventHandler<CameraTransReplyEventArgs> awn;
+    private bool awo;
+
+    /// <summary>
+    /// Sequence number of the commands that wait for their own reply.
+    /// </summary>
+    private int _mavlinkSeq;
   }
 }

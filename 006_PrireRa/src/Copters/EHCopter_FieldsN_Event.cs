@@ -1,8 +1,7 @@
 namespace PrireRa.Copters
 {
-  using PluginFramework;
   using System;
-  using PrireRa.CommShared;
+  using PrireRa.Utility.Managers;
   using PrireRa.FileTransfer;
   using PrireRa.Geography;
   using PrireRa.Protocols;
@@ -10,7 +9,6 @@ namespace PrireRa.Copters
   using System.Threading;
   using System.Threading.Tasks;
   using System.Collections.Generic;
-  using PrireRa.UDP.PrivateCommProtocol;
 
   partial class EHCopter
   {
@@ -29,30 +27,6 @@ namespace PrireRa.Copters
     private ManualResetEventSlimEx _signalGetHomePosition;
     private ManualResetEventSlimEx _signalSetHomePosition;
     private ManualResetEventSlimEx _signalGetRallyPoint;
-    /// <summary>
-    /// The constructor creates every wait signal and the CAN request manager before any call can
-    /// run, so later code can use them without null checks.
-    /// </summary>
-    public EHCopter(ICopterManager vManager, PrireraCopter copter, ILoader loader)
-    {
-      this._internalCopter = copter;
-      this._loader = loader;
-      this.VManager = vManager;
-      this._mainLoop = new MainLoop(this);
-      this._gotBoolLoaderSignal = new ManualResetEventSlimEx(false);
-
-      this._signalCcu = new ManualResetEventSlim(false);
-      this._signalCmmLatency = new ManualResetEventSlimEx(false);
-      this._signalForGetFcuId = new ManualResetEventSlim(false);
-      this._signalForGetCopterId = new ManualResetEventSlim(false);
-      this._signalGetHomePosition = new ManualResetEventSlimEx(false);
-      this._signalSetHomePosition = new ManualResetEventSlimEx(false);
-      this._signalGetRallyPoint = new ManualResetEventSlimEx(false);
-      // SendCANDataAsync and CalibrateBallPTZ borrow and return contexts here, and each context Id
-      // is sent as the CAN packet id.
-      this._canReqNRlyMgr = new RequestNReplyManager();
-    }
-
     public PrireraCopter InternalCopter
     {
       get { return _internalCopter; }

@@ -176,5 +176,8 @@ namespace PrireRa.Copters
         HELI_THROW = 167,
         GPS = 168,
         AUTOTUNE = 169,
+        POSCTL = 170,
+        ALTCTL = 171,
+        STABLIZE = 172,
     }
 }

@@ -52,113 +52,12 @@ namespace PrireRa.Copters
             }
         }
 
-        public async Task SetParam3Async(string paramName, float paramValue, int millisecondsTimeout)
-        {
-            await this._internalCopter.SetParam3Async(paramName, paramValue, millisecondsTimeout);
-        }
 
-        public async Task PairAsync()
-        {
-            // Repeated calls while pairing is already under way send nothing; IsPairing is set
-            // before the await so a second call that arrives meanwhile is also skipped.
-            if (!this.IsPairing)
-            {
-                this.IsPairing = true;
-                var pkt = new mavlink_set_pair_t() { pair = 1 };
 
-                Log(string.Format("Copter[{0}]::PairAsync", this.IsConnected));
-                await this._internalCopter.GeneratePacketAsync(201, pkt).ConfigureAwait(false);
-            }
-        }
 
-        public async Task PairingCancelAsync()
-        {
-            // Cancel only sends when pairing is in progress; the same packet id 201 is used with
-            // pair set to 0.
-            if (this.IsPairing)
-            {
-                this.IsPairing = false;
-                var pkt = new mavlink_set_pair_t() { pair = 0 };
-                Log(string.Format("Copter[{0}]::PairAsync", this.IsConnected));
-                await this._internalCopter.GeneratePacketAsync(201, pkt).ConfigureAwait(false);
-            }
-        }
 
-        public async Task<bool> TakeOffAsync(float alt)
-        {
-            if (this.IsNewFCS)
-            {
-                // The altitude is stored for later use, since SendTakeOffMessageAsync takes no
-                // arguments.
-                this._takeOffAlt = alt;
-                // 很多情况下，VDF发起的起飞，都是从FLYHOLDING状态下进行的。
-                this.DesiredState = CopterState.TAKING_OFF;
 
-                // On these two models takeoff is sent only when channels 1 to 4 all read
-                // ChannelTrimValue; otherwise nothing is sent and the method returns false with
-                // DesiredState already set to TAKING_OFF.
-                if (this.CopterType == PrireRaCopterType.QM4C_PATROL || this.CopterType == PrireRaCopterType.QM4C_MISSION)
-                {
-                    // 在发布起飞消息之前最好能保证遥控都是在中位位置
-                    if (this.Channel1 == ChannelTrimValue && this.Channel2 == ChannelTrimValue && this.Channel3 == ChannelTrimValue && this.Channel4 == ChannelTrimValue)
-                    {
-                        // Takeoff is sent before the sticks are re-centred, and both calls go out
-                        // together.
-                        await this.SendTakeOffMessageAsync().ConfigureAwait(false);
 
-                        // Channels 5 to 16 are null here, so only the four stick channels are set.
-                        await this.SetChannelsAsync(ChannelTrimValue,
-                                ChannelTrimValue, ChannelTrimValue, ChannelTrimValue, null, null, null, null, 
-                                null, null, null, null, null, null, null, null).ConfigureAwait(false);
-
-                        return true;
-                    }
-                }
-                else
-                { 
-                    await this.SendTakeOffMessageAsync().ConfigureAwait(false);
-                    // 合并发送
-                    await this.SetChannelsAsync(ChannelTrimValue,
-                                ChannelTrimValue, ChannelTrimValue, ChannelTrimValue, null, null, null, null,
-                                null, null, null, null, null, null, null, null).ConfigureAwait(false);
-                    return true;
-                }
-
-                return false;
-            }
-            else
-            {
-                // Older flight controllers skip the centring check and use the old takeoff path,
-                // whose result is passed through.
-                var result = await this.TakeOffAsyncOld(alt).ConfigureAwait(false);
-                return result;
-            }
-        }
-
-        public async Task CircleAsync(double lat, double lng, uint radius, short rate)
-        {
-            if (this._internalCopter != null)
-            {
-                var pkt = new mavlink_circle_cmd_t()
-                {
-                    center_lat = (int)(lat * 1e7),
-                    center_lng = (int)(lng * 1e7),
-                    radius = radius,
-                    rate = rate
-                };
-                await this._internalCopter.GeneratePacketAsync(211, pkt);
-            }
-        }
-
-        public async Task InterruptLowPowerReturnAsync()
-        {
-            await this._internalCopter.DoInterruptOrRecoverLowPowerReturn(true).ConfigureAwait(false);
-        }
-
-        public async Task RecoverLowPowerReturnAsync()
-        {
-            await this._internalCopter.DoInterruptOrRecoverLowPowerReturn(false).ConfigureAwait(false);
-        }
 
         public async Task<uint?> GetFlightTimeAsync(int milliSeconds)
         {

@@ -1,4 +1,5 @@
 using static PrireRa.Protocols.MAVLink;
+using PrireRa.Models;
 using System;
 using System.Threading.Tasks;
 

@@ -256,7 +256,7 @@ namespace PrireRa.Copters
                Latitude = item.latitude / 1e7,
                Longitude = item.longitude / 1e7,
                Altitude = item.altitude / 1e3f,
-               Command = FlightCommand.NavWaypoint,
+               Command = FlightCommand.Waypoint,
             };
 
             _signalGetHomePosition.UserContext = mission;

@@ -25,8 +25,8 @@ namespace PrireRa.Protocols
 
         /// <summary>
         /// Commands of COMMAND_LONG and mission items. WAYPOINT and TAKEOFF are the short names
-        /// of NAV_WAYPOINT and NAV_TAKEOFF. TELL_COPTER, FILE_TRANS_MODE and STG_POWER_CTRL are
-        /// the vendor's own commands.
+        /// of NAV_WAYPOINT and NAV_TAKEOFF. The commands without a public number (TELL_COPTER,
+        /// the CAN, CCU and camera-trigger commands, ...) are the vendor's own; they fit in a byte.
         /// </summary>
         public enum MAV_CMD : ushort
         {
@@ -34,15 +34,44 @@ namespace PrireRa.Protocols
             WAYPOINT = 16,
             NAV_TAKEOFF = 22,
             TAKEOFF = 22,
+            NAV_TAKEOFF_LOCAL = 24,
+            DO_SET_HOME = 179,
             DO_MOTOR_TEST = 209,
+            TRIGGER_CAM_MOUNT_MODE = 225,
+            TRIGGER_CAM_PITCH = 226,
+            TRIGGER_CAM_ROLL = 227,
+            TRIGGER_CAM_STABILIZE = 228,
+            DO_SET_GET_PID = 229,
             TELL_COPTER = 230,
             FILE_TRANS_MODE = 231,
             STG_POWER_CTRL = 232,
+            STG_CCU = 233,
+            GET_COPTER_ID = 234,
+            GET_FCU_ID = 235,
+            CAN_CCU1_SET_PARAM = 236,
+            CAN_CCU1_SET_PARAM_EX = 237,
+            CAN_CCU2_SET_PARAM = 238,
+            CAN_CCU_CONFIG_PLUS = 239,
+            PREFLIGHT_CALIBRATION = 241,
             PREFLIGHT_SET_SENSOR_OFFSETS = 242,
             MAV_CMD_PREFLIGHT_SET_SENSOR_OFFSETS = 242,
             PREFLIGHT_REBOOT_SHUTDOWN = 246,
+            CAN_CCU_RD_PARAM = 248,
+            CAN_GET_CPUINFO = 249,
+            CAN_SET_CPUINFO = 250,
+            CAN_TRANSMIT_LARGE = 251,
             COMPONENT_ARM_DISARM = 400,
+            GET_HOME_POSITION = 410,
+            START_RX_PAIR = 500,
             MAV_CMD_AIRFRAME_CONFIGURATION = 2520,
+        }
+
+        /// <summary>
+        /// The channels that forwarded payloads travel on.
+        /// </summary>
+        public enum comm_channel_t : byte
+        {
+            COMM_CHANNEL_GCS_TO_GPD_GENERAL2 = 2,
         }
 
         public enum MAV_RESULT : byte
@@ -99,6 +128,89 @@ namespace PrireRa.Protocols
             TELL_COPTER_GET_STATIC_INFO = 1,
             TELL_COPTER_GET_START_POSITION = 2,
             TELL_COPTER_B_GUIDED_MODE = 3,
+        }
+    
+        /// <summary>
+        /// The vendor's commands in the older numbering, each in a byte.
+        /// </summary>
+        public enum MavCmd : byte
+        {
+            MAV_CMD_DO_SET_HOME = 179,
+            MAV_CMD_GET_HOME_POSITION = 200,
+            MAV_CMD_EH_MOTOR_IGNITOR = 201,
+            MAV_CMD_EH_MOTOR_CLIMB_UP = 202,
+        }
+
+        /// <summary>
+        /// The tuning targets of the DO_SET_GET_PID command.
+        /// </summary>
+        public enum MAV_RMTTUN : byte
+        {
+            PID,
+            PID_E,
+            PID_I,
+            PID_M,
+            PID_MC_OBS,
+            PID_MC_Q,
+            PID_MC_ULD,
+            PID_MC_VX,
+            PID_MC_X,
+            PID_MC_Z,
+            MOTO_KALMAN,
+            MOTO_POS_PID,
+        }
+
+        public enum MAV_LANDING_GEAR : byte
+        {
+        }
+
+        /// <summary>
+        /// Message ids of the packets that EHCopter decodes itself: the public MAVLink ids of the
+        /// standard ones, the vendor's ids of the others.
+        /// </summary>
+        public enum PrireRaMessageId : byte
+        {
+            SYS_STATUS = 1,
+            SERVO_OUTPUT_RAW = 36,
+            MISSION_ITEM = 39,
+            MISSION_REQUEST = 40,
+            MISSION_CURRENT = 42,
+            MISSION_COUNT = 44,
+            MISSION_ACK = 47,
+            MISSION_ITEM_INT = 73,
+            COMMAND_LONG = 76,
+            LOG_ENTRY = 118,
+            LOG_DATA = 120,
+            GPS2RAW = 124,
+            HWSTATUS = 165,
+            RALLY_POINT = 175,
+            EKFSAANUNAV = 193,
+            EH_SET_PAIR = 201,
+            HEARTBEAT = 217,
+            HEARTBEAT2 = 218,
+            INFO_BITS = 219,
+            DEVICE_VERSION = 220,
+            EH_Stream_1 = 221,
+            EH_Stream_2 = 222,
+            EH_BCU_INFO = 223,
+            EH_ESC_INFO = 225,
+            EH_BMS_MAX_V = 226,
+            EH_PMU = 227,
+            EH_HBU_INFO = 228,
+            EH_BMS_INFO = 229,
+            EH_SELF_BCU_INFO = 230,
+            EH_SELF_BCU_ALARM = 231,
+            EH_BMS_CHARGE_INFO = 232,
+            CCU_MSG = 233,
+            EH_PCU_INFO = 234,
+            ENGINE_DATA = 235,
+            FENCE_DATA = 236,
+            EXTENT_SENSOR_MSG = 237,
+            GCS_LOOP_TEST = 238,
+            EXTENT_SENSOR_MSG2 = 239,
+            PRIRERA_GPS_ACCURACY = 240,
+            OBSTACLE_DISTANCE = 241,
+            HOME_POSITION = 242,
         }
     }
 }

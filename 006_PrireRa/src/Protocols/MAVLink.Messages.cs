@@ -393,6 +393,57 @@ namespace PrireRa.Protocols
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_log_request_list_t
+        {
+            public const byte MAVLINK_MSG_ID = 117;
+            public ushort start;
+            public ushort end;
+            public byte target_system;
+            public byte target_component;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_log_entry_t
+        {
+            public const byte MAVLINK_MSG_ID = 118;
+            public uint time_utc;
+            public uint size;
+            public ushort id;
+            public ushort num_logs;
+            public ushort last_log_num;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_log_request_data_t
+        {
+            public const byte MAVLINK_MSG_ID = 119;
+            public uint ofs;
+            public uint count;
+            public ushort id;
+            public byte target_system;
+            public byte target_component;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_log_data_t
+        {
+            public const byte MAVLINK_MSG_ID = 120;
+            public uint ofs;
+            public ushort id;
+            public byte count;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 90)]
+            public byte[] data;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_log_request_end_t
+        {
+            public const byte MAVLINK_MSG_ID = 122;
+            public byte target_system;
+            public byte target_component;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
         public struct mavlink_encapsulated_data_t
         {
             public const byte MAVLINK_MSG_ID = 131;
@@ -636,6 +687,540 @@ namespace PrireRa.Protocols
             public byte severity;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 50)]
             public byte[] text;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_servo_output_raw_t
+        {
+            public const byte MAVLINK_MSG_ID = 36;
+            public uint time_usec;
+            public ushort servo1_raw;
+            public ushort servo2_raw;
+            public ushort servo3_raw;
+            public ushort servo4_raw;
+            public ushort servo5_raw;
+            public ushort servo6_raw;
+            public ushort servo7_raw;
+            public ushort servo8_raw;
+            public byte port;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_servo_output_raw_t_old
+        {
+            public ushort servo1_raw;
+            public ushort servo2_raw;
+            public ushort servo3_raw;
+            public ushort servo4_raw;
+            public ushort servo5_raw;
+            public ushort servo6_raw;
+            public ushort servo7_raw;
+            public ushort servo8_raw;
+            public ushort servo9_raw;
+            public ushort servo10_raw;
+            public ushort servo11_raw;
+            public ushort servo12_raw;
+            public ushort servo13_raw;
+            public ushort servo14_raw;
+            public ushort servo15_raw;
+            public ushort servo16_raw;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_mission_current_t
+        {
+            public const byte MAVLINK_MSG_ID = 42;
+            public ushort seq;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_gps_inject_data_t
+        {
+            public const byte MAVLINK_MSG_ID = 123;
+            public byte target_system;
+            public byte target_component;
+            public byte len;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 110)]
+            public byte[] data;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_gps2_raw_t
+        {
+            public const byte MAVLINK_MSG_ID = 124;
+            public ulong time_usec;
+            public int lat;
+            public int lon;
+            public int alt;
+            public uint dgps_age;
+            public ushort eph;
+            public ushort epv;
+            public ushort vel;
+            public ushort cog;
+            public byte fix_type;
+            public byte satellites_visible;
+            public byte dgps_numch;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_hwstatus_t
+        {
+            public const byte MAVLINK_MSG_ID = 165;
+            public ushort Vcc;
+            public byte I2Cerr;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_home_position_t
+        {
+            public const byte MAVLINK_MSG_ID = 242;
+            public int latitude;
+            public int longitude;
+            public int altitude;
+            public float x;
+            public float y;
+            public float z;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
+            public float[] q;
+            public float approach_x;
+            public float approach_y;
+            public float approach_z;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_set_pair_t
+        {
+            public const byte MAVLINK_MSG_ID = 201;
+            public int RxID;
+            public int TxID;
+            public byte pair;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_heartbeat_t
+        {
+            public const byte MAVLINK_MSG_ID = 217;
+            public uint version;
+            public byte info_1;
+            public byte info_2;
+            public byte info_3;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_heartbeat2_t
+        {
+            public const byte MAVLINK_MSG_ID = 218;
+            public ushort rates_1;
+            public byte info_1;
+            public byte info_2;
+            public byte info_3;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_info_bits_t
+        {
+            public const byte MAVLINK_MSG_ID = 219;
+            public uint bms_info;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_device_version_t
+        {
+            public const byte MAVLINK_MSG_ID = 220;
+            public uint version;
+            public byte device;
+            public byte instance;
+            public byte num_instances;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_stream1_t
+        {
+            public const byte MAVLINK_MSG_ID = 221;
+            public ulong bms_error;
+            public float can_fly_time;
+            public float return_time;
+            public float land_time;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_stream2_t
+        {
+            public const byte MAVLINK_MSG_ID = 222;
+            public uint state1;
+            public ushort state2;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_stg_bcu_info_t
+        {
+            public const byte MAVLINK_MSG_ID = 223;
+            public ulong time_usec;
+            public float CURR;
+            public float VOL;
+            public byte INDEX;
+            public byte SOC;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_stg_esc_info_t
+        {
+            public const byte MAVLINK_MSG_ID = 225;
+            public short QCURR;
+            public short DCURR;
+            public short TEMP1;
+            public short TEMP2;
+            public short VOL;
+            public short RPM;
+            public byte INDEX;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_stg_bms_maxv_t
+        {
+            public const byte MAVLINK_MSG_ID = 226;
+            public float maxcell_volt;
+            public float mincell_volt;
+            public byte maxcell_index;
+            public byte mincell_index;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_stg_pmu_t
+        {
+            public const byte MAVLINK_MSG_ID = 227;
+            public uint alarm_bits;
+            public float voltage;
+            public float current;
+            public float mah;
+            public float board_temp;
+            public float cell_temp;
+            public float avg_cell_voltage;
+            public float max_cell_voltage;
+            public float min_cell_voltage;
+            public float cell_voltage_diff;
+            public ushort cycle;
+            public ushort remain_charge_time;
+            public ushort remain_discharge_time;
+            public ushort heartbeat;
+            public byte index;
+            public byte health;
+            public byte soc;
+            public byte soh;
+            public byte bms_state;
+            public byte charge_state;
+            public byte switch_state;
+            public byte alarm_level;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_hbu_state_t
+        {
+            public const byte MAVLINK_MSG_ID = 228;
+            public byte hbu_index;
+            public byte hbu_total;
+            public byte hbu_vote_enable;
+            public byte is_master;
+            public byte master_switch_reason;
+            public byte remote0_alive;
+            public byte remote0_vote_fail_items;
+            public byte remote1_alive;
+            public byte remote1_vote_fail_items;
+            public byte self_vote_fail_items;
+            public byte startup_OK;
+            public byte vote_fail_reason;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_stg_bms_info
+        {
+            public const byte MAVLINK_MSG_ID = 229;
+            public uint time_usec;
+            public float average_vol;
+            public float max_temp;
+            public float min_temp;
+            public ushort bcu_discharging;
+            public ushort bcu_switch;
+            public byte alarm_index;
+            public byte alarm_level;
+            public byte state;
+            public byte health;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_bms_bcu_t
+        {
+            public const byte MAVLINK_MSG_ID = 230;
+            public ulong time_usec;
+            public float current;
+            public float voltage;
+            public float max_cell_temp;
+            public float min_cell_temp;
+            public float max_cell_voltage;
+            public float min_cell_voltage;
+            public byte index;
+            public byte SOC;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_bms_alarm
+        {
+            public const byte MAVLINK_MSG_ID = 231;
+            public ulong alarm_flag;
+            public byte index;
+            public byte alarm_level;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_bms_charge_info
+        {
+            public const byte MAVLINK_MSG_ID = 232;
+            public short already_charge_time;
+            public short already_discharge_time;
+            public short remain_charge_time;
+            public short remain_discharge_time;
+            public byte state;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_ccu_msg_t
+        {
+            public const byte MAVLINK_MSG_ID = 233;
+            public uint can_id;
+            public byte len;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
+            public byte[] data;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_stg_pcu_t
+        {
+            public const byte MAVLINK_MSG_ID = 234;
+            public float input_voltage;
+            public float output_voltage;
+            public float current;
+            public float temperature;
+            public byte index;
+            public byte health;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_engine_data_t
+        {
+            public const byte MAVLINK_MSG_ID = 235;
+            public float air_pressure;
+            public float engine_spd;
+            public float fuel_pressure;
+            public float fuel_qty;
+            public float oil_pressure;
+            public float oil_temp;
+            public float propeller_spd;
+            public float voltage;
+            public float water_temp;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_fence_data_t
+        {
+            public const byte MAVLINK_MSG_ID = 236;
+            public int lat;
+            public int lng;
+            public int alt;
+            public byte type;
+            public byte in_fence;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_ext_sensor_msg_t
+        {
+            public const byte MAVLINK_MSG_ID = 237;
+            public double d_data;
+            public float f_data1;
+            public float f_data2;
+            public float f_data3;
+            public float f_data4;
+            public ushort frame_index;
+            public byte sensor_index;
+            public byte sensor_type;
+            public byte sensor_health;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_gcs_loop_test_t
+        {
+            public const byte MAVLINK_MSG_ID = 238;
+            public ulong gcs_time;
+            public ulong fcu_time;
+            public ushort gcs_id;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_gps_accuracy_t
+        {
+            public const byte MAVLINK_MSG_ID = 240;
+            public float hacc;
+            public float vacc;
+            public byte index;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
+            public byte[] cno;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_obstacles_distance_t
+        {
+            public const byte MAVLINK_MSG_ID = 241;
+            public ushort front_distance;
+            public ushort left_front_distance;
+            public ushort left_distance;
+            public ushort left_back_distance;
+            public ushort right_front_distance;
+            public ushort right_distance;
+            public ushort right_back_distance;
+            public byte sensor_type;
+            public byte sensor_health;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_circle_cmd_t
+        {
+            public const byte MAVLINK_MSG_ID = 211;
+            public int center_lat;
+            public int center_lng;
+            public uint radius;
+            public short rate;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_request_command_t
+        {
+            public const byte MAVLINK_MSG_ID = 200;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
+            public float[] ext1;
+            public byte command;
+            public byte target_system;
+            public byte target_component;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_manual_ignition_t
+        {
+            public const byte MAVLINK_MSG_ID = 202;
+            public byte ctrl_aut;
+            public byte mode;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_change_position_t
+        {
+            public const byte MAVLINK_MSG_ID = 203;
+            public int lat;
+            public int lng;
+            public int alt;
+            public byte type;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_yaw_control_t
+        {
+            public const byte MAVLINK_MSG_ID = 204;
+            public float yaw;
+            public uint total_time;
+            public byte mode;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_hover_t
+        {
+            public const byte MAVLINK_MSG_ID = 205;
+            public float param1;
+            public float param2;
+            public byte command;
+            public byte seq;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_control_t
+        {
+            public const byte MAVLINK_MSG_ID = 206;
+            public float param_1;
+            public byte command;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_online_safe_t
+        {
+            public const byte MAVLINK_MSG_ID = 207;
+            public int lat;
+            public int lng;
+            public int alt;
+            public byte fence_type;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_micro_move_t
+        {
+            public const byte MAVLINK_MSG_ID = 208;
+            public short direction;
+            public short distance;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_follow_me_t
+        {
+            public const byte MAVLINK_MSG_ID = 243;
+            public int lat;
+            public int lng;
+            public float yaw;
+            public short alt;
+            public ushort gim_pitch;
+            public byte target_system;
+            public byte target_component;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_cmd_set_gimbal_t
+        {
+            public const byte MAVLINK_MSG_ID = 244;
+            public short point_yaw;
+            public byte mode;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_stream1_stg_t
+        {
+            public ulong battery_problem_bits;
+            public ulong bms_error;
+            public float remain_time;
+            public float rtl_time;
+            public float land_time;
+            public float can_fly_time;
+            public float return_time;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_prirera_bms_bcu_t_g2
+        {
+            public ulong time_usec;
+            public float current;
+            public float voltage;
+            public float max_cell_temp;
+            public float min_cell_temp;
+            public float max_cell_voltage;
+            public float min_cell_voltage;
+            public float max_mostemp;
+            public float max_restemp;
+            public byte index;
+            public byte SOC;
+            public byte health;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+        public struct mavlink_engine_spd_t
+        {
+            public float desired_speed;
+            public float measured_speed;
+            public byte ial_step;
+            public byte auto_ial;
         }
     }
 }

@@ -80,6 +80,7 @@ namespace PrireRa.Protocols
         {
             { typeof(mavlink_vfr_hud_old_t), MAVLINK_MSG_ID.VFR_HUD },
             { typeof(mavlink_rc_channels_old_override_t), 70 },
+            { typeof(mavlink_servo_output_raw_t_old), 36 },
         };
 
         /// <summary>
@@ -125,6 +126,11 @@ namespace PrireRa.Protocols
             { typeof(mavlink_command_long_t), 152 },
             { typeof(mavlink_command_ack_t), 143 },
             { typeof(mavlink_scaled_imu2_t), 76 },
+            { typeof(mavlink_log_request_list_t), 128 },
+            { typeof(mavlink_log_entry_t), 56 },
+            { typeof(mavlink_log_request_data_t), 116 },
+            { typeof(mavlink_log_data_t), 134 },
+            { typeof(mavlink_log_request_end_t), 203 },
             { typeof(mavlink_encapsulated_data_t), 223 },
             { typeof(mavlink_sensor_offsets_t), 134 },
             { typeof(mavlink_meminfo_t), 208 },
@@ -132,6 +138,12 @@ namespace PrireRa.Protocols
             { typeof(mavlink_radio_t), 21 },
             { typeof(mavlink_rally_point_t), 138 },
             { typeof(mavlink_statustext_t), 83 },
+            { typeof(mavlink_servo_output_raw_t), 222 },
+            { typeof(mavlink_mission_current_t), 28 },
+            { typeof(mavlink_gps_inject_data_t), 250 },
+            { typeof(mavlink_gps2_raw_t), 87 },
+            { typeof(mavlink_hwstatus_t), 21 },
+            { typeof(mavlink_home_position_t), 104 },
         };
 
         static MAVLink()

@@ -1,0 +1,196 @@
+// Members of EHCopter.4.cs that stay out of the build: they call helpers of another product
+// version that exist nowhere in this code (MovingMission, FlyingTargetMission, FollowTarget,
+// Pause/ContinueGuidedInternalAsync, CreateTokenSor, Write/ReadMissionCoreAsync, MissionType,
+// ReturnExCoreAsync, OnlineControlCommand, AreSensors/LocationsHealthy, DoPromptOnce,
+// LanguageKeys). Nothing in the program calls them; the base class's virtual members stand in
+// for the overrides.
+using PrireRa.Geography;
+using static PrireRa.Protocols.MAVLink;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace PrireRa.Copters
+{
+    public partial class EHCopter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override async Task PauseGuidedAsync()
+        {
+            // The mission is cleared before the pause is sent so that nothing resumes it while the
+            // pause is in flight. It is then re-issued below: a plain fly-to if there is no follow
+            // target, or a follow otherwise.
+            var mission = this.MovingMission;
+            this.MovingMission = null;
+
+            await this.PauseGuidedInternalAsync();
+
+            if (mission != null)
+            {
+                var followTarget = this._followTarget;
+                if (followTarget == null)
+                {
+                    await this.FlyToCoreAsync(mission.Latitude, mission.Longitude, mission.Altitude);
+                }
+                else
+                {
+                    this.FollowTarget(followTarget, true);
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override async Task ContinueGuidedAsync()
+        {
+            // ContinueGuided resumes only FlyingTargetMission. Any other kind of held mission is
+            // dropped and not restored.
+            var holdingPositionMission = this.MovingMission;
+            this.MovingMission = null;
+
+            await this.ContinueGuidedInternalAsync();
+
+            if (holdingPositionMission != null)
+            {
+                var flyingTarget = holdingPositionMission as FlyingTargetMission;
+                if (flyingTarget != null)
+                {
+                    await this.FlyToAsync(flyingTarget.Target, flyingTarget.Altitude);
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public async Task<bool> WriteRallyPointsAsync(List<IMission> locations)
+        {
+            var cancellationTokenSource = this.CreateTokenSor();
+
+            var packetResult = await this.WriteMissionCoreAsync(MissionType.RallyPoint, locations, cancellationTokenSource.Token);
+            if (packetResult == null)
+            {
+                return false;
+            }
+
+            // The first write counts as try 1, so there are at most two resends. A null result at
+            // any point, meaning the write failed or was cancelled, ends with false.
+            for (var tryCount = 1; ; ++tryCount)
+            {
+                if (tryCount > 3)
+                {
+                    return false;
+                }
+                else if (packetResult.Item1)
+                {
+                    return true;
+                }
+                else
+                {
+                    //resend all
+                    packetResult = await this.WriteMissionCoreAsync(MissionType.RallyPoint, locations, cancellationTokenSource.Token);
+                    if (packetResult == null)
+                    {
+                        return false;
+                    }
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public async Task<Tuple<bool, List<IMission>>> ReadRallyPointsAsync(CancellationToken token = default(CancellationToken))
+        {
+            var cancellationTokenSource = this.CreateTokenSor(token);
+
+            var packetResult = await this.ReadMissionCoreAsync(MissionType.RallyPoint, cancellationTokenSource.Token);
+            // packetResult is dereferenced without a null check, unlike the write path.
+            return Tuple.Create(packetResult.Item1, packetResult.Item2);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override async Task ReturnExAsync(RtlType type)
+        {
+            await this.ReturnExCoreAsync(type, OnlineControlCommand.RadomeDeploy);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override async Task ForceToLandAsync()
+        {
+            using (await AutoLockRunningAsync())
+            {
+                await SendMessageAsync(new mavlink_prirera_control_t { command = (byte)OnlineControlCommand.LandingCommand, param_1 = 1 });
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public async Task SendCopterIDRequest(string requestCopterID)
+        {
+            //保证消息处理的前置条件，只能在这里判断，别处判断需要再次核查
+            if (this.AreSensorsHealthy == false)
+            {
+                return;
+            }
+
+            if (this.AreLocationsHealthy == false)
+            {
+                return;
+            }
+
+            //按照协议，通过大于31字节的信息可以确认，飞控刚开机，否则消息长度最大31个字节
+            const int COPTER_ID_REQUEST_COMMAND_LENGTH_AFTER_BOOTING = 32, COPTER_ID_READ = 33;
+            // Length 31 or less means a read request. A length of 32 or more takes the after-boot
+            // path. Only length 32 and above, or exactly 32... no: at length 32 and above,
+            // willRead is false and the first branch is taken, so SetRequestIdToFloatArray is
+            // never reached for any length.
+            bool willRead = requestCopterID.Length <= 31;
+
+            using (await AutoLockRunningAsync())
+            {
+                float[] floatArray = null;
+
+                // Each character becomes one float holding its UTF-16 code value. For "AB" the
+                // result is {65f, 66f}.
+                if (requestCopterID.Length >= COPTER_ID_REQUEST_COMMAND_LENGTH_AFTER_BOOTING)
+                {
+                    var tempArray = requestCopterID.ToCharArray();
+                    floatArray = tempArray.Select(c => (float)c).ToArray();
+                }
+                else
+                {
+                    if (willRead)
+                    {
+                        floatArray = requestCopterID.ToCharArray().Select(c => (float)c).ToArray();
+                    }
+                    else
+                    {
+                        SetRequestIdToFloatArray(requestCopterID, out floatArray);
+                    }
+                }
+
+                await SendMessageAsync(
+                    new mavlink_request_command_t
+                    {
+                        command = (byte)(requestCopterID.Length >= COPTER_ID_REQUEST_COMMAND_LENGTH_AFTER_BOOTING ? COPTER_ID_READ : (willRead ? 0x11 : 0x10)),
+                        target_system = 1,
+                        target_component = 1,
+
+                        ext1 = floatArray
+                    }
+                );
+            }
+        }
+
+        protected async void Copter_PropertyChangedForeign(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case nameof(_externalControlEnabled):
+                    if (_externalControlEnabled)
+                    {
+                        this.DoPromptOnce<EHCopter>(nameof(LanguageKeys.TTS_Feature_NotSupported), 2000);
+                    }
+                    return;
+            }
+        }
+    }
+}
