@@ -15,7 +15,15 @@ namespace PrireRa.Copters
 
 
 
+        public override async Task CloseLandGearAsync(CancellationTokenSource cts = null)
+        {
+            await DoLandGearCommand(LandGearCommand.Close, LandGearStatus.Closed, cts);
+        }
 
+        public override async Task OpenLandGearAsync(CancellationTokenSource cts = null)
+        {
+            await DoLandGearCommand(LandGearCommand.Open, LandGearStatus.Opened, cts);
+        }
 
         async Task<bool> DoLandGearCommand(LandGearCommand command, LandGearStatus OkStatus, CancellationTokenSource cts)
         {
