@@ -13,7 +13,7 @@ using PrireRa.UserToolkit;
 using PrireRa.Windows;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace PrireRa.UserToolkit
 {

@@ -1,6 +1,6 @@
 #region
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 #endregion
 

@@ -4,7 +4,7 @@ using PrireRa.UserToolkit.Lib;
 using PrireRa.UserToolkit.ViewModels;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using PrireRa.UserToolkit;
 
 namespace PrireRa.UserToolkit.Views

@@ -13,5 +13,15 @@ namespace PrireRa.Tests.Helpers
                 return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
             }
         }
+
+        /// <summary>A TCP port on 127.0.0.1 that nothing listens on right now.</summary>
+        public static int Tcp()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
     }
 }

@@ -9,20 +9,21 @@ namespace PrireRa.Tests.Helpers
 {
     /// <summary>
     /// A small HTTP server on 127.0.0.1 for the tests: each path answers with the status and body
-    /// it was given, and unknown paths answer 404.
+    /// it was given, and unknown paths answer 404. As a proxy (asProxy), it answers requests for
+    /// any host, so an HttpClient whose proxy points here reaches it.
     /// </summary>
     public sealed class HttpStandIn : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly ConcurrentDictionary<string, Tuple<int, byte[]>> _replies = new ConcurrentDictionary<string, Tuple<int, byte[]>>();
 
-        public HttpStandIn()
+        public HttpStandIn(bool asProxy = false)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            _listener.Prefixes.Add(BaseUrl);
+            _listener.Prefixes.Add(asProxy ? $"http://*:{Port}/" : BaseUrl);
             _listener.Start();
             Task.Run(ServeAsync);
         }

@@ -1,0 +1,11 @@
+namespace PrireRa.UserToolkit.Lib
+{
+    /// <summary>The outcome of CopterUpdater.UpdateFirmwareAsync.</summary>
+    public enum FirmwareUpdateResult
+    {
+        None,
+        Failed,
+        AlreadyUpToDate,
+        Succeeded
+    }
+}

@@ -1,0 +1,104 @@
+using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using PrireRa.Logging;
+using PrireRa.Tests.Helpers;
+using PrireRa.UserToolkit.Lib;
+using PrireRa.UserToolkit.Models;
+using PrireRa.UserToolkit.ViewModels;
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace PrireRa.Tests
+{
+    /// <summary>
+    /// The tool's view models wired as its Bootstrapper wires them, with the update server replaced
+    /// by an HTTP stand-in that the HttpClient reaches as its proxy.
+    /// </summary>
+    public class UserToolkitTests
+    {
+        private const string UpdateInfoJson = "{\"version\":4354,\"date\":\"2016-05-01\",\"content\":\"fixes\",\"firmware\":\"fw.px4\",\"param\":\"params.txt\"}";
+
+        private sealed class NullLogger : ILogger
+        {
+            public void Log(Exception ex, Priority priority = Priority.High) { }
+            public void Log(string message, Category category = Category.Info, Priority priority = Priority.None) { }
+        }
+
+        private static HomeViewModel CreateHomeViewModel(string proxyUrl)
+        {
+            var container = SimpleIoc.Default;
+            container.Reset();
+            ServiceLocator.SetLocatorProvider(() => container);
+            container.Register(() => new HttpClient(new HttpClientHandler { Proxy = new WebProxy(proxyUrl), UseProxy = true }));
+            container.Register<ILogger>(() => new NullLogger());
+            container.Register<CopterManager>();
+            container.Register<CopterUpdater>();
+            container.Register<ConnectionViewModel>();
+            container.Register<HomeViewModel>();
+            return ServiceLocator.Current.GetInstance<HomeViewModel>();
+        }
+
+        /// <summary>The token of the first of these notifications that arrives (the handlers are kept alive).</summary>
+        private static Task<string> NextOfAsync(object recipient, params string[] tokens)
+        {
+            var got = new TaskCompletionSource<string>();
+            foreach (var token in tokens)
+                Messenger.Default.Register<NotificationMessage>(recipient, token, m => got.TrySetResult(token), keepTargetAlive: true);
+            return got.Task;
+        }
+
+        [Fact]
+        public async Task UpdateFirmwareCommand_DownloadsTheFirmware_AndSendsFirmwareDownloaded()
+        {
+            using (var server = new HttpStandIn(asProxy: true))
+            {
+                server.Reply("/vs/firmware/firmware.php", UpdateInfoJson);
+                server.Reply("/vs/firmware/fw.px4", "{\"image\":\"\"}");
+                var recipient = new object();
+                var outcome = NextOfAsync(recipient, "FirmwareDownloaded", "FirmwareDownloadingCancelled");
+                var home = CreateHomeViewModel(server.BaseUrl);
+
+                home.UpdateFirmwareCommand.Execute(null);
+
+                Assert.Same(outcome, await Task.WhenAny(outcome, Task.Delay(10000)));
+                Assert.Equal("FirmwareDownloaded", await outcome);
+                var path = (string)typeof(CopterUpdater).GetField("_firmwareFilePath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(home.CopterUpdater);
+                Assert.Equal("{\"image\":\"\"}", File.ReadAllText(path));
+                Assert.Equal(4354, home.CopterUpdater.UpdateInfo.version);
+                home.CopterUpdater.RemoveTempFiles();
+                Assert.False(File.Exists(path));
+                Messenger.Default.Unregister(recipient);
+            }
+        }
+
+        [Fact]
+        public async Task UpdateFirmwareCommand_HttpFailure_AlertsAndCancels()
+        {
+            var recipient = new object();
+            var alert = new TaskCompletionSource<string>();
+            Messenger.Default.Register<UserToolkit.Messaging.AlertMessage>(recipient, m => alert.TrySetResult(m.Notification), keepTargetAlive: true);
+            var outcome = NextOfAsync(recipient, "FirmwareDownloaded", "FirmwareDownloadingCancelled");
+            // Nothing listens at the proxy's port, so every request fails.
+            var home = CreateHomeViewModel($"http://127.0.0.1:{FreePorts.Tcp()}/");
+
+            home.UpdateFirmwareCommand.Execute(null);
+
+            Assert.Same(outcome, await Task.WhenAny(outcome, Task.Delay(10000)));
+            Assert.Equal("FirmwareDownloadingCancelled", await outcome);
+            Assert.Equal("下载固件失败，请检查网络连接。", await alert.Task);
+            Messenger.Default.Unregister(recipient);
+        }
+
+        [Fact]
+        public void UpdateInfo_VersionText_ReadsMajorMinorAndPatch()
+        {
+            Assert.Equal("1.1.02", new UpdateInfo { version = 4354 }.VersionText);
+        }
+    }
+}
