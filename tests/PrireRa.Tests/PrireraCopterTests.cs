@@ -45,8 +45,10 @@ namespace PrireRa.Tests
                 await copter.SetParam2Async("WPNAV_SPEED", 750f);
 
                 Assert.Equal(750f, link.Device.Parameters["WPNAV_SPEED"]);
-                link.Device.Parameters["WPNAV_SPEED"] = 500f;
-                Assert.Equal(500f, await copter.GetParamAsync("WPNAV_SPEED", 5000));
+                // Another parameter, so that a late answer to the repeated set cannot be taken for
+                // the read.
+                link.Device.Parameters["WPNAV_ACCEL"] = 500f;
+                Assert.Equal(500f, await copter.GetParamAsync("WPNAV_ACCEL", 5000));
                 await copter.DisconnectAsync();
             }
         }

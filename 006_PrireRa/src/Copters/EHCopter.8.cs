@@ -64,7 +64,7 @@ namespace PrireRa.Copters
 
         /// <summary>
         /// Runs the main loop and keeps IsConnected in step with the link until DisconnectAsync
-        /// cancels _ctsMainLoop.
+        /// cancels _ctsMainLoop or Dispose ends the instance.
         /// </summary>
         private async Task MonitorConnectionAsync()
         {
@@ -72,7 +72,7 @@ namespace PrireRa.Copters
             var mainLoop = RunMainLoop();
             try
             {
-                while (!cts.IsCancellationRequested)
+                while (_isActive && !cts.IsCancellationRequested)
                 {
                     IsConnected = _internalCopter.IsConnected;
                     await Task.Delay(500, cts.Token).ConfigureAwait(false);
