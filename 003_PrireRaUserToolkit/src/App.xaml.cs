@@ -18,7 +18,7 @@ namespace PrireRa.UserToolkit
 
         public void InvokeOnUIThread(Action action)
         {
-            Dispatcher.Invoke(action);
+            Dispatcher.BeginInvoke(action);
         }
 
         protected override void OnStartup(StartupEventArgs e)

@@ -79,7 +79,7 @@ namespace px4uploader
             }
         }
 
-        /// <summary>Erases the flash, programs the image and checks its CRC.</summary>
+        /// <summary>Erases the flash, programs the image, checks its CRC and reboots into the new firmware.</summary>
         public void upload(Firmware fw)
         {
             if (fw.BoardId != _boardId)
@@ -109,6 +109,7 @@ namespace px4uploader
                 throw new InvalidDataException("The programmed image does not match the firmware's CRC.");
             }
             ProgressEvent?.Invoke(100, "校验");
+            __reboot();
         }
 
         public void __reboot()

@@ -96,6 +96,30 @@ namespace PrireRa.Tests
         }
 
         [Fact]
+        public async Task CancelDownloadFirmwareCommand_DuringTheDownload_SendsFirmwareDownloadingCancelled()
+        {
+            var release = new TaskCompletionSource<bool>();
+            using (var server = new HttpStandIn(asProxy: true))
+            {
+                server.Reply("/vs/firmware/firmware.php", UpdateInfoJson);
+                server.Reply("/vs/firmware/fw.px4", "{\"image\":\"\"}");
+                var firmwareRequested = server.Hold("/vs/firmware/fw.px4", release.Task);
+                var recipient = new object();
+                var outcome = NextOfAsync(recipient, "FirmwareDownloaded", "FirmwareDownloadingCancelled");
+                var home = CreateHomeViewModel(server.BaseUrl);
+
+                home.UpdateFirmwareCommand.Execute(null);
+                Assert.Same(firmwareRequested, await Task.WhenAny(firmwareRequested, Task.Delay(10000)));
+                home.CancelDownloadFirmwareCommand.Execute(null);
+
+                Assert.Same(outcome, await Task.WhenAny(outcome, Task.Delay(10000)));
+                Assert.Equal("FirmwareDownloadingCancelled", await outcome);
+                release.SetResult(true);
+                Messenger.Default.Unregister(recipient);
+            }
+        }
+
+        [Fact]
         public void UpdateInfo_VersionText_ReadsMajorMinorAndPatch()
         {
             Assert.Equal("1.1.02", new UpdateInfo { version = 4354 }.VersionText);

@@ -194,6 +194,7 @@ namespace PrireRa.UserToolkit.Lib
             string port = _copterManager.CopterPortName;
 
             FirmwareUpdateResult result = await Task.Factory.StartNew<FirmwareUpdateResult>(() => this.UpdateFirmwareCore(fw, port));
+            await _copterManager.RestoreAfterFirmwareUpdateAsync();
             _isUpdatingFirmware = false;
             return result;
         }

@@ -170,6 +170,9 @@ namespace PrireRa.UserToolkit.ViewModels
                 {
                     Messenger.Default.Send(new AlertMessage(Strings.AlertMessage_FailedToDownloadFirmware));
                 }
+                catch (OperationCanceledException)
+                {
+                }
 
                 // Any outcome other than a finished download, an HTTP failure included, is
                 // reported as FirmwareDownloadingCancelled.
