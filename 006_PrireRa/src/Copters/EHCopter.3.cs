@@ -247,9 +247,7 @@ namespace PrireRa.Copters {
         }
 
         /// <summary>
-        /// Unlike the overload with a type, a scan failure is caught: it reports ConnectError and
-        /// returns without raising, so the caller learns of the failure only through the signalled
-        /// error.
+        /// Connects with the Standard adaptation; a failed connection throws to the caller.
         /// </summary>
         public virtual async Task ConnectAsync() {
             await ConnectAsync(AdaptationType.Standard);
@@ -279,8 +277,7 @@ namespace PrireRa.Copters {
 
 
         /// <summary>
-        /// The flags go out in the order yaw, altitude, facing, which differs from the parameter
-        /// order; keep that order when editing. Each bool is sent as 1 or 0 as a float.
+        /// Records the target and the keep flags, then sends the follow message.
         /// </summary>
         public override async Task FollowAsync(IVisibleStatus target, bool keepYawDiff = false, bool keepFacingTarget = true, bool keepAltDiff = true) {
             // Following itself would chase its own position, so that request is ignored. An active
@@ -312,8 +309,7 @@ namespace PrireRa.Copters {
         }
 
         /// <summary>
-        /// Mirror of GetCopterDataAsync: same id range 0 to 254, but start flag 0 asks each stream
-        /// to stop.
+        /// Asks each of the streams that GetCopterDataAsync requests to stop (rate 0).
         /// </summary>
         public async Task StopAllCopterDataAsync() {
             await _internalCopter.StopAllCopterDataAsync();
@@ -393,7 +389,7 @@ namespace PrireRa.Copters {
             }
         }
         /// <summary>
-        /// The 253 passed with each chunk is a fixed value for every call.
+        /// Sends the data as one ENCAPSULATED_DATA message with the given seqnr.
         /// </summary>
         public async Task SendEncapsulatedDataAsync(ushort seqnr, byte[] data) {
             if (_internalCopter != null)
@@ -408,16 +404,15 @@ namespace PrireRa.Copters {
             }
         }
         /// <summary>
-        /// No Controlled check is made here, unlike GetSeatsInfoAsync, which sends the same command
+        /// Sends TELL_COPTER with p1 and the operation; GetSeatsInfoAsync sends the same command
         /// with fixed arguments.
         /// </summary>
         public Task TellCopterAsync(float p1, TellCopterOperation p2) {
             return _internalCopter.DoCommandAsync(MAV_CMD.TELL_COPTER, p1, (int)p2, 0, 0, 0, 0, 0);
         }
         /// <summary>
-        /// Only Capture, StartRecord and StopRecord require Controlled mode; gimbal, camera switch
-        /// and the Focus, Exposure and FieldOfView settings are sent in any mode. Only those last
-        /// three pass length and data on; unknown commands are silently ignored.
+        /// T1000 and T1000B pass the command to the internal copter; CopterP sends it as the new
+        /// camera command; other copter types send nothing.
         /// </summary>
         public async Task DoCameraAsync(byte seq, CameraCommand command, byte ack = 1, byte length = 2, byte[] data = null) {
             if (_internalCopter == null) return;
@@ -627,8 +622,8 @@ namespace PrireRa.Copters {
         }
 
         /// <summary>
-        /// Sends 0x00 to interrupt the low-battery return; RecoverLowPowerReturn sends 0x01 to
-        /// resume it.
+        /// Interrupts the low-battery return (TELL_COPTER, param3 1); RecoverLowPowerReturn resumes
+        /// it (param3 0).
         /// </summary>
         public async Task InterruptLowPowerReturn() {
             await this._internalCopter.DoInterruptOrRecoverLowPowerReturn(true).ConfigureAwait(false);

@@ -25,10 +25,5 @@ namespace PrireRa.Copters
     private EventHandler awm;
     private EventHandler<CameraTransReplyEventArgs> awn;
     private bool awo;
-
-    /// <summary>
-    /// Sequence number of the commands that wait for their own reply.
-    /// </summary>
-    private int _mavlinkSeq;
   }
 }

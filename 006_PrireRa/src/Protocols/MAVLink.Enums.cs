@@ -142,29 +142,6 @@ namespace PrireRa.Protocols
         }
 
         /// <summary>
-        /// The tuning targets of the DO_SET_GET_PID command.
-        /// </summary>
-        public enum MAV_RMTTUN : byte
-        {
-            PID,
-            PID_E,
-            PID_I,
-            PID_M,
-            PID_MC_OBS,
-            PID_MC_Q,
-            PID_MC_ULD,
-            PID_MC_VX,
-            PID_MC_X,
-            PID_MC_Z,
-            MOTO_KALMAN,
-            MOTO_POS_PID,
-        }
-
-        public enum MAV_LANDING_GEAR : byte
-        {
-        }
-
-        /// <summary>
         /// Message ids of the packets that EHCopter decodes itself: the public MAVLink ids of the
         /// standard ones, the vendor's ids of the others.
         /// </summary>

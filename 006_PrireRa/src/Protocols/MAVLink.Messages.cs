@@ -1139,14 +1139,6 @@ namespace PrireRa.Protocols
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
-        public struct mavlink_prirera_control_t
-        {
-            public const byte MAVLINK_MSG_ID = 206;
-            public float param_1;
-            public byte command;
-        }
-
-        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
         public struct mavlink_online_safe_t
         {
             public const byte MAVLINK_MSG_ID = 207;
