@@ -8,6 +8,7 @@ using PrireRa.UserToolkit.Models;
 using PrireRa.UserToolkit.ViewModels;
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
@@ -116,6 +117,41 @@ namespace PrireRa.Tests
                 Assert.Equal("FirmwareDownloadingCancelled", await outcome);
                 release.SetResult(true);
                 Messenger.Default.Unregister(recipient);
+            }
+        }
+
+        [Fact]
+        public async Task RestoreParamsCommand_SetsTheFileAndTheRcCalibration_AndWritesTheTakeOffMission()
+        {
+            using (var server = new HttpStandIn(asProxy: true))
+            using (var link = new DeviceLink())
+            {
+                server.Reply("/vs/firmware/firmware.php", UpdateInfoJson);
+                server.Reply("/vs/firmware/params.txt", "WPNAV_SPEED,750\nRTL_ALT,1500.5\nFS_THR_ENABLE,1\n");
+                var recipient = new object();
+                var restored = NextOfAsync(recipient, "ParamsRestored");
+                var home = CreateHomeViewModel(server.BaseUrl);
+                link.Device.StartByte = 25;
+                await link.StartDeviceAsync();
+                var copter = new Copters.EHCopter(link.Connection, true, true);
+                await copter.ConnectAsync();
+                // The Windows port scan cannot run here, so the connected copter is handed to the manager.
+                typeof(CopterManager).GetProperty(nameof(CopterManager.Copter)).SetValue(home.CopterManager, copter);
+
+                home.RestoreParamsCommand.Execute(null);
+
+                Assert.Same(restored, await Task.WhenAny(restored, Task.Delay(150000)));
+                Assert.Equal(750f, link.Device.Parameters["WPNAV_SPEED"]);
+                Assert.Equal(1500.5f, link.Device.Parameters["RTL_ALT"]);
+                Assert.Equal(1f, link.Device.Parameters["FS_THR_ENABLE"]);
+                Assert.Equal(1100f, link.Device.Parameters["RC1_MIN"]);
+                Assert.Equal(1900f, link.Device.Parameters["RC8_MAX"]);
+                Assert.Equal(1100f, link.Device.Parameters["RC3_TRIM"]);
+                Assert.Equal(new ushort[] { 16, 22 }, link.Device.Mission.Select(m => m.command).ToArray());
+                Assert.Equal(10f, link.Device.Mission[1].z);
+                Assert.Equal(100, home.CopterUpdater.ParamsRestorationPercent);
+                Messenger.Default.Unregister(recipient);
+                await copter.DisconnectAsync();
             }
         }
 
