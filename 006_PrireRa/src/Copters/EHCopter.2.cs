@@ -876,8 +876,8 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ConfigureFileSender()
         {
-            // The file sender is the one that receives CAN replies in HandleCANTransReply, so it
-            // has to exist before replies arrive.
+            // SendFileAsync, SendOTAFileAsync and CancelFileSending use the sender, so it is made
+            // with the copter.
             _fileSender = new FileSender(this);
         }
 

@@ -192,5 +192,165 @@ namespace PrireRa.Copters
                     return;
             }
         }
+
+        // The first versions of four members whose build copies come from EHCopter.19, .20 and .22
+        // (the build holds one copy of each). The boot-loader and home-position ones use
+        // WaitCmdAndPayloadMessage, WaitMavlinkCmdCallback, _mavlinkSeq and MavCmd home-position
+        // values, which exist nowhere.
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public async Task<uint?> RequestBootLoaderVersionAsync(int milliSeconds = 1000)
+        {
+            mavlink_request_command_t version = new mavlink_request_command_t
+            {
+                command = 0x0E
+            };
+            // The request is fired without awaiting the send, so the wait starts before the send
+            // has finished.
+            this.SendMessageAsync(version);
+            try
+            {
+                // WaitCmdAndPayloadMessage is not awaited. Unless the returned task has already
+                // finished at this point, the method returns null at once and never uses the
+                // timeout.
+                Task<PrireraCopter.VersionPackage> task = _internalCopter.WaitCmdAndPayloadMessage((byte)mavlink_version_check_t.MAVLINK_MSG_ID, version.command, milliSeconds);
+                if (task.IsCompleted == false)
+                {
+                    return null;
+                }
+                // Result is only read on a completed task. A faulted task throws an
+                // AggregateException here, not a TimeoutException, so the catch below does not
+                // handle it.
+                return task.Result.Payload.bootloader_version;
+            }
+            catch (TimeoutException e)
+            {
+                return null;
+            }
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public async Task<Mission> GetHomePositionAsync(int millSeconds = 2000)
+        {
+            // _mavlinkSeq is incremented but never sent in the command. It is only used to match
+            // the callback in WaitMavlinkCmdCallback.
+            int iSeq = ++_mavlinkSeq;
+            await SendMessageAsync(
+                new mavlink_command_long_t
+                {
+                    command = (byte)MavCmd.MAV_CMD_GET_HOME_POSITION,
+                    param1 = 0,
+                    param2 = 0,
+                    param3 = 0,
+                    param4 = 0,
+                    param5 = 0,
+                    param6 = 0,
+                    param7 = 0,
+                }
+            );
+
+            try
+            {
+                // Any exception, including a timeout, is swallowed and the method returns null.
+                var resp = await this._internalCopter.WaitMavlinkCmdCallback(iSeq, (int)MavCmd.MAV_CMD_GET_HOME_POSITION, millSeconds);
+                if (resp != null)
+                    return new Mission(
+                        null,
+                        resp.result,
+                        resp.progress,
+                        resp.result_param2,
+                        new PointMissionDelegate(resp.result_param2, resp.progress, (float)resp.result_param1),
+                        true
+                    );
+            }
+            catch (Exception)
+            {
+            }
+
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public async Task<bool> SetHomePositionAsync(double latitude, double longitude, float altitude, int millSeconds = 2000)
+        {
+            int iSeq = ++_mavlinkSeq;
+            await SendMessageAsync(new mavlink_command_long_t
+            {
+                command = (byte)MavCmd.MAV_CMD_DO_SET_HOME,
+                param1 = 1,
+                param2 = (float)latitude,
+                param3 = (float)longitude,
+                param5 = altitude,
+            });
+
+            try
+            {
+                var resp = await this._internalCopter.WaitMavlinkCmdCallback(iSeq, (int)MavCmd.MAV_CMD_DO_SET_HOME, millSeconds);
+                if (resp != null)
+                    return resp.result == 0;
+
+            }
+            catch (Exception)
+            {
+            }
+
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private async Task<bool> MakeSureToSetChannelsTo1500(int retryTimes = 4)
+        {
+            var tryTime = 0;
+            var success = false;
+            var tickStart = Environment.TickCount;
+
+
+            // Each try sends the override, waits 500 ms, and then checks channels 1–4 against
+            // 1480–1520. Any channel out of range resets the 1000 ms stability clock.
+            while (success == false)
+            {
+                using (await this.AutoLockRunningAsync())
+                {
+                    const int DELAY = 500;
+                    ++tryTime;
+                    // Once the try count goes past retryTimes, this returns false. The loop only
+                    // exits normally once success is set, so the final return true is reached only
+                    // then.
+                    if (tryTime > retryTimes)
+                    {
+
+                        return success;
+                    }
+
+                    try
+                    {
+                        // 1501 is sent rather than 1500. The accepted window is ±20 around 1500.
+                        await this.SendMessageAsync(new mavlink_rc_channels_override_t { chan1_raw = 1501, chan2_raw = 1501, chan3_raw = 1501, chan4_raw = 1501 });
+                    }
+                    catch (IOException e)
+                    {
+                    }
+
+                    await Task.Delay(DELAY);
+
+                    foreach (var value in new[] { this.Channel1, this.Channel2, this.Channel3, this.Channel4 })
+                    {
+                        if (value < 1480 || value > 1520)
+                        {
+                            success = false;
+                            tickStart = Environment.TickCount;
+                            break;
+                        }
+                        else if (Environment.TickCount - tickStart > DELAY * 2)
+                        {
+                            success = true;
+                        }
+                    }
+                }
+            }
+
+            return true;
+        }
     }
 }

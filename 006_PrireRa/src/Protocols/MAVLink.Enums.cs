@@ -33,7 +33,6 @@ namespace PrireRa.Protocols
             NAV_WAYPOINT = 16,
             WAYPOINT = 16,
             NAV_TAKEOFF = 22,
-            TAKEOFF = 22,
             NAV_TAKEOFF_LOCAL = 24,
             DO_SET_HOME = 179,
             DO_MOTOR_TEST = 209,
@@ -41,17 +40,12 @@ namespace PrireRa.Protocols
             TRIGGER_CAM_PITCH = 226,
             TRIGGER_CAM_ROLL = 227,
             TRIGGER_CAM_STABILIZE = 228,
-            DO_SET_GET_PID = 229,
             TELL_COPTER = 230,
             FILE_TRANS_MODE = 231,
             STG_POWER_CTRL = 232,
             STG_CCU = 233,
             GET_COPTER_ID = 234,
             GET_FCU_ID = 235,
-            CAN_CCU1_SET_PARAM = 236,
-            CAN_CCU1_SET_PARAM_EX = 237,
-            CAN_CCU2_SET_PARAM = 238,
-            CAN_CCU_CONFIG_PLUS = 239,
             PREFLIGHT_CALIBRATION = 241,
             PREFLIGHT_SET_SENSOR_OFFSETS = 242,
             MAV_CMD_PREFLIGHT_SET_SENSOR_OFFSETS = 242,
@@ -59,11 +53,8 @@ namespace PrireRa.Protocols
             CAN_CCU_RD_PARAM = 248,
             CAN_GET_CPUINFO = 249,
             CAN_SET_CPUINFO = 250,
-            CAN_TRANSMIT_LARGE = 251,
             COMPONENT_ARM_DISARM = 400,
             GET_HOME_POSITION = 410,
-            START_RX_PAIR = 500,
-            MAV_CMD_AIRFRAME_CONFIGURATION = 2520,
         }
 
         /// <summary>
@@ -135,8 +126,6 @@ namespace PrireRa.Protocols
         /// </summary>
         public enum MavCmd : byte
         {
-            MAV_CMD_DO_SET_HOME = 179,
-            MAV_CMD_GET_HOME_POSITION = 200,
             MAV_CMD_EH_MOTOR_IGNITOR = 201,
             MAV_CMD_EH_MOTOR_CLIMB_UP = 202,
         }

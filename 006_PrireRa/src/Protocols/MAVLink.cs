@@ -49,7 +49,6 @@ namespace PrireRa.Protocols
             public const byte MISSION_ITEM_INT = 73;
             public const byte VFR_HUD = 74;
             public const byte COMMAND_LONG = 76;
-            public const byte COMMAND_ACK = 77;
             public const byte ENCAPSULATED_DATA = 131;
             public const byte AHRS = 163;
             public const byte RALLY_POINT = 175;
