@@ -156,6 +156,53 @@ namespace PrireRa.Tests
         }
 
         [Fact]
+        public async Task RestoreParamsCommand_ParameterNeverAcknowledged_AlertsNoDataReturned()
+        {
+            using (var server = new HttpStandIn(asProxy: true))
+            using (var link = new DeviceLink())
+            {
+                server.Reply("/vs/firmware/firmware.php", UpdateInfoJson);
+                server.Reply("/vs/firmware/params.txt", "WPNAV_SPEED,750\n");
+                var recipient = new object();
+                var alert = new TaskCompletionSource<string>();
+                Messenger.Default.Register<UserToolkit.Messaging.AlertMessage>(recipient, m => alert.TrySetResult(m.Notification), keepTargetAlive: true);
+                var home = CreateHomeViewModel(server.BaseUrl);
+                link.Device.StartByte = 25;
+                link.Device.SilentParameters["RC1_MIN"] = true;
+                await link.StartDeviceAsync();
+                var copter = new Copters.EHCopter(link.Connection, true, true);
+                await copter.ConnectAsync();
+                typeof(CopterManager).GetProperty(nameof(CopterManager.Copter)).SetValue(home.CopterManager, copter);
+
+                home.RestoreParamsCommand.Execute(null);
+
+                Assert.Same(alert.Task, await Task.WhenAny(alert.Task, Task.Delay(60000)));
+                Assert.Equal("飞控没有返回数据，请检查连接。", await alert.Task);
+                Assert.False(link.Device.Parameters.ContainsKey("WPNAV_SPEED"));
+                Messenger.Default.Unregister(recipient);
+                await copter.DisconnectAsync();
+            }
+        }
+
+        [Fact]
+        public async Task DownloadParamSettingsAsync_ErrorStatus_ThrowsAndTheNextCallDownloadsAgain()
+        {
+            using (var server = new HttpStandIn(asProxy: true))
+            {
+                server.Reply("/vs/firmware/firmware.php", UpdateInfoJson);
+                var updater = CreateHomeViewModel(server.BaseUrl).CopterUpdater;
+
+                await Assert.ThrowsAsync<HttpRequestException>(() => updater.DownloadParamSettingsAsync(System.Threading.CancellationToken.None));
+                server.Reply("/vs/firmware/params.txt", "WPNAV_SPEED,750\n");
+                await updater.DownloadParamSettingsAsync(System.Threading.CancellationToken.None);
+
+                var path = (string)typeof(CopterUpdater).GetField("_paramSettingsFilePath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(updater);
+                Assert.Equal("WPNAV_SPEED,750\n", File.ReadAllText(path));
+                updater.RemoveTempFiles();
+            }
+        }
+
+        [Fact]
         public void UpdateInfo_VersionText_ReadsMajorMinorAndPatch()
         {
             Assert.Equal("1.1.02", new UpdateInfo { version = 4354 }.VersionText);

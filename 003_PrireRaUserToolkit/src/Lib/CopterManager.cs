@@ -300,7 +300,11 @@ namespace PrireRa.UserToolkit.Lib
                 while (true)
                 {
                     var portNames = SerialPort.GetPortNames();
-                    var ports = searcher.Get().Cast<ManagementBaseObject>();
+                    ManagementBaseObject[] ports;
+                    using (var portObjects = searcher.Get())
+                    {
+                        ports = portObjects.Cast<ManagementBaseObject>().ToArray();
+                    }
                     // Pair each port name the OS reports with its WMI entry by DeviceID and take
                     // the first whose caption starts with one of the known prefixes. Only one port
                     // is ever tried per scan.
@@ -324,8 +328,13 @@ namespace PrireRa.UserToolkit.Lib
                         Copter.PropertyChanged += Copter_PropertyChanged;
                         CopterPortName = comPortInfo.Name;
                         CopterPortCaption = comPortInfo.Caption;
-                        _copterFound = true;
-                        CopterConnected?.Invoke(this, EventArgs.Empty);
+                        // A copter returned unconnected (an I/O error, or the port occupied) is not
+                        // found: the scan loop tries again.
+                        _copterFound = Copter.IsConnected;
+                        if (_copterFound)
+                        {
+                            CopterConnected?.Invoke(this, EventArgs.Empty);
+                        }
                         }
                         catch (Exception e)
                         {

@@ -22,6 +22,7 @@ namespace PrireRa.UserToolkit.Lib
     public class CopterUpdater : ObservableObject
     {
         private const string FirmwareUriBase = "http://updates.example/vs/firmware/";
+        private const int SetParamAttempts = 10;
         private const int UpdateInfoExpireMinutes = 20;
         private const string UpdateInfoUri = "http://updates.example/vs/firmware/firmware.php";
 
@@ -338,10 +339,20 @@ namespace PrireRa.UserToolkit.Lib
 
         private async Task DownloadFileAsync(string requestUri, string destPath, CancellationToken cancellationToken)
         {
-            using (var response = await GetHttpClient().GetAsync(requestUri, cancellationToken))
-            using (var fs = File.Create(destPath))
+            try
             {
-                await response.Content.CopyToAsync(fs);
+                using (var response = await GetHttpClient().GetAsync(requestUri, cancellationToken))
+                using (var fs = File.Create(destPath))
+                {
+                    response.EnsureSuccessStatusCode();
+                    await response.Content.CopyToAsync(fs);
+                }
+            }
+            catch
+            {
+                // A failed download leaves no file behind, so the next call downloads again.
+                File.Delete(destPath);
+                throw;
             }
         }
 
@@ -349,6 +360,7 @@ namespace PrireRa.UserToolkit.Lib
         {
             using (var response = await GetHttpClient().GetAsync(requestUri, cancellationToken))
             {
+                response.EnsureSuccessStatusCode();
                 return await response.Content.ReadAsStringAsync();
             }
         }
@@ -365,6 +377,7 @@ namespace PrireRa.UserToolkit.Lib
 
         private async Task SetParamAsync(string paramName, float paramValue)
         {
+            var attempts = 0;
             while (true)
             {
                 try
@@ -372,7 +385,8 @@ namespace PrireRa.UserToolkit.Lib
                     await (this._copterManager.Copter as ICopterActions).SetParamAsync(paramName, paramValue, 1000).ConfigureAwait(continueOnCapturedContext: false);
                     break;
                 }
-                catch (TimeoutException)
+                // After SetParamAttempts timeouts the TimeoutException reaches the caller.
+                catch (TimeoutException) when (++attempts < SetParamAttempts)
                 {
                     continue;
                 }

@@ -65,11 +65,12 @@ namespace PrireRa.UserToolkit.ViewModels
 
         async void UpdateFirmware()
         {
-            // IsProcessing is cleared only by the UpdateSucceeded message, not when this method
-            // returns.
             IsProcessing = true;
 
             var firmwareUpdateResult = await CopterUpdater.UpdateFirmwareAsync().ConfigureAwait(false);
+
+            // UpdateSucceeded clears this too; any other result clears it here.
+            IsProcessing = false;
 
             // Both an up-to-date copter and a successful flash lead to parameter restoration;
             // other results send nothing here.

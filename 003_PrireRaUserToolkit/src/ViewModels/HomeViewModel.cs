@@ -96,13 +96,21 @@ namespace PrireRa.UserToolkit.ViewModels
                 Messenger.Default.Send(new AlertMessage(Strings.AlertMessage_FailedToDownloadParamSettings));
             }
             
-            // Restoration runs only after a successful download; after an HTTP failure the user
-            // sees the alert and the flag is cleared.
+            // Restoration runs only after a successful download; after an HTTP failure, or a
+            // parameter that the copter never acknowledges, the user sees the alert and the flag
+            // is cleared.
             if (isParamSettingsDownloaded)
             {
-                await CopterUpdater.RestoreParamsAsync();
-                Messenger.Default.Send(new AlertMessage(Strings.AlertMessage_AllComplete));
-                Messenger.Default.Send(new NotificationMessage("飞机已成功恢复出厂参数"), "ParamsRestored");
+                try
+                {
+                    await CopterUpdater.RestoreParamsAsync();
+                    Messenger.Default.Send(new AlertMessage(Strings.AlertMessage_AllComplete));
+                    Messenger.Default.Send(new NotificationMessage("飞机已成功恢复出厂参数"), "ParamsRestored");
+                }
+                catch (TimeoutException)
+                {
+                    Messenger.Default.Send(new AlertMessage(Strings.Message_WhenUpdate_NoDataReturned, Strings.Message_WhenUpdate_NoDataReturned_Title));
+                }
             }
 
             IsDownloadingParamSettings = false;
@@ -137,13 +145,21 @@ namespace PrireRa.UserToolkit.ViewModels
                     Messenger.Default.Send(new NotificationMessage("获取到最新参数设置"), "ParamSettingsDownloaded");
                 });
 
-                await CopterUpdater.RestoreParamsAsync();
+                try
+                {
+                    await CopterUpdater.RestoreParamsAsync();
 
-                await paramSettingsDownloadedTask;
+                    await paramSettingsDownloadedTask;
 
-                Messenger.Default.Send(new AlertMessage(Strings.AlertMessage_ParamsRestoreSuccessfully, Strings.AlertMessage_ParamsRestoreSuccessfully_Title));
+                    Messenger.Default.Send(new AlertMessage(Strings.AlertMessage_ParamsRestoreSuccessfully, Strings.AlertMessage_ParamsRestoreSuccessfully_Title));
 
-                Messenger.Default.Send(new NotificationMessage("飞机已成功恢复出厂参数"), "ParamsRestored");
+                    Messenger.Default.Send(new NotificationMessage("飞机已成功恢复出厂参数"), "ParamsRestored");
+                }
+                catch (TimeoutException)
+                {
+                    // A parameter that the copter never acknowledged ends the restore.
+                    Messenger.Default.Send(new AlertMessage(Strings.Message_WhenUpdate_NoDataReturned, Strings.Message_WhenUpdate_NoDataReturned_Title));
+                }
             }
 
             IsDownloadingParamSettings = false;
