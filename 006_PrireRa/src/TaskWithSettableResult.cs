@@ -20,11 +20,11 @@ namespace PrireRa
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Complete(TResult result)
         {
-            _result = result;
-            // Only the first Complete starts the task; a later call changes the field, but the
-            // finished task keeps the value it already read.
+            // Only the first Complete stores its result and starts the task; a later call
+            // changes nothing.
             if (_task.Status == TaskStatus.Created)
             {
+                _result = result;
                 _task.Start();
             }
         }

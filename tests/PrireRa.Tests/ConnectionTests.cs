@@ -8,14 +8,21 @@ namespace PrireRa.Tests
 {
     public class ConnectionTests
     {
-        [Fact]
-        public async Task UdpConnections_OnLoopback_CarryBytesFromOneToTheOther()
+        /// <summary>Two UDP connections on 127.0.0.1, each sending to the other's port.</summary>
+        private static async Task<(IConnection, IConnection)> OpenPairAsync()
         {
             int portA = FreePorts.Udp(), portB = FreePorts.Udp();
             IConnection a = new UdpConnection("127.0.0.1", portB, portA);
             IConnection b = new UdpConnection("127.0.0.1", portA, portB);
             await a.OpenAsync();
             await b.OpenAsync();
+            return (a, b);
+        }
+
+        [Fact]
+        public async Task UdpConnections_OnLoopback_CarryBytesFromOneToTheOther()
+        {
+            var (a, b) = await OpenPairAsync();
             try
             {
                 await a.WriteAsync(new byte[] { 9, 1, 2, 3, 4 }, 1, 4);
@@ -27,6 +34,29 @@ namespace PrireRa.Tests
                     Assert.Equal(6, await b.ReadAsync(buffer, 0, 6, cts.Token));
                 }
                 Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, buffer);
+            }
+            finally
+            {
+                a.Close();
+                b.Close();
+            }
+        }
+
+        [Fact]
+        public async Task UdpConnection_BurstOfDatagrams_IsTakenInWithoutAPauseEach()
+        {
+            var (a, b) = await OpenPairAsync();
+            try
+            {
+                for (var i = 0; i < 300; i++)
+                    await a.WriteAsync(new byte[] { (byte)i }, 0, 1);
+
+                var buffer = new byte[300];
+                using (var cts = new CancellationTokenSource(1500))
+                {
+                    Assert.Equal(300, await b.ReadAsync(buffer, 0, 300, cts.Token));
+                }
+                Assert.Equal(299 % 256, buffer[299]);
             }
             finally
             {

@@ -7,7 +7,7 @@ using static PrireRa.Protocols.MAVLink;
 
 namespace PrireRa.Tests
 {
-    /// <summary>The writer's own rules, with the link replaced by the two send delegates.</summary>
+    /// <summary>The writer's and the reader's own rules, with the link replaced by their send delegates.</summary>
     public class MissionWriterTests
     {
         private readonly ConcurrentQueue<ushort> _counts = new ConcurrentQueue<ushort>();
@@ -43,15 +43,17 @@ namespace PrireRa.Tests
             Assert.Equal((ushort)1, _missions[1].Sequence);
         }
 
-        [Fact]
-        public async Task RejectedAck_Fails()
+        [Theory]
+        [InlineData(MAV_MISSION_RESULT.MAV_MISSION_INVALID_SEQUENCE)]
+        [InlineData(MAV_MISSION_RESULT.MAV_MISSION_ERROR)]
+        public async Task RejectedAck_Fails(MAV_MISSION_RESULT ack)
         {
             var writer = CreateWriter();
             var task = writer.WriteMissionsAsync(_missions, 10000);
             writer.OnMissionItemRequested(0);
             Assert.True(await LastItemIsAsync(_missions[0]));
 
-            writer.OnAckReceived(MAV_MISSION_RESULT.MAV_MISSION_INVALID_SEQUENCE);
+            writer.OnAckReceived(ack);
 
             Assert.Equal(MissionReadWriteResultType.Failed, (await task).Type);
         }
@@ -65,6 +67,34 @@ namespace PrireRa.Tests
 
             Assert.Equal(MissionReadWriteResultType.Timeout, result.Type);
             Assert.True(_counts.Count > 1);
+        }
+
+        [Fact]
+        public async Task RequestBeyondTheList_EndsTheWriteAsATimeout()
+        {
+            var writer = CreateWriter();
+            var task = writer.WriteMissionsAsync(_missions, 10000);
+
+            writer.OnMissionItemRequested(5);
+
+            Assert.Same(task, await Task.WhenAny(task, Task.Delay(5000)));
+            Assert.Equal(MissionReadWriteResultType.Timeout, (await task).Type);
+        }
+
+        /// <summary>With no time allowed, the send loop times out at once, before the call has returned.</summary>
+        [Fact]
+        public async Task ZeroTimeout_EveryWriteAndEveryReadEnds()
+        {
+            var writer = CreateWriter();
+            var reader = new MissionReader(() => Task.CompletedTask, seq => Task.CompletedTask, () => Task.CompletedTask);
+            for (var i = 0; i < 2000; i++)
+            {
+                var written = writer.WriteMissionsAsync(_missions, 0);
+                var read = reader.ReadMissionsAsync(0);
+                Assert.Same(written, await Task.WhenAny(written, Task.Delay(2000)));
+                Assert.Same(read, await Task.WhenAny(read, Task.Delay(2000)));
+                Assert.Equal(MissionReadWriteResultType.Timeout, (await written).Type);
+            }
         }
     }
 }

@@ -82,6 +82,11 @@ namespace PrireRa.Communication
                         {
                             ConnectionEstablished?.Invoke(this, new ConnectionEstablishedEventArgs(new TcpServerConnection(tcpClient), (tcpClient.Client.RemoteEndPoint as IPEndPoint).Address.ToString()));
                         }
+                        else
+                        {
+                            // Accepted after StopListening: nobody takes it, so it is closed here.
+                            tcpClient.Close();
+                        }
                     }
                     catch (Exception e)
                     {

@@ -90,14 +90,15 @@ namespace PrireRa.Communication
                     catch (Exception ex)
                     {
                         RaiseExceptionThrown(ex);
-                    }
 
-                    try
-                    {
-                        // Cancelling _cts makes this delay throw, which is what ends the loop.
-                        await Task.Delay(10, _cts.Token);
+                        // Only a failed receive pauses; cancelling _cts makes this delay throw,
+                        // which is what ends the loop.
+                        try
+                        {
+                            await Task.Delay(10, _cts.Token);
+                        }
+                        catch { break; }
                     }
-                    catch { break; }
                 }
 
                 _isReceiving = false;

@@ -75,6 +75,11 @@ namespace PrireRa.Communication
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task BroadcastAsync(byte[] datagram, int port = 5250)
         {
+            // Before StartReceiving there is no client yet; the one made here is then kept.
+            if (_client == null)
+            {
+                _client = new UdpClient(LocalPort);
+            }
             await _client.SendAsync(datagram, datagram.Length, new IPEndPoint(IPAddress.Broadcast, port));
         }
 
@@ -139,7 +144,9 @@ namespace PrireRa.Communication
                         string connectionKey = remoteEP.ToString();
                         if (!_connections.ContainsKey(connectionKey))//有计算机的连线连上来
                         {
-                            var connection = new UdpServerConnection(remoteEP, _client.SendAsync);//新增一个计算机与api的连线
+                            // The lambda reads _client on each send, so the connection keeps working
+                            // after a receive error has replaced the client.
+                            var connection = new UdpServerConnection(remoteEP, (d, n, ep) => _client.SendAsync(d, n, ep));//新增一个计算机与api的连线
                             _connections.Add(connectionKey, connection);
                             RaiseConnectionEstablished(connection, connectionRemoteAddress, remoteEP.Port);
                         }

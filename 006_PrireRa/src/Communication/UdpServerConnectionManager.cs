@@ -59,7 +59,7 @@ namespace PrireRa.Communication
             ConnectionEstablished?.Invoke(this, new ConnectionEstablishedEventArgs(connection, remoteAddress));
         }
 
-        private Dictionary<string, UdpServerConnection> _connections = new Dictionary<string, UdpServerConnection>();
+        private ConcurrentDictionary<string, UdpServerConnection> _connections = new ConcurrentDictionary<string, UdpServerConnection>();
         private readonly object _checkGhostLock = new object();
         private readonly object _receiveLock = new object();
         private bool _shouldCheckGhost;
@@ -122,8 +122,10 @@ namespace PrireRa.Communication
                             var remote = remoteEp.ToString();
                             if (!_connections.ContainsKey(remote))
                             {
-                                var conn = new UdpServerConnection(remoteEp, _client.SendAsync);
-                                _connections.Add(remote, conn);
+                                // The lambda reads _client on each send, so a connection keeps
+                                // working after a receive error has replaced the client.
+                                var conn = new UdpServerConnection(remoteEp, (d, n, ep) => _client.SendAsync(d, n, ep));
+                                _connections.TryAdd(remote, conn);
 
                                 RaiseConnectionEstablished(conn, remoteEp.Address.ToString());
                             }
@@ -134,7 +136,19 @@ namespace PrireRa.Communication
                             RaiseExceptionThrown(e);
                             _client.Close();
                             Thread.Sleep(500);
-                            _client = new UdpClient(_localPort);
+                            // After StopReceiving or Dispose nothing is bound again; a failed
+                            // rebind is reported and tried again on the next pass.
+                            if (_shouldReceive)
+                            {
+                                try
+                                {
+                                    _client = new UdpClient(_localPort);
+                                }
+                                catch (Exception ex)
+                                {
+                                    RaiseExceptionThrown(ex);
+                                }
+                            }
                             continue;
                         }
                     }

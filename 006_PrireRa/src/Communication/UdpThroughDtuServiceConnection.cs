@@ -46,6 +46,11 @@ namespace PrireRa.Communication
             // With no CopterID set, nothing is sent and IsOpen stays false.
             if (!string.IsNullOrEmpty(CopterIDToBind))
             {
+                // Close disposes the client, so a reopen after Close starts with a new one.
+                if (_client.Client == null)
+                {
+                    _client = new UdpClient();
+                }
                 // Connect fixes the default remote endpoint, so the two-argument SendAsync calls
                 // need no address.
                 _client.Connect(IPAddress.Parse(DtuServiceIP), DtuServicePort);

@@ -321,10 +321,10 @@ namespace PrireRa.Copters
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                // Unlike the other desired channels, this setter goes through Set whatever the
-                // emergency hover flag is. The state is re-derived from Mode only when Set reports
-                // a real change, so assigning the same value again triggers no mode remapping.
-                if (Set(nameof(DesiredChannel3), ref _DesiredChannel3, value))
+                // The same emergency-hover gate. The state is re-derived from Mode only when Set
+                // reports a real change, so assigning the same value again triggers no mode
+                // remapping.
+                if (!IsEmergencyHoverActive && Set(nameof(DesiredChannel3), ref _DesiredChannel3, value))
                 {
                     // The two flight-controller generations use different mapping routines and
                     // different trigger states. Keep each branch paired with its own

@@ -340,7 +340,7 @@ namespace PrireRa.Copters
                 base.Set<int>(StringTable.Get(13082), ref this._cameraPhotoResolution, value);
             }
         }
-        public int CameraSdCardTotalSize
+        public long CameraSdCardTotalSize
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
@@ -350,10 +350,10 @@ namespace PrireRa.Copters
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                base.Set<int>(StringTable.Get(13128), ref this._cameraSdCardTotalSize, value);
+                base.Set<long>(StringTable.Get(13128), ref this._cameraSdCardTotalSize, value);
             }
         }
-        public int CameraSdCardRemainSize
+        public long CameraSdCardRemainSize
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
@@ -363,7 +363,7 @@ namespace PrireRa.Copters
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                base.Set<int>(StringTable.Get(13174), ref this._cameraSdCardRemainSize, value);
+                base.Set<long>(StringTable.Get(13174), ref this._cameraSdCardRemainSize, value);
             }
         }
 

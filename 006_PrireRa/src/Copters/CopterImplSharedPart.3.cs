@@ -188,7 +188,7 @@ namespace PrireRa.Copters
                     // unchanged.
                     if (base.Set<CopterState>("State", ref _State, this._forcedState ?? value))
                     {
-                        this.RaiseStateChanged(old, value);
+                        this.RaiseStateChanged(old, _State);
                     }
                 }
             }

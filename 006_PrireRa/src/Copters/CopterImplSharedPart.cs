@@ -401,8 +401,8 @@ namespace PrireRa.Copters
         private CameraStatusType _camerastatus;
         private int _cameraVideoResolution;
         private int _cameraPhotoResolution;
-        private int _cameraSdCardTotalSize;
-        private int _cameraSdCardRemainSize;
+        private long _cameraSdCardTotalSize;
+        private long _cameraSdCardRemainSize;
         private bool _hasBallCamera;
         private int _GPSIndexInUsed;
         private bool _IsInSlowLoiter;

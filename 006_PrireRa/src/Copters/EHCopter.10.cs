@@ -98,9 +98,9 @@ namespace PrireRa.Copters
 					if (!cts.IsCancellationRequested)
 					{
 						string path = savePath;
-						// The default name uses DateTime.Now in the current culture format, which
-						// may contain characters not allowed in file names.
-						string path2 = (string.IsNullOrEmpty(saveName) ? string.Format("{0}_{1}", DateTime.Now, item.Id) : saveName);
+						// The default name uses DateTime.Now in a fixed digits-only format, so no
+						// culture can put separators or colons into the file name.
+						string path2 = (string.IsNullOrEmpty(saveName) ? string.Format("{0:yyyyMMddHHmmss}_{1}", DateTime.Now, item.Id) : saveName);
 						string fileName = Path.Combine(path, path2);
 						Directory.CreateDirectory(Path.GetDirectoryName(fileName));
 						using (BinaryWriter binaryWriter = new BinaryWriter(File.Create(fileName)))
@@ -222,9 +222,9 @@ namespace PrireRa.Copters
 						bytesPerSecond += data.count;
 						uint block = data.ofs / 90;
 						receivedBlocks[block] = 1u;
-						// nextBlock only moves on when a block follows directly after the previous
-						// one, so it marks where the gap scan below starts.
-						if (block == nextBlock + 1)
+						// nextBlock only moves on when a block follows directly after a held
+						// previous one, so it marks where the gap scan below starts.
+						if (block == nextBlock + 1 && receivedBlocks.ContainsKey(nextBlock))
 						{
 							nextBlock++;
 						}
@@ -260,14 +260,15 @@ namespace PrireRa.Copters
 						break;
 					}
 				}
-				// Packets left in the queue are only marked as received and are never written to
-				// ms, so their bytes stay zero in the result.
+				// Packets left in the queue are written and marked as received.
 				mavlink_log_data_t pending;
 				while (_queueLogData.TryDequeue(out pending))
 				{
-					if (IsLogDataInRange(pending, item))
+					if (pending.id == item.Id && IsLogDataInRange(pending, item))
 					{
 						receivedBlocks[pending.ofs / 90] = 1u;
+						ms.Seek(pending.ofs, SeekOrigin.Begin);
+						ms.Write(pending.data, 0, (int)pending.count);
 					}
 				}
 				lastReceived = DateTime.Now;

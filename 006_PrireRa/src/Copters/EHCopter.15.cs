@@ -79,7 +79,7 @@ namespace PrireRa.Copters
       {
         if (IsUnlocked && Mode != FlightMode.EH_PreAutoKeepOrigin && Mode != FlightMode.EH_PreAutoSafeHold)
         {
-          if (await SetModeAsync(FlightMode.EH_PreAutoKeepOrigin, 2000).ConfigureAwait(false))
+          if (!await SetModeAsync(FlightMode.EH_PreAutoKeepOrigin, 2000).ConfigureAwait(false))
           {
             return false;
           }
@@ -91,8 +91,9 @@ namespace PrireRa.Copters
         return false;
       }
 
-      // The state is forced to TakingOff before any command goes out. Only the 2 s background
-      // check below clears it, and only if the aircraft still reports landed.
+      // The state is forced to TakingOff before any command goes out. The 2 s background check
+      // below clears it if the aircraft still reports landed; a start that sends no takeoff
+      // clears it too.
       _forcedState = CopterState.TakingOff;
       State = CopterState.TakingOff;
       if (this.FirmwareVersion >= 0x3101 || this.ApType == ApType.PrireRa_Geotech_Beginner || isGeotech)
@@ -162,6 +163,8 @@ namespace PrireRa.Copters
       }
       else
       {
+        // No takeoff is sent for this type and firmware, so the forced state is dropped.
+        _forcedState = null;
         return false;
       }
     }

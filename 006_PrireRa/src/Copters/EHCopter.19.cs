@@ -193,8 +193,8 @@ namespace PrireRa.Copters
                 // points read so far and the flag tells whether the last read succeeded.
                 break;
             }
-            // With zero points the flag stays false and the list is empty.
-            return new Tuple<bool, List<IMission>>(flag, locations);
+            // With zero points the read succeeds with an empty list.
+            return new Tuple<bool, List<IMission>>(flag || rallyCount == 0, locations);
         }
 
         /// <summary>

@@ -458,6 +458,7 @@ namespace PrireRa.Copters
                     param1 = (byte)secondary
                 });
                 await Task.Delay(200, CancellationToken.None);
+                _flightCommandActions.TryGetValue(secondaryKnowCmd, out action);
             }
 
             // Without a registered action there is nothing to wait on, so the attempt counts as

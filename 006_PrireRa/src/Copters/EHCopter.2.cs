@@ -399,7 +399,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task SetCopterIDAsync(string copterId)
         {
-            // The id must be at least 24 ASCII bytes, or the ToUInt32 reads below throw. Only the
+            // The id must be at least 24 ASCII bytes, or the ToSingle reads below throw. Only the
             // first 24 bytes are sent, 4 per parameter.
             var bytes = Encoding.ASCII.GetBytes(copterId);
             await _internalCopter.GeneratePacketAsync<mavlink_command_long_t>(76, new mavlink_command_long_t
@@ -408,12 +408,12 @@ namespace PrireRa.Copters
                 target_component = _internalCopter.compid,
                 command = (byte)MAV_CMD.CAN_SET_CPUINFO,
                 param1 = 0x00,
-                param2 = BitConverter.ToUInt32(bytes, 0),
-                param3 = BitConverter.ToUInt32(bytes, 4),
-                param4 = BitConverter.ToUInt32(bytes, 8),
-                param5 = BitConverter.ToUInt32(bytes, 12),
-                param6 = BitConverter.ToUInt32(bytes, 16),
-                param7 = BitConverter.ToUInt32(bytes, 20)
+                param2 = BitConverter.ToSingle(bytes, 0),
+                param3 = BitConverter.ToSingle(bytes, 4),
+                param4 = BitConverter.ToSingle(bytes, 8),
+                param5 = BitConverter.ToSingle(bytes, 12),
+                param6 = BitConverter.ToSingle(bytes, 16),
+                param7 = BitConverter.ToSingle(bytes, 20)
             });
         }
 
@@ -461,9 +461,9 @@ namespace PrireRa.Copters
                 target_component = _internalCopter.compid,
                 command = (byte)MAV_CMD.CAN_SET_CPUINFO,
                 param1 = 0x01,
-                param2 = BitConverter.ToUInt32(bytes, 0),
-                param3 = BitConverter.ToUInt32(bytes, 4),
-                param4 = BitConverter.ToUInt32(bytes, 8)
+                param2 = BitConverter.ToSingle(bytes, 0),
+                param3 = BitConverter.ToSingle(bytes, 4),
+                param4 = BitConverter.ToSingle(bytes, 8)
             });
         }
 
@@ -804,9 +804,7 @@ namespace PrireRa.Copters
             // example, bms_info 0b101 sets low battery and discharge overload.
             BMS.ErrorsInfo.IsBatteryLow = packet.bms_info % 2 != 0;//A1
             packet.bms_info >>= 1;
-            // In this bit the meaning is inverted compared with the others: a set bit maps to
-            // Noraml.
-            BMS.ErrorsInfo.IsBatteryCommunicationFailure = packet.bms_info % 2 != 0 ? BMSAlarmLevelType.Noraml : BMSAlarmLevelType.BatteryCommunicationFailure;//A3
+            BMS.ErrorsInfo.IsBatteryCommunicationFailure = packet.bms_info % 2 != 0 ? BMSAlarmLevelType.BatteryCommunicationFailure : BMSAlarmLevelType.Noraml;//A3
             packet.bms_info >>= 1;
             BMS.ErrorsInfo.IsBatteryDischargeCurrentOverload = packet.bms_info % 2 != 0;//A4
             packet.bms_info >>= 1;
@@ -822,7 +820,7 @@ namespace PrireRa.Copters
             packet.bms_info >>= 1;
             BMS.ErrorsInfo.IsBatteryTemperatureWarning = packet.bms_info % 2 != 0;//A10
 
-            if (BMS.ErrorsInfo.IsBatteryLow || BMS.ErrorsInfo.IsBatteryCommunicationFailure != BMSAlarmLevelType.BatteryCommunicationFailure || BMS.ErrorsInfo.IsBatteryDischargeCurrentOverload || BMS.ErrorsInfo.IsBatteryVoltageLow || BMS.ErrorsInfo.IsBatterySingleVoltageLow || BMS.ErrorsInfo.IsBatteryVoltageDifferenceTooLarge || BMS.ErrorsInfo.IsBatteryTemperatureHigh || BMS.ErrorsInfo.IsBatteryTemperatureLow || BMS.ErrorsInfo.IsBatteryTemperatureWarning)
+            if (BMS.ErrorsInfo.IsBatteryLow || BMS.ErrorsInfo.IsBatteryCommunicationFailure != BMSAlarmLevelType.Noraml || BMS.ErrorsInfo.IsBatteryDischargeCurrentOverload || BMS.ErrorsInfo.IsBatteryVoltageLow || BMS.ErrorsInfo.IsBatterySingleVoltageLow || BMS.ErrorsInfo.IsBatteryVoltageDifferenceTooLarge || BMS.ErrorsInfo.IsBatteryTemperatureHigh || BMS.ErrorsInfo.IsBatteryTemperatureLow || BMS.ErrorsInfo.IsBatteryTemperatureWarning)
             {
                 RaiseBatteryErrorOccurred(BMS.ErrorsInfo);
             }

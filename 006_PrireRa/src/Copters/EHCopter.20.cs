@@ -19,8 +19,8 @@ namespace PrireRa.Copters
 		{
 			// 当前偏航角，0~360
 			float tmpYaw = (this.Yaw > 0) ? this.Yaw : (360 + this.Yaw);
-			// 转动方向
-			float dir = ((yaw - tmpYaw) < 180) ? -1 : 1;
+			// 转动方向：顺时针 1 或逆时针 -1，取较短的一边
+			float dir = (((yaw - tmpYaw + 360) % 360) < 180) ? 1 : -1;
 
 			await this._internalCopter.DoCommandAsync(MAV_CMD.CONDITION_YAW,
 				yaw,            // 偏航角度，0~360

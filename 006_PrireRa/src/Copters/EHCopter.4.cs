@@ -75,17 +75,14 @@ namespace PrireRa.Copters
             // other locked MAVLink sends.
             using (await this.AutoLockRunningAsync())  //因为是发送的语句和Mavlink的处理
             {
-                // The payload is fixed at 35 bytes, and messageLength is set to that same
-                // constant, so the loop runs exactly once and sends only message[0..34]. A shorter
-                // message array throws an IndexOutOfRange during the Select.
+                // The message goes out in packets of up to 35 bytes each.
                 const byte DGPS_PAYLOAD_LENGTH = 35;
-                var messageLength = DGPS_PAYLOAD_LENGTH;
+                var messageLength = message.Length;
 
                 for (var start = 0; start < messageLength; start += DGPS_PAYLOAD_LENGTH)
                 {
-                    // With a single pass, start is 0, so thisPacketLength is always 35 here. The
-                    // pad count below, DGPS_PAYLOAD_LENGTH - thisPacketLength - 2, then comes to
-                    // -2.
+                    // Every packet but the last holds 35 bytes; the zeros after them fill the
+                    // 110-byte data field.
                     var thisPacketLength = Math.Min(DGPS_PAYLOAD_LENGTH, messageLength - start);
                     // If there is more message needs to send, there is one more byte left in GPS_INJECT_DATA
                     // that is used to indicate the start of a series of messages (the first value is 0)
@@ -94,8 +91,7 @@ namespace PrireRa.Copters
                     const int SEQ_BEGIN = 0x00;
                     const int SEQ_END = 0x01;
 
-                    // The first packet gets SEQ_BEGIN and every later packet gets SEQ_END. With
-                    // only one pass, headerValue is always 0.
+                    // The first packet gets SEQ_BEGIN and every later packet gets SEQ_END.
                     var headerValue = (start == 0) ? SEQ_BEGIN : SEQ_END;
                     // Shifting 0 or 1 left by 25 always sets bits above bit 7. Those bits are lost
                     // once the value is cast to byte for len.
@@ -105,7 +101,7 @@ namespace PrireRa.Copters
                             new mavlink_gps_inject_data_t
                             {
                                 len = (byte)((thisPacketLength + 4) | seqToken + 32), //there are 4-bytes values in payload, and header is 3-bytes
-                                data = Enumerable.Range(start, thisPacketLength).Select(index => message[index]).Concat(new[] { (byte)'B', (byte)'S', (byte)'K' }).Concat(Enumerable.Repeat((byte)0, DGPS_PAYLOAD_LENGTH - thisPacketLength - 2)).ToArray(),
+                                data = Enumerable.Range(start, thisPacketLength).Select(index => message[index]).Concat(new[] { (byte)'B', (byte)'S', (byte)'K' }).Concat(Enumerable.Repeat((byte)0, 110 - thisPacketLength - 3)).ToArray(),
                             }
                     );
 

@@ -108,11 +108,11 @@ namespace PrireRa.Copters {
                         CanTakeOff = e.SensorsHealth.CanTakeOff;
                     } else {
                         CanTakeOff = this.IsGpsAccurate
-                            && e.GPSBadHealth
-                            && e.GyroBadHealth
-                            && e.AccelBadHealth
-                            && e.CompassBadHealth
-                            && e.BarometerBadHealth;
+                            && !e.GPSBadHealth
+                            && !e.GyroBadHealth
+                            && !e.AccelBadHealth
+                            && !e.CompassBadHealth
+                            && !e.BarometerBadHealth;
                     }
                 }
                 // These flags and times are read only on the old architecture, so on the new one
@@ -205,9 +205,9 @@ namespace PrireRa.Copters {
 
             if (this.VisNavs.Count >= 2) {
                 this.VisNavs[0].IsInstalled = e.SensorsEnable.VisNav1;
-                this.VisNavs[0].IsBadHealthy = e.SensorsHealth.VisNav1;
+                this.VisNavs[0].IsBadHealthy = !e.SensorsHealth.VisNav1;
                 this.VisNavs[1].IsInstalled = e.SensorsEnable.VisNav2;
-                this.VisNavs[1].IsBadHealthy = e.SensorsHealth.VisNav2;
+                this.VisNavs[1].IsBadHealthy = !e.SensorsHealth.VisNav2;
             }
         }
 

@@ -465,27 +465,27 @@ namespace PrireRa.Copters
 			// take the place of the task for an action command such as Photo or recording.
 			if (command == NewCameraCommand.RequestState1 || command == NewCameraCommand.RequestSDCardState || command == NewCameraCommand.RequestState)
 			{
-				_inquirCurrentTask = new Task<DoCameraCommandResult>(() => DoCameraCommandResult.Ok);
-				// The continuation reads the field, not a local. If another query replaces the
-				// field within 10 s, this timer acts on the newer task.
+				var inquireTask = _inquirCurrentTask = new Task<DoCameraCommandResult>(() => DoCameraCommandResult.Ok);
+				// The continuation reads the local, so a query that replaces the field within
+				// 10 s does not leave this task unstarted.
 				Task.Delay(10000).ContinueWith(delegate
 				{
-					if (!_inquirCurrentTask.IsCompleted)
+					if (!inquireTask.IsCompleted)
 					{
-						_inquirCurrentTask.Start();
+						inquireTask.Start();
 					}
 				});
-				return _inquirCurrentTask;
+				return inquireTask;
 			}
-			_currentTask = new Task<DoCameraCommandResult>(() => DoCameraCommandResult.Ok);
+			var task = _currentTask = new Task<DoCameraCommandResult>(() => DoCameraCommandResult.Ok);
 			Task.Delay(10000).ContinueWith(delegate
 			{
-				if (!_currentTask.IsCompleted)
+				if (!task.IsCompleted)
 				{
-					_currentTask.Start();
+					task.Start();
 				}
 			});
-			return _currentTask;
+			return task;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -507,11 +507,11 @@ namespace PrireRa.Copters
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private int HandleByteArray(byte[] tempByte, int offset = 0)
+		private long HandleByteArray(byte[] tempByte, int offset = 0)
 		{
-			// Reads eight bytes from offset, so the array must hold at least offset + 8 bytes or
-			// an IndexOutOfRangeException is thrown.
-			return ((tempByte[offset] & 0xFF) << 24) | ((tempByte[offset + 1] & 0xFF) << 16) | ((tempByte[offset + 2] & 0xFF) << 8) | (tempByte[offset + 3] & 0xFF) | ((tempByte[offset + 4] & 0xFF) << 24) | ((tempByte[offset + 5] & 0xFF) << 16) | ((tempByte[offset + 6] & 0xFF) << 8) | (tempByte[offset + 7] & 0xFF);
+			// Reads eight bytes from offset as one big-endian value, so the array must hold at
+			// least offset + 8 bytes or an IndexOutOfRangeException is thrown.
+			return ((long)(uint)(((tempByte[offset] & 0xFF) << 24) | ((tempByte[offset + 1] & 0xFF) << 16) | ((tempByte[offset + 2] & 0xFF) << 8) | (tempByte[offset + 3] & 0xFF)) << 32) | (uint)(((tempByte[offset + 4] & 0xFF) << 24) | ((tempByte[offset + 5] & 0xFF) << 16) | ((tempByte[offset + 6] & 0xFF) << 8) | (tempByte[offset + 7] & 0xFF));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -45,7 +45,7 @@ namespace PrireRa.Copters
                 this.LandTime = prireraStream1.land_time;
 
                 this.BMS.ErrorsInfo.IsBatteryLow = GetBitValueHelper.GetBitsAsUlong(bmsError, 0) != 0;
-                this.BMS.ErrorsInfo.IsBatteryCommunicationFailure = GetBitValueHelper.GetBitsAsUlong(bmsError, 1) != 0 ? BMSAlarmLevelType.None : BMSAlarmLevelType.L3_SingleErrorFail;
+                this.BMS.ErrorsInfo.IsBatteryCommunicationFailure = GetBitValueHelper.GetBitsAsUlong(bmsError, 1) != 0 ? BMSAlarmLevelType.L3_SingleErrorFail : BMSAlarmLevelType.None;
                 this.BMS.ErrorsInfo.IsBatteryDischargeCurrentOverload = GetBitValueHelper.GetBitsAsUlong(bmsError, 2) != 0;
                 this.BMS.ErrorsInfo.IsBatteryVoltageLow = GetBitValueHelper.GetBitsAsUlong(bmsError, 3) != 0;
                 this.BMS.ErrorsInfo.IsBatterySingleVoltageLow = GetBitValueHelper.GetBitsAsUlong(bmsError, 4) != 0;

@@ -99,6 +99,7 @@ namespace PrireRa.Copters
                             await CheckSetModeTaskAsync().ConfigureAwait(false);
                             await CheckAvatarAsync().ConfigureAwait(false);
                             await CheckFollowAsync().ConfigureAwait(false);
+                            await CheckTakeOffAsync().ConfigureAwait(false);
                         }
 
                         // Each pass sleeps 150 ms, so the 50 ms intervals can fire at most once
@@ -111,6 +112,8 @@ namespace PrireRa.Copters
                     _isRunning = false;
                 }
                 catch (TaskCanceledException) { _isRunning = false; }
+                // Any other failure also clears the flag, so a later call can start the loop again.
+                catch (Exception) { _isRunning = false; throw; }
             }
 
             async Task CheckAvatarAsync()

@@ -240,6 +240,7 @@ namespace PrireRa.Copters
 
                 log_data.Dispose();
                 log_data = null;
+                isDone = true;
               }
 
               bConverToLog = false;
@@ -367,6 +368,7 @@ namespace PrireRa.Copters
             {
               writeStream.Seek(headerLen, SeekOrigin.Begin);
               writeStream.Write(data, dataIndex, copyLen);
+              writeStream.SetLength(writeStream.Position);
             }
           }
           else
@@ -391,6 +393,7 @@ namespace PrireRa.Copters
 
               h = index;
             }
+            writeStream.SetLength(writeStream.Position);
           }
 
           var result = data.Count(b => b == 0xff);
@@ -601,6 +604,7 @@ namespace PrireRa.Copters
               SendLogRequestData(IdOfGcs, 0, offset, (uint)increase);
 
               int retry = 0;
+              int resent = 0;
               while (!_queueLogData.TryPeek(out var _retriever))
               {
                 if (cts.IsCancellationRequested)
@@ -612,6 +616,12 @@ namespace PrireRa.Copters
                 await Task.Delay(9);
                 if (++retry >= 50)
                 {
+                  /* 重发20次仍无回复，返回 null */
+                  if (++resent > 20)
+                  {
+                    writeStream.Dispose();
+                    return null;
+                  }
                   retry = 0;
                   SendLogRequestData(IdOfGcs, 0, offset, (uint)increase);
                 }
@@ -766,11 +776,11 @@ namespace PrireRa.Copters
 
         parm = await copter.UavPublicParamsGet("COMPASS_OFS2_Z_h");
         float.TryParse(parm.Value, out COMPASS_OFS2_Z);
-
-        SensorDataReceived += new EventHandler(Copter_SensorDataReceived);
-        ScaleImu2Received += new EventHandler(Copter_ScaleImu2Received);
-        SensorOffsetsReceived += new EventHandler(Copter_SensorOffsetsReceived);
       }
+
+      SensorDataReceived += new EventHandler(Copter_SensorDataReceived);
+      ScaleImu2Received += new EventHandler(Copter_ScaleImu2Received);
+      SensorOffsetsReceived += new EventHandler(Copter_SensorOffsetsReceived);
     }
 
     public void StopCalibratingCompass()
@@ -1187,7 +1197,14 @@ namespace PrireRa.Copters
       byte[] ret;
       for (; ; )
       {
-        ret = await GetCANDataAsync((byte)CmdId.GET_LOAD_VERSION, new byte[] { CONSTANT.CAN_CMD_LOAD_VERSION_TYPE_NUM }, 2, millisecondsTimeout);
+        try
+        {
+          ret = await GetCANDataAsync((byte)CmdId.GET_LOAD_VERSION, new byte[] { CONSTANT.CAN_CMD_LOAD_VERSION_TYPE_NUM }, 2, millisecondsTimeout);
+        }
+        catch (TimeoutException)
+        {
+          ret = null;
+        }
         if (ret == null && ++_retryGetVersion < 3)
         {
           await Task.Delay(1000);
@@ -1219,7 +1236,14 @@ namespace PrireRa.Copters
 
       for (byte i = 0; i <= count; ++i)
       {
-        ret = await GetCANDataAsync((byte)CmdId.GET_LOAD_VERSION, new byte[] { CONSTANT.CAN_CMD_LOAD_VERSION_TYPE_OTHER, i }, 2, millisecondsTimeout);
+        try
+        {
+          ret = await GetCANDataAsync((byte)CmdId.GET_LOAD_VERSION, new byte[] { CONSTANT.CAN_CMD_LOAD_VERSION_TYPE_OTHER, i }, 2, millisecondsTimeout);
+        }
+        catch (TimeoutException)
+        {
+          ret = null;
+        }
         if (ret != null)
         {
           if (ret[1] != (byte)CmdId.GET_LOAD_VERSION)

@@ -115,9 +115,9 @@ namespace PrireRa.Copters
                         }
                         break;
                     case nameof(Latitude):
-                        // While armed, every latitude change resets the speed baseline to the
-                        // current point and time.
-                        if (IsUnlocked)
+                        // While disarmed, every latitude change resets the speed baseline to the
+                        // current point and time, so a move on the ground counts for no speed.
+                        if (!IsUnlocked)
                         {
                             _lastCalcSpeedPoint = new EHLocation() { Latitude = Latitude, Longitude = Longitude, Altitude = Altitude };
                             _lastCalcSpeedTime = DateTime.Now;
@@ -1038,9 +1038,9 @@ namespace PrireRa.Copters
                 {
                     try
                     {
-                        // Cancelling _ctsFake ends the wait early, and contact then counts as
-                        // recovered.
-                        await Task.Delay(this._blockHeartbeatSeconds, cts.Token).ConfigureAwait(false);
+                        // Cancelling _ctsFake, or the block itself (TestForRecoveredContactAtOnce),
+                        // ends the wait early, and contact then counts as recovered.
+                        await Task.Delay(this._blockHeartbeatSeconds, CancellationTokenSource.CreateLinkedTokenSource(cts.Token, this._ctsCancelBlockHeartbeat.Token).Token).ConfigureAwait(false);
                     }
                     catch (TaskCanceledException) { }
                 }

@@ -170,8 +170,9 @@ namespace PrireRa.Copters
             this._missions = null;
             // Start runs the count request loop on a pool thread, so _currentTask must be assigned
             // before that loop can reach Off; otherwise the task would never run.
+            var task = this._currentTask = new Task<MissionReadWriteResult>(() => this._result);
             this._stateMachine.Fire(MissionReadingTrigger.Start);
-            return (this._currentTask = new Task<MissionReadWriteResult>(() => this._result));
+            return task;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -199,19 +200,21 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartReadingMissionCount()
         {
-            Task.Run(new Func<Task>(this.ReadMissionsAsync));
+            // A request that throws faults the loop; the continuation then ends the read as a
+            // timeout, as it does for the other two loops below.
+            Task.Run(new Func<Task>(this.ReadMissionsAsync)).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartReadingMissionItems()
         {
-            Task.Run(new Func<Task>(this.ReadMissionItemsAsync));
+            Task.Run(new Func<Task>(this.ReadMissionItemsAsync)).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartSendingAck()
         {
-            Task.Run(new Func<Task>(this.SendAcksAsync));
+            Task.Run(new Func<Task>(this.SendAcksAsync)).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Timeout()

@@ -38,9 +38,9 @@ namespace PrireRa.Copters
 			});
 			_stateMachine.Configure(MissionWritingState.Off).OnEntryFrom(_receivedAckTrigger, delegate(MAV_MISSION_RESULT ackResult)
 			{
-				// Both MAV_MISSION_ACCEPTED and MAV_MISSION_ERROR are reported as Succeeded; every
-				// other ack result is Failed.
-				this._result = new MissionReadWriteResult(ackResult == MAV_MISSION_RESULT.MAV_MISSION_ACCEPTED || ackResult == MAV_MISSION_RESULT.MAV_MISSION_ERROR ? MissionReadWriteResultType.Succeeded : MissionReadWriteResultType.Failed)
+				// Only MAV_MISSION_ACCEPTED is reported as Succeeded; every other ack result is
+				// Failed.
+				this._result = new MissionReadWriteResult(ackResult == MAV_MISSION_RESULT.MAV_MISSION_ACCEPTED ? MissionReadWriteResultType.Succeeded : MissionReadWriteResultType.Failed)
 				{
 					Info = ToInfo(ackResult)
 				};
@@ -117,10 +117,11 @@ namespace PrireRa.Copters
 			{
 				missions[num].Sequence = num;
 			}
+			// The task is created before Start fires, so a timeout that the send loop hits at once
+			// still finds it, and is never started here; only entry into Off runs it.
+			var task = _currentTask = new Task<MissionReadWriteResult>(() => this._result);
 			this._stateMachine.Fire(MissionWritingTrigger.Start);
-			// The task is created after Start fires and is never started here; only entry into Off
-			// runs it.
-			return _currentTask = new Task<MissionReadWriteResult>(() => this._result);
+			return task;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static string ToInfo(MAV_MISSION_RESULT ackResult)
@@ -164,7 +165,7 @@ namespace PrireRa.Copters
 					}
 					await Task.Delay(100).ConfigureAwait(false);
 				}
-			});
+			}).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void StartWritingMissionItem(ushort seq)
@@ -198,7 +199,9 @@ namespace PrireRa.Copters
 					}
 					await Task.Delay(100).ConfigureAwait(false);
 				}
-			});
+				// A send that throws, or a requested seq beyond the list, faults this loop; the
+				// continuation below then ends the write as a timeout.
+			}).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Timeout()

@@ -146,7 +146,7 @@ namespace PrireRa.Copters
          if ((packet.INDEX >= 0) && (packet.INDEX < this.StgBcuInfo.BcuCollection.Count))
          {
             var bcu = this.StgBcuInfo.BcuCollection[packet.INDEX];
-            bcu.BootTimeSpan = TimeSpan.FromTicks((long)packet.time_usec);
+            bcu.BootTimeSpan = TimeSpan.FromTicks((long)packet.time_usec * 10);
             bcu.Soc = packet.SOC;
             bcu.Current = packet.CURR;
             bcu.Voltage = packet.VOL;
@@ -231,8 +231,8 @@ namespace PrireRa.Copters
       private void AnalyzeEngineSpeedPacket(byte[] buffer)
       {
          var status = MavlinkUtil.ByteArrayToStructure<mavlink_engine_spd_t>(buffer, 6);
-         this.CurrEnginRpm = status.desired_speed;
-         this.TargEngineRpm = status.measured_speed;
+         this.CurrEnginRpm = status.measured_speed;
+         this.TargEngineRpm = status.desired_speed;
          this.IgnitionState = (IgnitionStateType)(status.ial_step);
          // auto_ial packs three 2-bit fields that are masked but not shifted. Bits 0-1 give
          // AutoIgnitionState, bits 2-3 ThrottleState and bits 4-5 FireChannelState. The throttle
@@ -433,7 +433,7 @@ namespace PrireRa.Copters
             if ((bms.index >= 0) && (bms.index < this.StgBcuInfo.BcuCollection.Count))
             {
                var bcu = this.StgBcuInfo.BcuCollection[bms.index];
-               bcu.BootTimeSpan = TimeSpan.FromTicks((long)bms.time_usec);
+               bcu.BootTimeSpan = TimeSpan.FromTicks((long)bms.time_usec * 10);
                bcu.Soc = bms.SOC;
                bcu.MinCellTemp = bms.min_cell_temp;
                bcu.MaxCellTemp = bms.max_cell_temp;
@@ -452,7 +452,7 @@ namespace PrireRa.Copters
             if ((bms.index >= 0) && (bms.index < this.StgBcuInfo.BcuCollection.Count))
             {
                var bcu = this.StgBcuInfo.BcuCollection[bms.index];
-               bcu.BootTimeSpan = TimeSpan.FromTicks((long)bms.time_usec);
+               bcu.BootTimeSpan = TimeSpan.FromTicks((long)bms.time_usec * 10);
                bcu.Soc = bms.SOC;
                bcu.MinCellTemp = bms.min_cell_temp;
                bcu.MaxCellTemp = bms.max_cell_temp;

@@ -114,7 +114,8 @@ namespace PrireRa.Communication
         /// <returns>Number of bytes actually read.</returns>
         public int Read(byte[] buffer, int offset, int count)
         {
-            while (Available < count)
+            // IsOpen is checked first: BytesToRead throws on a closed port.
+            while (!IsOpen || Available < count)
             {
                 if (!IsOpen)
                     return 0;

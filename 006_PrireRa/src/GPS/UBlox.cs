@@ -110,9 +110,10 @@ namespace Prirera.GPS
                 return;
             }
             bufQueue.Dequeue();
-            if (bufQueue.Count < 40)
+            // The header is already taken, so the rest of the message is waited for.
+            while (bufQueue.Count < 40)
             {
-                return;
+                Read(40 - bufQueue.Count);
             }
             DequeueBuf(36);
             byte valid = bufQueue.Dequeue();
@@ -163,9 +164,9 @@ namespace Prirera.GPS
             }
 
             bufQueue.Dequeue();
-            if (bufQueue.Count < 22)
+            while (bufQueue.Count < 22)
             {
-                return;
+                Read(22 - bufQueue.Count);
             }
             byte[] buf = new byte[26];
             int j = 0;
