@@ -1,7 +1,7 @@
 // Stand-in for a flight controller: this machine has no such device, so the SDK's jobs and the
 // tests talk to this over the SDK's own connections (UdpConnection on 127.0.0.1). It speaks the
 // SDK's MAVLink 1 framing and does only what the tests need: heartbeats, parameters, mission
-// upload and download, and command acknowledgements.
+// upload and download, command acknowledgements, log data, and any message a test sends.
 using PrireRa.Communication;
 using PrireRa.Protocols;
 using System;
@@ -46,6 +46,15 @@ namespace PrireRa.Stubs
         public IReadOnlyList<mavlink_mission_item_int_t> Mission { get; private set; } = new mavlink_mission_item_int_t[0];
 
         public BlockingCollection<mavlink_command_long_t> Commands { get; } = new BlockingCollection<mavlink_command_long_t>();
+
+        /// <summary>The logs it serves by id, in 90-byte LOG_DATA blocks.</summary>
+        public ConcurrentDictionary<ushort, byte[]> Logs { get; } = new ConcurrentDictionary<ushort, byte[]>();
+
+        /// <summary>Log blocks (offset / 90) lost on their first sending, as a lossy link loses them.</summary>
+        public ConcurrentDictionary<uint, bool> LostLogBlocks { get; } = new ConcurrentDictionary<uint, bool>();
+
+        /// <summary>Whether each answer's last log block arrives before the others, as a reordering link delivers it.</summary>
+        public bool LastLogBlockFirst { get; set; }
 
         /// <summary>Every frame it accepted, as (message id, payload).</summary>
         public ConcurrentQueue<Tuple<byte, byte[]>> Received { get; } = new ConcurrentQueue<Tuple<byte, byte[]>>();
@@ -178,6 +187,31 @@ namespace PrireRa.Stubs
                         }
                         break;
                     }
+                case mavlink_log_request_data_t.MAVLINK_MSG_ID:
+                    {
+                        var request = MavlinkUtil.ByteArrayToStructure<mavlink_log_request_data_t>(frame, 6);
+                        if (!Logs.TryGetValue(request.id, out var log))
+                            break;
+                        long end = Math.Min(log.Length, (long)request.ofs + request.count);
+                        var blocks = new List<uint>();
+                        for (long ofs = request.ofs; ofs < end; ofs += 90)
+                            blocks.Add((uint)ofs);
+                        if (LastLogBlockFirst && blocks.Count > 1)
+                        {
+                            blocks.Insert(0, blocks[blocks.Count - 1]);
+                            blocks.RemoveAt(blocks.Count - 1);
+                        }
+                        foreach (var ofs in blocks)
+                        {
+                            if (LostLogBlocks.TryRemove(ofs / 90, out _))
+                                continue;
+                            var data = new byte[90];
+                            int count = (int)Math.Min(90, end - ofs);
+                            Array.Copy(log, ofs, data, 0, count);
+                            Send(new mavlink_log_data_t { ofs = ofs, id = request.id, count = (byte)count, data = data });
+                        }
+                        break;
+                    }
                 case MAVLINK_MSG_ID.COMMAND_LONG:
                     {
                         var command = MavlinkUtil.ByteArrayToStructure<mavlink_command_long_t>(frame, 6);
@@ -227,7 +261,8 @@ namespace PrireRa.Stubs
             return Encoding.ASCII.GetString(id, 0, end < 0 ? id.Length : end);
         }
 
-        private void Send<T>(T message)
+        /// <summary>Sends one message, framed as the SDK reads it.</summary>
+        public void Send<T>(T message)
         {
             byte id = (byte)MavlinkUtil.GetPacketMsgId<T>();
             byte[] payload = MavlinkUtil.StructureToByteArray(message);

@@ -75,5 +75,25 @@ namespace PrireRa.Tests
             Assert.False(connection.IsOpen);
             Assert.Equal(0, await connection.ReadAsync(new byte[4], 0, 4));
         }
+
+        /// <summary>Whether the broadcast leaves depends on this machine's network; it must not fail for want of a client.</summary>
+        [Fact]
+        public async Task UdpServer_BroadcastBeforeStartReceiving_HasAClientToSendWith()
+        {
+            using (var server = new UdpServer(FreePorts.Udp()))
+            {
+                var error = await Record.ExceptionAsync(() => server.BroadcastAsync(new byte[] { 7, 8, 9 }, FreePorts.Udp()));
+
+                Assert.IsNotType<System.NullReferenceException>(error);
+            }
+        }
+
+        [Fact]
+        public void SerialPortConnection_ReadBeforeOpen_ReadsNothing()
+        {
+            var connection = new SerialPortConnection("/dev/ttyS99");
+
+            Assert.Equal(0, connection.Read(new byte[4], 0, 4));
+        }
     }
 }
