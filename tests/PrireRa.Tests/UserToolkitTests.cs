@@ -45,6 +45,20 @@ namespace PrireRa.Tests
             return ServiceLocator.Current.GetInstance<HomeViewModel>();
         }
 
+        /// <summary>
+        /// Connects an EHCopter to the stand-in and hands it to the manager: the Windows port scan
+        /// cannot run here.
+        /// </summary>
+        private static async Task<Copters.EHCopter> ConnectCopterAsync(HomeViewModel home, DeviceLink link)
+        {
+            link.Device.StartByte = 25;
+            await link.StartDeviceAsync();
+            var copter = new Copters.EHCopter(link.Connection, true, true);
+            await copter.ConnectAsync();
+            typeof(CopterManager).GetProperty(nameof(CopterManager.Copter)).SetValue(home.CopterManager, copter);
+            return copter;
+        }
+
         /// <summary>The token of the first of these notifications that arrives (the handlers are kept alive).</summary>
         private static Task<string> NextOfAsync(object recipient, params string[] tokens)
         {
@@ -131,12 +145,7 @@ namespace PrireRa.Tests
                 var recipient = new object();
                 var restored = NextOfAsync(recipient, "ParamsRestored");
                 var home = CreateHomeViewModel(server.BaseUrl);
-                link.Device.StartByte = 25;
-                await link.StartDeviceAsync();
-                var copter = new Copters.EHCopter(link.Connection, true, true);
-                await copter.ConnectAsync();
-                // The Windows port scan cannot run here, so the connected copter is handed to the manager.
-                typeof(CopterManager).GetProperty(nameof(CopterManager.Copter)).SetValue(home.CopterManager, copter);
+                var copter = await ConnectCopterAsync(home, link);
 
                 home.RestoreParamsCommand.Execute(null);
 
@@ -167,12 +176,8 @@ namespace PrireRa.Tests
                 var alert = new TaskCompletionSource<string>();
                 Messenger.Default.Register<UserToolkit.Messaging.AlertMessage>(recipient, m => alert.TrySetResult(m.Notification), keepTargetAlive: true);
                 var home = CreateHomeViewModel(server.BaseUrl);
-                link.Device.StartByte = 25;
                 link.Device.SilentParameters["RC1_MIN"] = true;
-                await link.StartDeviceAsync();
-                var copter = new Copters.EHCopter(link.Connection, true, true);
-                await copter.ConnectAsync();
-                typeof(CopterManager).GetProperty(nameof(CopterManager.Copter)).SetValue(home.CopterManager, copter);
+                var copter = await ConnectCopterAsync(home, link);
 
                 home.RestoreParamsCommand.Execute(null);
 
