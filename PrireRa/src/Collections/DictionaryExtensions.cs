@@ -20,9 +20,7 @@ namespace PrireRa.Collections
 			TKey key,
 			TValue defaultValue = default(TValue))
 		{
-			// TryGetValue always writes its out argument, default(TValue) on a miss, so this first
-			// assignment is always overwritten.
-			var value = defaultValue;
+			TValue value;
 
 			if (!dictionary.TryGetValue(key, out value))
 			{
