@@ -9,8 +9,6 @@ using PrireRa.UserToolkit.ViewModels;
 using PrireRa.UserToolkit.Views;
 using PrireRa.Windows;
 using PrireRa.Logging;
-using PrireRa.UserToolkit;
-using PrireRa.Windows;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using CommonServiceLocator;
@@ -19,7 +17,7 @@ namespace PrireRa.UserToolkit
 {
     /// <summary>
     /// A <c>BootstrapperBase</c> implemented using MvvmLight's <c>SimpleIoc</c>. You can inherit from this class, or from
-    /// the <c>BoostrapperBase</c> class directly. In the latter case, the IoC implementation used by your Bootstrapper
+    /// the <c>BootstrapperBase</c> class directly. In the latter case, the IoC implementation used by your Bootstrapper
     /// is up to you.
     /// </summary>
     public class Bootstrapper : BootstrapperBase

@@ -6,7 +6,7 @@ namespace PrireRa.UserToolkit.Views
 {
     public partial class AlertWindow : MetroWindow
     {
-        #region DependencyPropurties
+        #region DependencyProperties
         public static readonly DependencyProperty MessageProperty =
             DependencyProperty.Register("Message", typeof(string), typeof(AlertWindow),
                 new PropertyMetadata(""));
