@@ -87,8 +87,7 @@ namespace PrireRa.UserToolkit.ViewModels
 
             try
             {
-                var cancellationTokenSource = new CancellationTokenSource();
-                await CopterUpdater.DownloadParamSettingsAsync(cancellationTokenSource.Token);
+                await CopterUpdater.DownloadParamSettingsAsync(CancellationToken.None);
                 isParamSettingsDownloaded = true;
             }
             catch (HttpRequestException)
@@ -127,8 +126,7 @@ namespace PrireRa.UserToolkit.ViewModels
             bool isParamSettingsDownloaded = false;
             try
             {
-                var cancellationTokenSource = new CancellationTokenSource();
-                await CopterUpdater.DownloadParamSettingsAsync(cancellationTokenSource.Token);
+                await CopterUpdater.DownloadParamSettingsAsync(CancellationToken.None);
                 isParamSettingsDownloaded = true;
             }
             catch (HttpRequestException)
