@@ -296,7 +296,7 @@ namespace PrireRa.UserToolkit.Lib
 
             using (var searcher = new ManagementObjectSearcher("SELECT * FROM WIN32_SerialPort"))
             {
-                var i = 1;
+                var pass = 1;
                 while (true)
                 {
                     var portNames = SerialPort.GetPortNames();
@@ -314,10 +314,10 @@ namespace PrireRa.UserToolkit.Lib
                         // A matching port is never connected on the first pass. The scan waits 2
                         // s, then reads both port lists again, so the connection is only made if
                         // the port is still present on the second read.
-                        if (i == 1)
+                        if (pass == 1)
                         {
                             Thread.Sleep(2000);
-                            ++i;
+                            ++pass;
                             continue;
                         }
                         try

@@ -157,7 +157,7 @@ namespace PrireRa.UserToolkit.Lib
             var copter = _copterManager.Copter;
 
             copter.MissionItemReceived += this.Copter_MissionItemReceived;
-            await this.SetTakeoffAAsync(copter);
+            await this.TrySetTakeoffAsync(copter);
             copter.MissionItemReceived -= this.Copter_MissionItemReceived;
 
             ParamsRestorationInfo = ParamsRestorationInfo + "全部设置完成......\r\n\r\n";
@@ -171,12 +171,11 @@ namespace PrireRa.UserToolkit.Lib
                 return FirmwareUpdateResult.None;
             }
             _isUpdatingFirmware = true;
-            string fwpath = _firmwareFilePath;
             this.UpdateProgress(0, "Reading Hex File");            
             Firmware fw;
             try
             {
-                fw = Firmware.ProcessFirmware(fwpath);
+                fw = Firmware.ProcessFirmware(_firmwareFilePath);
             }
             catch (Exception)
             {
@@ -393,7 +392,7 @@ namespace PrireRa.UserToolkit.Lib
             }
         }
 
-        private async Task<bool> SetTakeoffAAsync(ICopter copter)
+        private async Task<bool> TrySetTakeoffAsync(ICopter copter)
         {
             var result = await WriteTakeOffWaypointsAsync(copter).ConfigureAwait(continueOnCapturedContext: false);
             return result.Type == MissionReadWriteResultType.Succeeded;
@@ -407,33 +406,33 @@ namespace PrireRa.UserToolkit.Lib
                 options = 1,
                 id = 16,
                 p1 = 0,
-                p2 = (float)0.0,
-                p3 = (float)0.0,
-                p4 = (float)0.0,
-                alt = (float)0.0,
-                lat = (double)23.08456802368164,
-                lng = (double)113.6714096069336
+                p2 = 0.0f,
+                p3 = 0.0f,
+                p4 = 0.0f,
+                alt = 0.0f,
+                lat = 23.08456802368164,
+                lng = 113.6714096069336
             });
             this._missionsToWrite.Add(new Locationwp
             {
                 options = 1,
                 id = 22,
                 p1 = 0,
-                p2 = (float)0.0,
-                p3 = (float)0.0,
-                p4 = (float)0.0,
-                alt = (float)10.0,
-                lat = (double)0.0,
-                lng = (double)0.0
+                p2 = 0.0f,
+                p3 = 0.0f,
+                p4 = 0.0f,
+                alt = 10.0f,
+                lat = 0.0,
+                lng = 0.0
             });
             await WriteTakeOffWaypointsAsync(copter).ConfigureAwait(continueOnCapturedContext: false);
         }
 
         private FirmwareUpdateResult UpdateFirmwareCore(Firmware fw, string port)
         {
-            var attempt = DateTime.Now.AddSeconds(30);
+            var deadline = DateTime.Now.AddSeconds(30);
 
-            while (DateTime.Now < attempt)
+            while (DateTime.Now < deadline)
             {
                 this.UpdateProgress(5, Strings.FirmwareUpdateProgress_Connecting);
                 Uploader uploader;
@@ -516,10 +515,10 @@ namespace PrireRa.UserToolkit.Lib
                 {
                     uploader.upload(fw);
                 }
-                catch (Exception value)
+                catch (Exception ex)
                 {
-                    this.UpdateProgress(90, "ERROR: " + value.Message);
-                    this._logger.Log(value, Priority.High);
+                    this.UpdateProgress(90, "ERROR: " + ex.Message);
+                    this._logger.Log(ex, Priority.High);
                     Messenger.Default.Send<AlertMessage>(new AlertMessage(Strings.Message_WhenUpdate_Error, null));
                     Messenger.Default.Send<NotificationMessage>(new NotificationMessage("更新操作已取消。"), "UpdateCancelled");
                     return FirmwareUpdateResult.Failed;

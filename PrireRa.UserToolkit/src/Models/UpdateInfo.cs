@@ -19,9 +19,9 @@ namespace PrireRa.UserToolkit.Models
             {
                 // VersionText is recomputed only on change, so setting 0 on a new instance leaves
                 // it null.
-                var isavailable = _version != value;
+                var changed = _version != value;
                 Set(ref _version, value);
-                if (isavailable)
+                if (changed)
                 {
                     VersionText = GetVersionText(value);
                 }
@@ -38,11 +38,11 @@ namespace PrireRa.UserToolkit.Models
         static string GetVersionText(int version)
         {
             int remainder;
-            // The version is read as t*4096 + m*256 + rest; e.g. 4354 gives 1, 1 and 2, shown as
+            // The version is read as major*4096 + minor*256 + rest; e.g. 4354 gives 1, 1 and 2, shown as
             // "1.1.02".
-            var t = Math.DivRem(version, 1 << 12, out remainder);
-            var m = Math.DivRem(remainder, 1 << 8, out remainder);
-            return string.Format("{0}.{1}.{2}", t, m, remainder.ToString("D2"));
+            var major = Math.DivRem(version, 1 << 12, out remainder);
+            var minor = Math.DivRem(remainder, 1 << 8, out remainder);
+            return string.Format("{0}.{1}.{2}", major, minor, remainder.ToString("D2"));
         }
     }
 }
