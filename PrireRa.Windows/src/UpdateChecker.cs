@@ -5,9 +5,9 @@ using System.Net;
 namespace PrireRa.Windows
 {
     /// <summary>
-    /// Gets the latest version from the server.  The version on the server should be formated like so
+    /// Gets the latest version from the server.  The version on the server should be formatted like so
     /// 1.4.6.0_2014-09-09T18:33:47
-    /// The UpdateChecker will parse the Version from the string browser output.
+    /// The UpdateChecker will parse the Version from the string the server returns.
     /// The string output from the server should only contain the information mentioned above.  Anything extra is not tolerated.
     /// </summary>
     public class UpdateChecker
@@ -28,9 +28,9 @@ namespace PrireRa.Windows
         /// </summary>
         public void CheckAsync(Action<Version> completedCallback)
         {
-            using (var browser = new WebClient())
+            using (var webClient = new WebClient())
             {
-                browser.DownloadStringCompleted += (s, e) =>
+                webClient.DownloadStringCompleted += (s, e) =>
                 {
                     try
                     {
@@ -51,7 +51,7 @@ namespace PrireRa.Windows
                         _logger.Log(ex, Priority.High);
                     }
                 };
-                browser.DownloadStringAsync(new Uri(Url));
+                webClient.DownloadStringAsync(new Uri(Url));
             }
         }
     }
