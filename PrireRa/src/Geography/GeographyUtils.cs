@@ -39,14 +39,14 @@ namespace PrireRa.Geography
         /// </summary>
         public static double CalcDistance(double lat1, double lng1, double alt1, double lat2, double lng2, double alt2)
         {
-            double deltaLat = (lat2 - lat1) * 3.1415926535897931 / 180;
-            double deltaLng = (lng2 - lng1) * 3.1415926535897931 / 180;
-            double a = (Math.Sin(deltaLat / 2) * Math.Sin(deltaLat / 2)) + (((Math.Cos((lat1 * 3.1415926535897931) / 180) * Math.Cos((lat2 * 3.1415926535897931) / 180)) * Math.Sin(deltaLng / 2)) * Math.Sin(deltaLng / 2));
+            double deltaLat = (lat2 - lat1) * Math.PI / 180;
+            double deltaLng = (lng2 - lng1) * Math.PI / 180;
+            double a = (Math.Sin(deltaLat / 2) * Math.Sin(deltaLat / 2)) + (((Math.Cos((lat1 * Math.PI) / 180) * Math.Cos((lat2 * Math.PI) / 180)) * Math.Sin(deltaLng / 2)) * Math.Sin(deltaLng / 2));
             // Atan2 of sqrt(a) and sqrt(1 - a) keeps the angle stable when a is near 0 or 1, where
             // asin or acos would lose precision.
             double angle = 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
-            double surfaceDistance = 6371000 * angle;
-            return Math.Sqrt(Math.Pow((double) (alt2 - alt1), 2) + Math.Pow(surfaceDistance, 2));
+            double surfaceDistance = EARTH_RADIUS * angle;
+            return Math.Sqrt(Math.Pow(alt2 - alt1, 2) + Math.Pow(surfaceDistance, 2));
         }
 
         public static double CalcDistance2D(ILocation2D l1, ILocation2D l2)
@@ -68,7 +68,7 @@ namespace PrireRa.Geography
             double directionRad = DegToRad(directionDegrees);
             double latitude = lat1 + (((distance * Math.Cos(directionRad)) * METERS_TO_LAT_SPAN));
             double longitude = lng1 + (((distance * Math.Sin(directionRad)) * CalcMetersToLngSpan(lat1)));
-            return Tuple.Create<double, double>(latitude, longitude);
+            return Tuple.Create(latitude, longitude);
         }
 
         public static ILocation2D CalcLatLngSomeMetersAway2D(ILocation2D loc1, double directionDegrees, double distance)
@@ -87,7 +87,7 @@ namespace PrireRa.Geography
         /// </summary>
         public static double CalcMetersToLngSpan(double latitude)
         {
-            return (METERS_TO_LAT_SPAN / Math.Cos(latitude * 0.017453292519943295));
+            return (METERS_TO_LAT_SPAN / Math.Cos(latitude * DEG_TO_RAD));
         }
 
         public static bool CheckCrossing2D(ILocation2D l1, ILocation2D l2, ILocation2D l3, ILocation2D l4)
@@ -114,21 +114,17 @@ namespace PrireRa.Geography
 
         public static double DegToRad(this float value)
         {
-            return ((double) (value * 0.017453292519943295));
+            return (value * DEG_TO_RAD);
         }
 
         public static double DegToRad(this double value)
         {
-            return (value * 0.017453292519943295);
+            return (value * DEG_TO_RAD);
         }
 
-        /// <summary>
-        /// The short is converted to float before multiplying, so the result comes from that float
-        /// value.
-        /// </summary>
         public static double DegToRad(this short value)
         {
-            return (((float) value) * 0.017453292519943295);
+            return (value * DEG_TO_RAD);
         }
 
         /// <summary>
@@ -137,7 +133,7 @@ namespace PrireRa.Geography
         /// </summary>
         public static float NormalizeDirection(this float value)
         {
-            value = value % ((float) 360);
+            value = value % 360f;
             if (value < 0.0)
             {
                 value += 360;
@@ -147,7 +143,7 @@ namespace PrireRa.Geography
 
         public static double NormalizeDirection(this double value)
         {
-            value = value % ((double) 360);
+            value = value % 360.0;
             if (value < 0.0)
             {
                 value += 360;
@@ -157,22 +153,22 @@ namespace PrireRa.Geography
 
         public static double NormalizeDirectionRad(this double value)
         {
-            value = value % 6.2831853071795862;
+            value = value % (2 * Math.PI);
             if (value < 0.0)
             {
-                value += 6.2831853071795862;
+                value += 2 * Math.PI;
             }
             return value;
         }
 
         public static double RadToDeg(this float value)
         {
-            return (((double) value) / 0.017453292519943295);
+            return (value / DEG_TO_RAD);
         }
 
         public static double RadToDeg(this double value)
         {
-            return (value / 0.017453292519943295);
+            return (value / DEG_TO_RAD);
         }
     }
 }
