@@ -20,8 +20,8 @@ namespace PrireRa.Copters
         /// <summary>
         /// Each channel is optional, and null leaves that channel unspecified.
         /// </summary>
-        Task SetChannelsAsync(ushort? ch1 = new ushort?(), ushort? ch2 = new ushort?(), ushort? ch3 = new ushort?(), ushort? ch4 = new ushort?(), ushort? ch5 = new ushort?(), ushort? ch6 = new ushort?(), ushort? ch7 = new ushort?(), ushort? ch8 = new ushort?(), ushort? ch9 = new ushort?(), ushort? ch10 = new ushort?(), ushort? ch11 = new ushort?(), ushort? ch12 = new ushort?(), ushort? ch13 = new ushort?(), ushort? ch14 = new ushort?(), ushort? ch15 = new ushort?(), ushort? ch16 = new ushort?());
-        Task SetMobileControlAsync(ushort? ch1 = new ushort?(), ushort? ch2 = new ushort?(), ushort? ch3 = new ushort?(), ushort? ch4 = new ushort?(), ushort? ch5 = new ushort?(), ushort? ch6 = new ushort?(), ushort? ch7 = new ushort?(), ushort? ch8 = new ushort?(), float? yaw = new float?());
+        Task SetChannelsAsync(ushort? ch1 = null, ushort? ch2 = null, ushort? ch3 = null, ushort? ch4 = null, ushort? ch5 = null, ushort? ch6 = null, ushort? ch7 = null, ushort? ch8 = null, ushort? ch9 = null, ushort? ch10 = null, ushort? ch11 = null, ushort? ch12 = null, ushort? ch13 = null, ushort? ch14 = null, ushort? ch15 = null, ushort? ch16 = null);
+        Task SetMobileControlAsync(ushort? ch1 = null, ushort? ch2 = null, ushort? ch3 = null, ushort? ch4 = null, ushort? ch5 = null, ushort? ch6 = null, ushort? ch7 = null, ushort? ch8 = null, float? yaw = null);
         Task StartEmergencyHoverAsync();
         void StopEmergencyHover();
         /// <summary>

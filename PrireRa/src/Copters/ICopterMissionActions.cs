@@ -8,7 +8,7 @@ namespace PrireRa.Copters
         /// <summary>
         /// A null timeout leaves the wait to the implementation.
         /// </summary>
-        Task<MissionReadWriteResult> ReadMissionListAsync(int? millisecondsTimeout = new int?());
+        Task<MissionReadWriteResult> ReadMissionListAsync(int? millisecondsTimeout = null);
         /// <summary>
         /// Returns a result instead of throwing for a timeout or a failure.
         /// </summary>

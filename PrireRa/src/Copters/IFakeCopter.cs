@@ -11,7 +11,7 @@ namespace PrireRa.Copters
         /// <summary>
         /// Only the non-null arguments are meaningful. Every parameter defaults to null or empty.
         /// </summary>
-        void SetProperties(string id = null, double? latitude = new double?(), double? longitude = new double?(), float? altitude = new float?(), string name = null, byte? batteryPer = new byte?(), short? heading = new short?(), bool? isConnected = new bool?(), float? pitch = new float?(), float? roll = new float?(), byte? satCount = new byte?(), float? groundSpeed = new float?(), double? flightDistance = new double?(), double? flightDistance2D = new double?(), TimeSpan? flightTimeSpan = new TimeSpan?(), GpsFixType? gpsFixType = new GpsFixType?());
+        void SetProperties(string id = null, double? latitude = null, double? longitude = null, float? altitude = null, string name = null, byte? batteryPer = null, short? heading = null, bool? isConnected = null, float? pitch = null, float? roll = null, byte? satCount = null, float? groundSpeed = null, double? flightDistance = null, double? flightDistance2D = null, TimeSpan? flightTimeSpan = null, GpsFixType? gpsFixType = null);
         /// <summary>
         /// Each Test member sets one simulated battery value or fault flag.
         /// </summary>
