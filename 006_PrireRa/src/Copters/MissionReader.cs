@@ -116,63 +116,80 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Cancel()
         {
-            this._stateMachine.Fire(MissionReadingTrigger.Cancel);
+            lock (this._stateMachine)
+            {
+                this._stateMachine.Fire(MissionReadingTrigger.Cancel);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Complete()
         {
-            this._stateMachine.Fire(MissionReadingTrigger.Complete);
+            lock (this._stateMachine)
+            {
+                this._stateMachine.Fire(MissionReadingTrigger.Complete);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnMissionCountReceived(ushort count)
         {
-            this._stateMachine.Fire<ushort>(this._receivedMissionCountTrigger, count);
+            lock (this._stateMachine)
+            {
+                this._stateMachine.Fire<ushort>(this._receivedMissionCountTrigger, count);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnMissionItemReceived(IMission mission)
         {
-            this._stateMachine.Fire<IMission>(this._receivedMissionItemTrigger, mission);
+            lock (this._stateMachine)
+            {
+                this._stateMachine.Fire<IMission>(this._receivedMissionItemTrigger, mission);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Task<MissionReadWriteResult> ReadMissionsAsync(int? millisecondsTimeout)
         {
-            if (!this._stateMachine.IsInState(MissionReadingState.Off))
+            // One transition at a time: a transition that another thread is still finishing
+            // (its entry into Off completes the previous task) ends before this one starts.
+            lock (_stateMachine)
             {
-                this.Cancel();
+                if (!this._stateMachine.IsInState(MissionReadingState.Off))
+                {
+                    this.Cancel();
+                }
+                // Bumping the id makes loops left over from an earlier read stop at their next check.
+                this._actionId++;
+                if (this._stopwatch == null)
+                {
+                    this._stopwatch = Stopwatch.StartNew();
+                }
+                else
+                {
+                    this._stopwatch.Restart();
+                }
+                if (!millisecondsTimeout.HasValue)
+                {
+                    // Without a caller value, 2000 ms is allowed for the count; once the count arrives
+                    // this is replaced by the per-item budget.
+                    this._millisencondsTimeout = 0x7d0;
+                    this._shouldCalcTimeout = true;
+                }
+                else
+                {
+                    this._millisencondsTimeout = millisecondsTimeout.Value;
+                    this._shouldCalcTimeout = false;
+                }
+                this._readingMissionSeq = 0;
+                this._missions = null;
+                // Start runs the count request loop on a pool thread, so _currentTask must be assigned
+                // before that loop can reach Off; otherwise the task would never run.
+                var task = this._currentTask = new Task<MissionReadWriteResult>(() => this._result);
+                this._stateMachine.Fire(MissionReadingTrigger.Start);
+                return task;
             }
-            // Bumping the id makes loops left over from an earlier read stop at their next check.
-            this._actionId++;
-            if (this._stopwatch == null)
-            {
-                this._stopwatch = Stopwatch.StartNew();
-            }
-            else
-            {
-                this._stopwatch.Restart();
-            }
-            if (!millisecondsTimeout.HasValue)
-            {
-                // Without a caller value, 2000 ms is allowed for the count; once the count arrives
-                // this is replaced by the per-item budget.
-                this._millisencondsTimeout = 0x7d0;
-                this._shouldCalcTimeout = true;
-            }
-            else
-            {
-                this._millisencondsTimeout = millisecondsTimeout.Value;
-                this._shouldCalcTimeout = false;
-            }
-            this._readingMissionSeq = 0;
-            this._missions = null;
-            // Start runs the count request loop on a pool thread, so _currentTask must be assigned
-            // before that loop can reach Off; otherwise the task would never run.
-            var task = this._currentTask = new Task<MissionReadWriteResult>(() => this._result);
-            this._stateMachine.Fire(MissionReadingTrigger.Start);
-            return task;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -219,7 +236,10 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Timeout()
         {
-            this._stateMachine.Fire(MissionReadingTrigger.Timeout);
+            lock (this._stateMachine)
+            {
+                this._stateMachine.Fire(MissionReadingTrigger.Timeout);
+            }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async Task ReadMissionItemsAsync()

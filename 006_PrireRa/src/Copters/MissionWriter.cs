@@ -78,50 +78,64 @@ namespace PrireRa.Copters
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Cancel()
 		{
-			_stateMachine.Fire(MissionWritingTrigger.Cancel);
+			lock (_stateMachine)
+			{
+				_stateMachine.Fire(MissionWritingTrigger.Cancel);
+			}
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void OnAckReceived(MAV_MISSION_RESULT result)
 		{
-			_stateMachine.Fire(_receivedAckTrigger, result);
+			lock (_stateMachine)
+			{
+				_stateMachine.Fire(_receivedAckTrigger, result);
+			}
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void OnMissionItemRequested(ushort seq)
 		{
-			_stateMachine.Fire(_receivedRequestTrigger, seq);
+			lock (_stateMachine)
+			{
+				_stateMachine.Fire(_receivedRequestTrigger, seq);
+			}
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Task<MissionReadWriteResult> WriteMissionsAsync(IList<IMission> missions, int millisecondsTimeout)
 		{
-			// A write still in progress is cancelled first, so its pending task completes with a
-			// canceled result before the fields are reused.
-			if(!_stateMachine.IsInState(MissionWritingState.Off))
+			// One transition at a time: a transition that another thread is still finishing
+			// (its entry into Off completes the previous task) ends before this one starts.
+			lock (_stateMachine)
 			{
-				Cancel();
+				// A write still in progress is cancelled first, so its pending task completes with a
+				// canceled result before the fields are reused.
+				if(!_stateMachine.IsInState(MissionWritingState.Off))
+				{
+					Cancel();
+				}
+				// Bumping the id makes the send loops of any earlier write exit on their next check.
+				this._actionId++;
+				if(this._stopwatch == null)
+				{
+					this._stopwatch = Stopwatch.StartNew();
+				}
+				else
+				{
+					this._stopwatch.Restart();
+				}
+				this._millisencondsTimeout = millisecondsTimeout;
+				this._writingMissionSeq = 0;
+				this._missions = missions;
+				// Items are renumbered 0..Count-1 so a requested seq can index the list directly.
+				for(ushort num = 0; num < missions.Count; num++)
+				{
+					missions[num].Sequence = num;
+				}
+				// The task is created before Start fires, so a timeout that the send loop hits at once
+				// still finds it, and is never started here; only entry into Off runs it.
+				var task = _currentTask = new Task<MissionReadWriteResult>(() => this._result);
+				this._stateMachine.Fire(MissionWritingTrigger.Start);
+				return task;
 			}
-			// Bumping the id makes the send loops of any earlier write exit on their next check.
-			this._actionId++;
-			if(this._stopwatch == null)
-			{
-				this._stopwatch = Stopwatch.StartNew();
-			}
-			else
-			{
-				this._stopwatch.Restart();
-			}
-			this._millisencondsTimeout = millisecondsTimeout;
-			this._writingMissionSeq = 0;
-			this._missions = missions;
-			// Items are renumbered 0..Count-1 so a requested seq can index the list directly.
-			for(ushort num = 0; num < missions.Count; num++)
-			{
-				missions[num].Sequence = num;
-			}
-			// The task is created before Start fires, so a timeout that the send loop hits at once
-			// still finds it, and is never started here; only entry into Off runs it.
-			var task = _currentTask = new Task<MissionReadWriteResult>(() => this._result);
-			this._stateMachine.Fire(MissionWritingTrigger.Start);
-			return task;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static string ToInfo(MAV_MISSION_RESULT ackResult)
@@ -139,7 +153,10 @@ namespace PrireRa.Copters
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ConsiderSucceeded()
 		{
-			this._stateMachine.Fire(MissionWritingTrigger.ConsiderSucceeded);
+			lock (_stateMachine)
+			{
+				this._stateMachine.Fire(MissionWritingTrigger.ConsiderSucceeded);
+			}
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void StartWritingMissionCount()
@@ -206,7 +223,10 @@ namespace PrireRa.Copters
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Timeout()
 		{
-			this._stateMachine.Fire(MissionWritingTrigger.Timeout);
+			lock (_stateMachine)
+			{
+				this._stateMachine.Fire(MissionWritingTrigger.Timeout);
+			}
 		}
 	}
 }
