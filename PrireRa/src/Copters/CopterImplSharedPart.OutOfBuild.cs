@@ -1,6 +1,7 @@
 // A member of CopterImplSharedPart.cs that stays out of the build (see README): FollowOld starts
-// RunFollowLoopAsync, which exists nowhere, and only CopterImplSharedPart.7 (also out of the build)
-// calls it. FollowAsync in CopterImplSharedPart.5 stands for following in the build.
+// RunFollowLoopAsync, which exists nowhere, and only CopterImplSharedPart.HoldAndMission.OtherVersion
+// (also out of the build) calls it. FollowAsync in CopterImplSharedPart.Actions stands for
+// following in the build.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

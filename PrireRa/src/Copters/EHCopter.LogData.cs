@@ -8,8 +8,9 @@ namespace PrireRa.Copters
   using System.Threading.Tasks;
 
   /// <summary>
-  /// The log-download and load-device state of EHCopter.cs that the kept log and CAN code (EHCopter.10.cs,
-  /// EHCopter.12.cs) uses; the rest of EHCopter.cs stays out of the build.
+  /// The log-download and load-device state of EHCopter.LogCompassAndCan.OtherVersion.cs that the kept
+  /// log and CAN code (EHCopter.LogDownload.cs, EHCopter.CanDevices.cs) uses; the rest of that file
+  /// stays out of the build.
   /// </summary>
   public partial class EHCopter
   {

@@ -1,7 +1,8 @@
 // Members of the PrireraCopter parts that stay out of the build (see README): the first versions
-// of ConnectAsync(CancellationToken) (PrireraCopter.2; the build's copy is in PrireraCopter.8),
-// SendPacketAsync and the Communication region (PrireraCopter.3; the build's copies are in
-// PrireraCopter.3, .8 and .13), and members that nothing calls: StartSendingHeartbeatsAsync,
+// of ConnectAsync(CancellationToken) (PrireraCopter.Commands; the build's copy is in
+// PrireraCopter.Connection), SendPacketAsync and the Communication region
+// (PrireraCopter.ParamsAndWaypoints; the build's copies are in PrireraCopter.ParamsAndWaypoints,
+// .Connection and .PacketReading), and members that nothing calls: StartSendingHeartbeatsAsync,
 // FetchUniqueIdAsync, DoLandGearCommandAsync, ParseFloatAsync, ParseFloatFromStringAsync,
 // SendRCOverridesAsync and GetCurrentMissionIDAsync. They use another version's link engine and
 // helpers, which exist nowhere in this code: Connection.IsResmoved/ReadBufferedBytes, ParseBytes,
@@ -35,7 +36,7 @@ namespace PrireRa.Copters
 {
     public partial class PrireraCopter : UIOperationDispatcher
     {
-        // PrireraCopter.2.cs
+        // PrireraCopter.Commands.cs
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task ConnectAsync(CancellationToken token)
         {
@@ -203,7 +204,7 @@ namespace PrireRa.Copters
             }, token);
         }
 
-        // PrireraCopter.3.cs
+        // PrireraCopter.ParamsAndWaypoints.cs
         /// <summary>
         /// Fetches the unique identifier async.
         /// </summary>
@@ -448,7 +449,7 @@ namespace PrireRa.Copters
         }
         #endregion
 
-        // PrireraCopter.6.cs
+        // PrireraCopter.DevicePacketsAndEventArgs.cs
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Task<float?> ParseFloatAsync(string s)
         {
@@ -527,7 +528,7 @@ namespace PrireRa.Copters
         }
         #endregion
 
-        // PrireraCopter.10.cs
+        // PrireraCopter.GimbalAndWaypoints.cs
 		public async Task SendRCOverridesAsync(
 			ushort? ch1 = null,
 			ushort? ch2 = null,
@@ -578,7 +579,7 @@ namespace PrireRa.Copters
 			await SendPacketAsync(req);
 		}
 
-        // PrireraCopter.11.cs
+        // PrireraCopter.LandingGearAndDatastreams.cs
         public async Task<string> GetCurrentMissionIDAsync()
         {
             var tasks = new string[] { "ARHZ", "ARHY", "ARHX", "MSSN" }.Select(ParseFloatFromStringAsync).ToArray();

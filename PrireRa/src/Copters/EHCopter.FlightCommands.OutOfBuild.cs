@@ -1,4 +1,4 @@
-// Members of EHCopter.4.cs that stay out of the build: they call helpers of another product
+// Members of EHCopter.FlightCommands.cs that stay out of the build: they call helpers of another product
 // version that exist nowhere in this code (MovingMission, FlyingTargetMission, FollowTarget,
 // Pause/ContinueGuidedInternalAsync, CreateTokenSor, Write/ReadMissionCoreAsync, MissionType,
 // ReturnExCoreAsync, OnlineControlCommand, AreSensors/LocationsHealthy, DoPromptOnce,
@@ -193,8 +193,9 @@ namespace PrireRa.Copters
             }
         }
 
-        // The first versions of four members whose build copies come from EHCopter.19, .20 and .22
-        // (the build holds one copy of each). The boot-loader and home-position ones use
+        // The first versions of four members whose build copies come from
+        // EHCopter.DgpsAndMissions.OtherVersion, .FlightCommands.OtherVersion and
+        // .ArmAndSetMode.OtherVersion (the build holds one copy of each). The boot-loader and home-position ones use
         // WaitCmdAndPayloadMessage, WaitMavlinkCmdCallback, _mavlinkSeq and MavCmd home-position
         // values, which exist nowhere.
 

@@ -1,11 +1,13 @@
-// Members of EHCopter.2.cs that stay out of the build (see README). Each uses names that exist
-// nowhere in this code:
-// - first versions whose build copies come from other parts: HandleCANTransReply (EHCopter.12;
-//   needs _missionActions), InternalCopter_CANDataReplied (EHCopter.12's OnCANDataReceived; reads
-//   e.replied), DoCCUDataAsync and TestCommLatencyAsync (EHCopter.13; need a data-carrying
-//   GeneratePacketAsync and PrireraCopter.WriteStreamAsync), GetParamListAsync (EHCopter.13; needs
-//   PrireraCopter.ReceivedPacket, MAV_RMTTUN, InnerTuneTargets), DoLandGearCommand (EHCopter.14;
-//   needs MAV_LANDING_GEAR, _flightCommandActions, the GEAR_* values);
+// Members of EHCopter.CcuIdsAndLandGear.cs that stay out of the build (see README). Each uses names
+// that exist nowhere in this code:
+// - first versions whose build copies come from other parts: HandleCANTransReply
+//   (EHCopter.CanDevices; needs _missionActions), InternalCopter_CANDataReplied
+//   (EHCopter.CanDevices' OnCANDataReceived; reads e.replied), DoCCUDataAsync and
+//   TestCommLatencyAsync (EHCopter.CcuAndIds.OtherVersion; need a data-carrying
+//   GeneratePacketAsync and PrireraCopter.WriteStreamAsync), GetParamListAsync
+//   (EHCopter.CcuAndIds.OtherVersion; needs PrireraCopter.ReceivedPacket, MAV_RMTTUN,
+//   InnerTuneTargets), DoLandGearCommand (EHCopter.LandGearAndTakeOff.OtherVersion; needs
+//   MAV_LANDING_GEAR, _flightCommandActions, the GEAR_* values);
 // - members that nothing calls: SetCCU1Async, SetCCU2Async, SetCCU1ExAsync, LockCCU, UnlockCCU
 //   (need RequestNReplyManager.NewRequestID/WaitReply, CCU1ConfigParam.BitsForCCU1,
 //   AircraftControlConfigPlus) and SetModeCoreAsyncOld (needs FlightMode.GetMode).

@@ -5,7 +5,6 @@ namespace PrireRa.Copters
   using PrireRa.Geography;
   using PrireRa.Protocols;
   using static PrireRa.Protocols.MAVLink;
-  // File: EHCopter_Fields.cs
   partial class EHCopter
   {
     private FileSender _fileSender;
