@@ -33,7 +33,7 @@ namespace PrireRa.Tests
         }
 
         [Fact]
-        public async Task SetParam2Async_IsStoredByTheDeviceAndReadBack()
+        public async Task SetParamOnceAsync_IsStoredByTheDeviceAndReadBack()
         {
             using (var link = new DeviceLink())
             {
@@ -42,7 +42,7 @@ namespace PrireRa.Tests
                 await copter.ConnectAsync();
                 Assert.True(await DeviceLink.WaitUntilAsync(() => copter.sysid == link.Device.SystemId));
 
-                await copter.SetParam2Async("WPNAV_SPEED", 750f);
+                await copter.SetParamOnceAsync("WPNAV_SPEED", 750f);
 
                 Assert.Equal(750f, link.Device.Parameters["WPNAV_SPEED"]);
                 // Another parameter, so that a late answer to the repeated set cannot be taken for

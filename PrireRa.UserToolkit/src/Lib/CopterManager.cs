@@ -280,7 +280,7 @@ namespace PrireRa.UserToolkit.Lib
             {
                 try
                 {
-                    await ehCopter.InternalCopter.SetParam2Async("RESET_PARAM", 0f).ConfigureAwait(false);
+                    await ehCopter.InternalCopter.SetParamOnceAsync("RESET_PARAM", 0f).ConfigureAwait(false);
                     _logger.Log("Set RESET_PARAM 0", Category.Info, Priority.None);
                 }
                 catch (TimeoutException te)

@@ -328,12 +328,12 @@ namespace PrireRa.Copters
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return awo;
+				return _hasSdCard;
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			private set
 			{
-				awo = value;
+				_hasSdCard = value;
 			}
 		}
 
@@ -348,7 +348,7 @@ namespace PrireRa.Copters
 			if (_internalCopter == null)
 			{
 				// Fails before any state is changed when there is no connection.
-				throw new Exception(fSxStKlmqHyEdGRUYu.m4bpguG5abU260W8Ln.iAGT7PZUW(15928));
+				throw new Exception(EHCopterStringTable.Get(15928));
 			}
 			// These fields are set before the send so that a reply arriving early is matched to
 			// this command.
@@ -529,11 +529,11 @@ namespace PrireRa.Copters
 				// is the most significant byte, so 0x05000001 gives parts 5, 0, 0 and a suffix of
 				// 1.
 				byte[] bytes = BitConverter.GetBytes(packet.version);
-				string firmwareVersionText = string.Format(fSxStKlmqHyEdGRUYu.m4bpguG5abU260W8Ln.iAGT7PZUW(12418), bytes[3], bytes[2], bytes[1]);
+				string firmwareVersionText = string.Format(EHCopterStringTable.Get(12418), bytes[3], bytes[2], bytes[1]);
 				// The suffix is added only when the lowest byte is non-zero.
 				if (bytes[0] != 0)
 				{
-					firmwareVersionText = firmwareVersionText + fSxStKlmqHyEdGRUYu.m4bpguG5abU260W8Ln.iAGT7PZUW(15964) + bytes[0];
+					firmwareVersionText = firmwareVersionText + EHCopterStringTable.Get(15964) + bytes[0];
 				}
 				FirmwareVersionText = firmwareVersionText;
 				// 83886081 is 0x05000001. From that version on, mission items go out as

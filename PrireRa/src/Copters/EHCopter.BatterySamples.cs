@@ -3,12 +3,12 @@ namespace PrireRa.Copters
   using static PrireRa.Protocols.MAVLink;
   partial class EHCopter
   {
-    int bPerTimes;
+    int _batterySampleCount;
 
     /// <summary>
-    /// 速率速度请求的速度数组
+    /// The battery percentages that CalcBatteryPer averages.
     /// </summary>
-    readonly int[] tPerTimes = new[]{1000,
+    readonly int[] _batterySamples = new[]{1000,
             500,
             1000,
             500,
@@ -22,6 +22,6 @@ namespace PrireRa.Copters
             500,
             1000 };
 
-    int v_num = 0;
+    int _batterySampleIndex = 0;
   }
 }

@@ -345,9 +345,9 @@ namespace PrireRa.Copters
                 {
                     // Lock-free subscribe: the loop retries until no other thread has replaced the
                     // delegate in between.
-                    current = awl;
+                    current = _receivedGettingCopterId;
                     updated = (EventHandler<string>)Delegate.Combine(current, value);
-                } while (Interlocked.CompareExchange(ref awl, updated, current) != current);
+                } while (Interlocked.CompareExchange(ref _receivedGettingCopterId, updated, current) != current);
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             remove
@@ -357,9 +357,9 @@ namespace PrireRa.Copters
                 do
                 {
                     // Removal uses the same compare-and-swap retry as add.
-                    current = awl;
+                    current = _receivedGettingCopterId;
                     updated = (EventHandler<string>)Delegate.Remove(current, value);
-                } while (Interlocked.CompareExchange(ref awl, updated, current) != current);
+                } while (Interlocked.CompareExchange(ref _receivedGettingCopterId, updated, current) != current);
             }
         }
 
@@ -477,7 +477,7 @@ namespace PrireRa.Copters
             _signalForGetCopterId.Set();
 
             ///raise event for the listener
-            awl?.Invoke(this, _copterIdTemp);
+            _receivedGettingCopterId?.Invoke(this, _copterIdTemp);
         }
 
 

@@ -130,16 +130,17 @@ namespace PrireRa.Copters {
 
 
         /// <summary>
-        /// These events forward their subscriptions straight to the backing delegates awm and awn.
+        /// These events forward their subscriptions straight to the backing delegates _gotLogData and
+        /// _cameraTransReplied.
         /// </summary>
         public event EventHandler GotLogData {
-            add { awm += value; }
-            remove { awm -= value; }
+            add { _gotLogData += value; }
+            remove { _gotLogData -= value; }
         }
 
         public event EventHandler<CameraTransReplyEventArgs> CameraTransReplied {
-            add { awn += value; }
-            remove { awn -= value; }
+            add { _cameraTransReplied += value; }
+            remove { _cameraTransReplied -= value; }
         }
 
 
@@ -518,7 +519,7 @@ namespace PrireRa.Copters {
         /// </summary>
         public async Task SetParamAsync(string paramName, float paramValue, int millisecondsTimeout = -1)
         {
-            await this._internalCopter.SetParam3Async(paramName, paramValue, millisecondsTimeout);
+            await this._internalCopter.SetParamTwiceAsync(paramName, paramValue, millisecondsTimeout);
         }
 
         /// <summary>

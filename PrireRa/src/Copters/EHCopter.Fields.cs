@@ -20,9 +20,9 @@ namespace PrireRa.Copters
     int _takeOffCount;
 
     // Backing delegates of the events with explicit accessors, and of HasSdCard.
-    private EventHandler<string> awl;
-    private EventHandler awm;
-    private EventHandler<CameraTransReplyEventArgs> awn;
-    private bool awo;
+    private EventHandler<string> _receivedGettingCopterId;
+    private EventHandler _gotLogData;
+    private EventHandler<CameraTransReplyEventArgs> _cameraTransReplied;
+    private bool _hasSdCard;
   }
 }

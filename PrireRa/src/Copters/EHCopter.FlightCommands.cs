@@ -703,7 +703,7 @@ namespace PrireRa.Copters
         private void InternalCopter_GetLogDataEvent(string log)
         {
             StatusText = log;
-            awm?.Invoke(this, EventArgs.Empty);
+            _gotLogData?.Invoke(this, EventArgs.Empty);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -478,12 +478,8 @@ namespace PrireRa.Copters {
             ParamIndex = _internalCopter.param.Count;
             ParamCount = paramCount;
 
-            // The delegate is copied to a local before the null check, so a concurrent unsubscribe
-            // cannot leave a null call.
-            var tempTodo = _GotOneParamCallBack;
-            if (tempTodo != null) {
-                tempTodo(paramID, paramValue);
-            }
+            // ?.Invoke reads the delegate once, so a concurrent unsubscribe cannot leave a null call.
+            _GotOneParamCallBack?.Invoke(paramID, paramValue);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -610,10 +606,7 @@ namespace PrireRa.Copters {
             }
             //8,200
             if (e.ID != 254 || e.DataLength != 14) {
-                var tempTodo = this.awn;
-                if (tempTodo != null) {
-                    tempTodo(this, e);
-                }
+                this._cameraTransReplied?.Invoke(this, e);
             }
         }
 
@@ -652,31 +645,31 @@ namespace PrireRa.Copters {
                 }
             }
 
-            // The first 20 samples fill the buffer in order. After that, v_num overwrites the
-            // oldest slot as a ring.
-            if (bPerTimes < 20) {
-                tPerTimes[bPerTimes] = tempPercentage;
-                bPerTimes++;
+            // The first 20 samples fill the buffer in order. After that, _batterySampleIndex
+            // overwrites the oldest slot as a ring.
+            if (_batterySampleCount < 20) {
+                _batterySamples[_batterySampleCount] = tempPercentage;
+                _batterySampleCount++;
             } else {
-                tPerTimes[v_num] = tempPercentage;
-                v_num++;
-                if (v_num == 20) {
-                    v_num = 0;
+                _batterySamples[_batterySampleIndex] = tempPercentage;
+                _batterySampleIndex++;
+                if (_batterySampleIndex == 20) {
+                    _batterySampleIndex = 0;
                 }
             }
 
             int i = 0;
-            for (int i2 = 0; i2 < bPerTimes; i2++) {
-                i = i + tPerTimes[i2];
+            for (int i2 = 0; i2 < _batterySampleCount; i2++) {
+                i = i + _batterySamples[i2];
             }
 
             // Integer mean of the buffered samples. For example, 80, 82 and 85 sum to 247, and 247
             // / 3 gives 82.
-            i = (short)(i / bPerTimes);
+            i = (short)(i / _batterySampleCount);
 
             // Nothing is published until more than 10 samples are collected, so the first 10
             // estimates leave BatteryPer unchanged.
-            if (bPerTimes > 10) {
+            if (_batterySampleCount > 10) {
                 PowerBattery.BatteryPer = (byte)i;
             }
 

@@ -930,7 +930,7 @@ namespace PrireRa.Copters
         xyzM += (-sizeArr);
       }
 
-      var mMatrix = MatrixUtil2.InverseMatrix(new double[,] 
+      var mMatrix = MatrixUtil.InverseMatrix(new double[,] 
         {
           {xAll,xyAll,xzAll,-xM},
           {xyAll,yAll,yzAll,-yM},
@@ -1033,7 +1033,7 @@ namespace PrireRa.Copters
         xyzM += (-sizeArr);
       }
 
-      var mMatrix = MatrixUtil2.InverseMatrix(new double[,] 
+      var mMatrix = MatrixUtil.InverseMatrix(new double[,] 
         {
           {xAll,xyAll,xzAll,-xM},
           {xyAll,yAll,yzAll,-yM},

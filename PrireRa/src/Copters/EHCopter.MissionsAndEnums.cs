@@ -127,7 +127,7 @@ namespace PrireRa.Copters
 				{
 					this._fetchingFirmwareVersion = true;
 					var ver = await GetParamAsync(
-						fSxStKlmqHyEdGRUYu.m4bpguG5abU260W8Ln.iAGT7PZUW(19984),
+						EHCopterStringTable.Get(19984),
 						millisecondsTimeout: 5000).ConfigureAwait(false);
 					FirmwareVersion = (uint)ver;
 				}
@@ -145,7 +145,7 @@ namespace PrireRa.Copters
 				{
 					this._fetchingCopterType = true;
 					var ver = await GetParamAsync(
-						fSxStKlmqHyEdGRUYu.m4bpguG5abU260W8Ln.iAGT7PZUW(
+						EHCopterStringTable.Get(
 							20020), millisecondsTimeout: 5000).ConfigureAwait(false);
 					this.CopterType = (PrireRaCopterType)ver;
 				}
@@ -195,7 +195,7 @@ namespace PrireRa.Copters
 		{
 			if (missions == null)
 				throw new ArgumentNullException(
-					fSxStKlmqHyEdGRUYu.m4bpguG5abU260W8Ln.iAGT7PZUW(20052));
+					EHCopterStringTable.Get(20052));
 			// With no timeout given, each mission gets one second; for example, 12 missions allow
 			// 12000 ms.
 			if (millisecondsTimeout == null)

@@ -5,7 +5,7 @@ namespace PrireRa.Copters
     /// <summary>
     /// Provides extension methods for <see cref="FlightMode"/> enum.
     /// </summary>
-    public static class FightModeExtensions
+    public static class FlightModeExtensions
     {
 		/// <summary>
 		/// Gets the string representation of the flight mode.

@@ -3,7 +3,7 @@ namespace PrireRa.Copters
     /// <summary>
     /// Inverts square matrices by Gauss-Jordan elimination on the augmented matrix [A | I].
     /// </summary>
-    class MatrixUtil2
+    class MatrixUtil
     {
         /// <summary>
         /// level is the row and column count; dMatrix must be at least level by level. Returns null

@@ -14,7 +14,7 @@ namespace PrireRa.Copters
     {
         private int _actionId;
         private Task<MissionReadWriteResult> _currentTask;
-        private int _millisencondsTimeout;
+        private int _millisecondsTimeout;
         private IMission[] _missions;
         private ushort _readingMissionSeq;
         private readonly StateMachine<MissionReadingState, MissionReadingTrigger>.TriggerWithParameters<ushort> _receivedMissionCountTrigger;
@@ -52,7 +52,7 @@ namespace PrireRa.Copters
                 {
                     // With no caller timeout the budget becomes one second per item, e.g. 5 items
                     // give 5000 ms, measured from the same stopwatch start.
-                    this._millisencondsTimeout = count * 0x3e8;
+                    this._millisecondsTimeout = count * 0x3e8;
                 }
                 this._missions = new IMission[count];
                 this._readingMissionSeq = 0;
@@ -174,12 +174,12 @@ namespace PrireRa.Copters
                 {
                     // Without a caller value, 2000 ms is allowed for the count; once the count arrives
                     // this is replaced by the per-item budget.
-                    this._millisencondsTimeout = 0x7d0;
+                    this._millisecondsTimeout = 0x7d0;
                     this._shouldCalcTimeout = true;
                 }
                 else
                 {
-                    this._millisencondsTimeout = millisecondsTimeout.Value;
+                    this._millisecondsTimeout = millisecondsTimeout.Value;
                     this._shouldCalcTimeout = false;
                 }
                 this._readingMissionSeq = 0;
@@ -200,7 +200,7 @@ namespace PrireRa.Copters
             // replaced, or the timeout passes.
             while (id == this._actionId && this._stateMachine.IsInState(MissionReadingState.ReadingMissionCount))
             {
-                if (this._stopwatch.ElapsedMilliseconds >= this._millisencondsTimeout)
+                if (this._stopwatch.ElapsedMilliseconds >= this._millisecondsTimeout)
                 {
                     this.Timeout();
                     return;
@@ -250,7 +250,7 @@ namespace PrireRa.Copters
             while (id == this._actionId && this._readingMissionSeq < this._missions.Length && this._stateMachine.IsInState(MissionReadingState.ReadingMissionItem))
             {
                 ushort readSeq = this._readingMissionSeq;
-                if (this._stopwatch.ElapsedMilliseconds >= this._millisencondsTimeout)
+                if (this._stopwatch.ElapsedMilliseconds >= this._millisecondsTimeout)
                 {
                     this.Timeout();
                     return;

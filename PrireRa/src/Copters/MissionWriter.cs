@@ -20,7 +20,7 @@ namespace PrireRa.Copters
 		private IList<IMission> _missions;
 		private Task<MissionReadWriteResult> _currentTask;
 		private Stopwatch _stopwatch;
-		private int _millisencondsTimeout;
+		private int _millisecondsTimeout;
 		private MissionReadWriteResult _result;
 		private int _actionId;
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -122,7 +122,7 @@ namespace PrireRa.Copters
 				{
 					this._stopwatch.Restart();
 				}
-				this._millisencondsTimeout = millisecondsTimeout;
+				this._millisecondsTimeout = millisecondsTimeout;
 				this._writingMissionSeq = 0;
 				this._missions = missions;
 				// Items are renumbered 0..Count-1 so a requested seq can index the list directly.
@@ -168,7 +168,7 @@ namespace PrireRa.Copters
 				int actionId = this._actionId;
 				while (actionId == this._actionId && this._stateMachine.IsInState(MissionWritingState.WritingMissionCount))
 				{
-					if (this._stopwatch.ElapsedMilliseconds >= this._millisencondsTimeout)
+					if (this._stopwatch.ElapsedMilliseconds >= this._millisecondsTimeout)
 					{
 						this.Timeout();
 						break;
@@ -196,7 +196,7 @@ namespace PrireRa.Copters
 				// starts its own loop.
 				while (actionId == this._actionId && this._writingMissionSeq == seq && this._stateMachine.IsInState(MissionWritingState.WritingMissionItem))
 				{
-					if (this._stopwatch.ElapsedMilliseconds >= this._millisencondsTimeout)
+					if (this._stopwatch.ElapsedMilliseconds >= this._millisecondsTimeout)
 					{
 						this.Timeout();
 						break;

@@ -104,7 +104,7 @@ namespace PrireRa.Copters
 		/// <summary>
 		/// return param based on string
 		/// </summary>
-		public async Task<float> _GetParamAsync(String paramName, int millisecondsTimeout = -1)
+		public async Task<float> GetParamCoreAsync(String paramName, int millisecondsTimeout = -1)
 		{
 			if (param.ContainsKey(paramName))
 			{

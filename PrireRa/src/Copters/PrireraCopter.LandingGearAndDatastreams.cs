@@ -271,7 +271,7 @@ namespace PrireRa.Copters
             await GeneratePacketAsync(23, data);
         }
 
-        public async Task _SetParamAsync(string paramName, float paramValue, int millisecondsTimeout = -1)
+        public async Task SetParamCoreAsync(string paramName, float paramValue, int millisecondsTimeout = -1)
         {
             // Started before the packet is built so the whole call counts against
             // millisecondsTimeout.

@@ -212,7 +212,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<string> FetchUniqueIdAsync()
         {
-            await _GetParamAsync("AHRS_TRIM_X");
+            await GetParamCoreAsync("AHRS_TRIM_X");
 
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
@@ -229,7 +229,7 @@ namespace PrireRa.Copters
                 stopwatch.Restart();
             while (MAV.uid == null && stopwatch.ElapsedMilliseconds < 5000)
             {
-                await _GetParamAsync("AHRS_TRIM_X");
+                await GetParamCoreAsync("AHRS_TRIM_X");
 
                 while (MAV.uid == null && !stopwatch.ElapsedMilliseconds.Between(1000, 5000))
                 {

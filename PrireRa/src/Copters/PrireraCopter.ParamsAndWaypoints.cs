@@ -232,7 +232,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<float> GetParamAsync(string paramName, int millisecondsTimeout = -1)
         {
-            return await _GetParamAsync(paramName, millisecondsTimeout);
+            return await GetParamCoreAsync(paramName, millisecondsTimeout);
         }
 
         /// <summary>
@@ -279,38 +279,38 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task SetParamAsync(string paramname, float value)
         {
-            await _SetParamAsync(paramname, value);
+            await SetParamCoreAsync(paramname, value);
         }
 
         /// <summary>
-        /// Sets the param2 async.
+        /// Sets the parameter with one send-and-read-back round.
         /// </summary>
         /// <param name="paramname">The paramname.</param>
         /// <param name="value">The value.</param>
         /// <returns>Task.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task SetParam2Async(string paramname, float value)
+        public async Task SetParamOnceAsync(string paramname, float value)
         {
             // A timeout of 0 is passed, unlike SetParamAsync, which uses the default of
-            // _SetParamAsync.
-            await _SetParamAsync(paramname, value, 0);
+            // SetParamCoreAsync.
+            await SetParamCoreAsync(paramname, value, 0);
         }
 
         /// <summary>
-        /// Sets the param3 async.
+        /// Sets the parameter twice, 500 ms apart.
         /// </summary>
         /// <param name="paramName">Name of the parameter.</param>
         /// <param name="paramValue">The parameter value.</param>
         /// <param name="millisecondsTimeout">The milliseconds timeout.</param>
         /// <returns>Task.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public async Task SetParam3Async(string paramName, float paramValue, int millisecondsTimeout = -1)
+        public async Task SetParamTwiceAsync(string paramName, float paramValue, int millisecondsTimeout = -1)
         {
             // The same value is sent twice, 500 ms apart, so the second send can make up for a
             // lost first request. This takes at least 500 ms.
-            await _SetParamAsync(paramName, paramValue, millisecondsTimeout);
+            await SetParamCoreAsync(paramName, paramValue, millisecondsTimeout);
             await Task.Delay(500);
-            await _SetParamAsync(paramName, paramValue, millisecondsTimeout);
+            await SetParamCoreAsync(paramName, paramValue, millisecondsTimeout);
         }
 
         /// <summary>

@@ -18,17 +18,14 @@ namespace PrireRa.Copters
 {
     /// <summary>
     /// Stand-in for a second obfuscator's string decryptor that is not in the repository (EHCopter
-    /// and its parameter names). Like StringTable it holds no table and returns no plain text:
-    /// iAGT7PZUW gives back the id's digits.
+    /// and its parameter names). Like StringTable it holds no table and returns no plain text: Get
+    /// gives back the id's digits.
     /// </summary>
-    internal static class fSxStKlmqHyEdGRUYu
+    internal static class EHCopterStringTable
     {
-        internal static class m4bpguG5abU260W8Ln
+        public static string Get(int id)
         {
-            public static string iAGT7PZUW(int id)
-            {
-                return StringTable.Get(id);
-            }
+            return StringTable.Get(id);
         }
     }
 }
