@@ -40,19 +40,19 @@ namespace PrireRa.Copters
             this._stateMachine.OnUnhandledTrigger((state, trigger) => { });
             // Every path back to Off stores the result and then runs the pending task
             // synchronously, which is what completes the task handed out by ReadMissionsAsync.
-            this._stateMachine.Configure(MissionReadingState.Off).OnEntryFrom(MissionReadingTrigger.Complete, () => this._result = MissionReadWriteResult.CreateSucceededResult(), null).OnEntryFrom(MissionReadingTrigger.Cancel, () => this._result = MissionReadWriteResult.CreateCanceledResult(), null).OnEntryFrom(MissionReadingTrigger.Timeout, () => this._result = MissionReadWriteResult.CreateTimeoutResult(), null).OnEntry(() => {
+            this._stateMachine.Configure(MissionReadingState.Off).OnEntryFrom(MissionReadingTrigger.Complete, () => this._result = MissionReadWriteResult.CreateSucceededResult()).OnEntryFrom(MissionReadingTrigger.Cancel, () => this._result = MissionReadWriteResult.CreateCanceledResult()).OnEntryFrom(MissionReadingTrigger.Timeout, () => this._result = MissionReadWriteResult.CreateTimeoutResult()).OnEntry(() => {
                 this._result.Info = this._result.Info + $"Start:{this._stopwatch.Elapsed}";
                 this._result.Missions = this._missions;
                 this._currentTask?.RunSynchronously();
                 this._stopwatch.Stop();
-            }, null).Permit(MissionReadingTrigger.Start, MissionReadingState.ReadingMissionCount);
-            this._stateMachine.Configure(MissionReadingState.ReadingMissionCount).OnEntry(new Action(this.StartReadingMissionCount), null).Permit(MissionReadingTrigger.ReceivedMissionCount, MissionReadingState.ReadingMissionItem).Permit(MissionReadingTrigger.Cancel, MissionReadingState.Off).Permit(MissionReadingTrigger.Timeout, MissionReadingState.Off).Permit(MissionReadingTrigger.Complete, MissionReadingState.Off);
+            }).Permit(MissionReadingTrigger.Start, MissionReadingState.ReadingMissionCount);
+            this._stateMachine.Configure(MissionReadingState.ReadingMissionCount).OnEntry(this.StartReadingMissionCount).Permit(MissionReadingTrigger.ReceivedMissionCount, MissionReadingState.ReadingMissionItem).Permit(MissionReadingTrigger.Cancel, MissionReadingState.Off).Permit(MissionReadingTrigger.Timeout, MissionReadingState.Off).Permit(MissionReadingTrigger.Complete, MissionReadingState.Off);
             this._stateMachine.Configure(MissionReadingState.ReadingMissionItem).OnEntryFrom<ushort>(this._receivedMissionCountTrigger, delegate (ushort count) {
                 if (this._shouldCalcTimeout)
                 {
                     // With no caller timeout the budget becomes one second per item, e.g. 5 items
                     // give 5000 ms, measured from the same stopwatch start.
-                    this._millisecondsTimeout = count * 0x3e8;
+                    this._millisecondsTimeout = count * 1000;
                 }
                 this._missions = new IMission[count];
                 this._readingMissionSeq = 0;
@@ -66,7 +66,7 @@ namespace PrireRa.Copters
                 {
                     this.StartReadingMissionItems();
                 }
-            }, null).OnEntryFrom<IMission>(this._receivedMissionItemTrigger, delegate (IMission mission) {
+            }).OnEntryFrom<IMission>(this._receivedMissionItemTrigger, delegate (IMission mission) {
                 // Items with a sequence outside the announced count, or arriving before any count,
                 // are dropped.
                 if (mission == null || this._missions == null || mission.Sequence >= this._missions.Length)
@@ -83,8 +83,8 @@ namespace PrireRa.Copters
                 {
                     this._readingMissionSeq = (ushort)(this._readingMissionSeq + 1);
                 }
-            }, null).PermitReentry(MissionReadingTrigger.ReceivedMissionItem).Permit(MissionReadingTrigger.GotAllMissions, MissionReadingState.WritingAck).Permit(MissionReadingTrigger.Cancel, MissionReadingState.Off).Permit(MissionReadingTrigger.Timeout, MissionReadingState.Off).Permit(MissionReadingTrigger.Complete, MissionReadingState.Off);
-            this._stateMachine.Configure(MissionReadingState.WritingAck).OnEntry(new Action(this.StartSendingAck), null).Permit(MissionReadingTrigger.Complete, MissionReadingState.Off).Permit(MissionReadingTrigger.Cancel, MissionReadingState.Off).Permit(MissionReadingTrigger.Timeout, MissionReadingState.Off);
+            }).PermitReentry(MissionReadingTrigger.ReceivedMissionItem).Permit(MissionReadingTrigger.GotAllMissions, MissionReadingState.WritingAck).Permit(MissionReadingTrigger.Cancel, MissionReadingState.Off).Permit(MissionReadingTrigger.Timeout, MissionReadingState.Off).Permit(MissionReadingTrigger.Complete, MissionReadingState.Off);
+            this._stateMachine.Configure(MissionReadingState.WritingAck).OnEntry(this.StartSendingAck).Permit(MissionReadingTrigger.Complete, MissionReadingState.Off).Permit(MissionReadingTrigger.Cancel, MissionReadingState.Off).Permit(MissionReadingTrigger.Timeout, MissionReadingState.Off);
         }
 
         public Func<ushort, Task> RequestMissionItemAsync
@@ -174,7 +174,7 @@ namespace PrireRa.Copters
                 {
                     // Without a caller value, 2000 ms is allowed for the count; once the count arrives
                     // this is replaced by the per-item budget.
-                    this._millisecondsTimeout = 0x7d0;
+                    this._millisecondsTimeout = 2000;
                     this._shouldCalcTimeout = true;
                 }
                 else
@@ -219,19 +219,19 @@ namespace PrireRa.Copters
         {
             // A request that throws faults the loop; the continuation then ends the read as a
             // timeout, as it does for the other two loops below.
-            Task.Run(new Func<Task>(this.ReadMissionsAsync)).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
+            Task.Run(this.ReadMissionsAsync).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartReadingMissionItems()
         {
-            Task.Run(new Func<Task>(this.ReadMissionItemsAsync)).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
+            Task.Run(this.ReadMissionItemsAsync).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartSendingAck()
         {
-            Task.Run(new Func<Task>(this.SendAcksAsync)).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
+            Task.Run(this.SendAcksAsync).ContinueWith(t => this.Timeout(), TaskContinuationOptions.OnlyOnFaulted);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Timeout()
