@@ -280,7 +280,7 @@ namespace PrireRa.Copters
 				target_component = _internalCopter.compid,
 				type = 0
 			};
-			await _internalCopter.GeneratePacketAsync(47, packet);
+			await _internalCopter.GeneratePacketAsync(MAVLINK_MSG_ID.MISSION_ACK, packet);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -288,9 +288,9 @@ namespace PrireRa.Copters
 		{
 			if (IsNewFCS)
 			{
-				// The home item (command 16 at sequence 0) uses absolute altitude. Every other
+				// The home item (a waypoint at sequence 0) uses absolute altitude. Every other
 				// item uses altitude relative to home.
-				MAV_FRAME frame = ((int)mission.Command == 16 && mission.Sequence == 0) ? MAV_FRAME.MAV_FRAME_GLOBAL : MAV_FRAME.MAV_FRAME_GLOBAL_RELATIVE_ALT;
+				MAV_FRAME frame = (mission.Command == FlightCommand.Waypoint && mission.Sequence == 0) ? MAV_FRAME.MAV_FRAME_GLOBAL : MAV_FRAME.MAV_FRAME_GLOBAL_RELATIVE_ALT;
 				mavlink_mission_item_int_t packet = new mavlink_mission_item_int_t
 				{
 					target_system = _internalCopter.sysid,
@@ -308,7 +308,7 @@ namespace PrireRa.Copters
 					param4 = mission.Param4,
 					seq = mission.Sequence
 				};
-				return _internalCopter.GeneratePacketAsync(73, packet);
+				return _internalCopter.GeneratePacketAsync(MAVLINK_MSG_ID.MISSION_ITEM_INT, packet);
 			}
 			return WriteMissionAsyncOld(mission);
 		}

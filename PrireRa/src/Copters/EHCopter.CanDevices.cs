@@ -60,7 +60,7 @@ namespace PrireRa.Copters
                         , seq_info = this._seqIndex
                         , data = data
                         };
-                        await _internalCopter.GeneratePacketAsync(187, ballcmd);
+                        await _internalCopter.GeneratePacketAsync(MAVLink.mavlink_ballcam_cmd_t.MAVLINK_MSG_ID, ballcmd);
 
                         // No reply ends this wait early; the method always waits the full timeout
                         // while HandleCANTransReply fills _loadDevices.
@@ -142,7 +142,7 @@ namespace PrireRa.Copters
 
                         // Shift the requesting transmission behind "E_MSG_BALLCAM_RPY arriving"
                         await Task.Delay(200);
-                        await _internalCopter.GeneratePacketAsync(187, ballcmd);
+                        await _internalCopter.GeneratePacketAsync(MAVLink.mavlink_ballcam_cmd_t.MAVLINK_MSG_ID, ballcmd);
                     }
                 }
             }
@@ -163,7 +163,7 @@ namespace PrireRa.Copters
 
                         // Shift the requesting transmission behind "E_MSG_BALLCAM_RPY arriving"
                         await Task.Delay(200);
-                        await _internalCopter.GeneratePacketAsync(187, ballcmd);
+                        await _internalCopter.GeneratePacketAsync(MAVLink.mavlink_ballcam_cmd_t.MAVLINK_MSG_ID, ballcmd);
                     }
                 }
             }
@@ -316,7 +316,7 @@ namespace PrireRa.Copters
                         // is already pending, nothing is sent and null is returned.
                         if (this._canReqNRlyMgr.TrySetRequest(context))
                         {
-                            await _internalCopter.GeneratePacketAsync(187, ballcmd);
+                            await _internalCopter.GeneratePacketAsync(MAVLink.mavlink_ballcam_cmd_t.MAVLINK_MSG_ID, ballcmd);
                             // This blocks a thread-pool thread rather than the caller, which is
                             // why the wait runs inside Task.Run.
                             if (context.Signal.Wait(context.TimeoutMillSeconds))
@@ -337,7 +337,7 @@ namespace PrireRa.Copters
                     }
                 }
                 else
-                    await _internalCopter.GeneratePacketAsync(187, ballcmd);
+                    await _internalCopter.GeneratePacketAsync(MAVLink.mavlink_ballcam_cmd_t.MAVLINK_MSG_ID, ballcmd);
             }
             return null;
         }

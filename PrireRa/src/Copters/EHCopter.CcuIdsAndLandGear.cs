@@ -139,7 +139,7 @@ namespace PrireRa.Copters
                 lparam.len = (byte)data.Length;
                 lparam.can_id = canId;
 
-                await _internalCopter.GeneratePacketAsync((byte)233, lparam);
+                await _internalCopter.GeneratePacketAsync(mavlink_ccu_msg_t.MAVLINK_MSG_ID, lparam);
             }
         }
 
@@ -280,7 +280,7 @@ namespace PrireRa.Copters
                 // test carries a different id and is ignored.
                 lparam.gcs_id = (ushort)new Random().Next(1000, 2000);
 
-                await _internalCopter.GeneratePacketAsync((byte)238, lparam);
+                await _internalCopter.GeneratePacketAsync(mavlink_prirera_gcs_loop_test_t.MAVLINK_MSG_ID, lparam);
 
 
                 bool bRet = false;
@@ -787,7 +787,7 @@ namespace PrireRa.Copters
                 param4 = mission.Param4,
                 seq = mission.Sequence
             };
-            return _internalCopter.GeneratePacketAsync(39, packet);
+            return _internalCopter.GeneratePacketAsync(MAVLINK_MSG_ID.MISSION_ITEM, packet);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -829,16 +829,16 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task ControlPowerAsync(PowerCommands comm)
         {
-            await _internalCopter.GeneratePacketAsync(76, new mavlink_command_long_t
+            await _internalCopter.GeneratePacketAsync(MAVLINK_MSG_ID.COMMAND_LONG, new mavlink_command_long_t
             {
                 target_system = _internalCopter.sysid,
                 target_component = _internalCopter.compid,
                 command = (byte)MAV_CMD.TRIGGER_CAM_PITCH,
                 param1 = comm == PowerCommands.Vindictive ? 1 : 0,
-                param2 = (ushort)comm == 2 || (ushort)comm == 3 ? 1 : 0,
+                param2 = comm == PowerCommands.PowerIdles || comm == PowerCommands.PowerWakeUp ? 1 : 0,
                 param3 = (ushort)comm % 2 == 0 ? 1 : 0,
-                param4 = comm == (PowerCommands)4 ? 1 : 0,
-                param5 = comm == (PowerCommands)5 ? 1 : 0,
+                param4 = comm == PowerCommands.PmuDown ? 1 : 0,
+                param5 = comm == PowerCommands.Vindictive ? 1 : 0,
                 param6 = comm == (PowerCommands)6 ? 1 : 0
             });
         }
@@ -846,7 +846,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task PowerBalanceAsync(byte p5, byte p6, byte p7)
         {
-            await _internalCopter.GeneratePacketAsync(76, new mavlink_command_long_t
+            await _internalCopter.GeneratePacketAsync(MAVLINK_MSG_ID.COMMAND_LONG, new mavlink_command_long_t
             {
                 target_system = _internalCopter.sysid,
                 target_component = _internalCopter.compid,
@@ -860,7 +860,7 @@ namespace PrireRa.Copters
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task SwitchFCSAsync()
         {
-            await _internalCopter.GeneratePacketAsync(76, new mavlink_command_long_t
+            await _internalCopter.GeneratePacketAsync(MAVLINK_MSG_ID.COMMAND_LONG, new mavlink_command_long_t
             {
                 target_system = _internalCopter.sysid,
                 target_component = _internalCopter.compid,

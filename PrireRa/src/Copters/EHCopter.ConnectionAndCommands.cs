@@ -534,7 +534,7 @@ namespace PrireRa.Copters {
                 var pkt = new mavlink_set_pair_t() { pair = 1 };
 
                 Log(string.Format("Copter[{0}]::PairAsync", this.IsConnected));
-                await this._internalCopter.GeneratePacketAsync(201, pkt).ConfigureAwait(false);
+                await this._internalCopter.GeneratePacketAsync(mavlink_set_pair_t.MAVLINK_MSG_ID, pkt).ConfigureAwait(false);
             }
         }
         /// <summary>
@@ -548,7 +548,7 @@ namespace PrireRa.Copters {
                 this.IsPairing = false;
                 var pkt = new mavlink_set_pair_t() { pair = 0 };
                 Log(string.Format("Copter[{0}]::PairAsync", this.IsConnected));
-                await this._internalCopter.GeneratePacketAsync(201, pkt).ConfigureAwait(false);
+                await this._internalCopter.GeneratePacketAsync(mavlink_set_pair_t.MAVLINK_MSG_ID, pkt).ConfigureAwait(false);
             }
         }
 
@@ -618,7 +618,7 @@ namespace PrireRa.Copters {
                     radius = radius,
                     rate = rate
                 };
-                await this._internalCopter.GeneratePacketAsync(211, pkt);
+                await this._internalCopter.GeneratePacketAsync(mavlink_circle_cmd_t.MAVLINK_MSG_ID, pkt);
             }
         }
 

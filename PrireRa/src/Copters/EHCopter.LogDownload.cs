@@ -148,7 +148,7 @@ namespace PrireRa.Copters
 			};
 			while (true)
 			{
-				await _internalCopter.GeneratePacketAsync(117, request);
+				await _internalCopter.GeneratePacketAsync(mavlink_log_request_list_t.MAVLINK_MSG_ID, request);
 				await Task.Delay(200, cts.Token);
 				// A full range request (0..65535) is looked up under key 1; a single-entry request
 				// is looked up under its own start number.
@@ -207,7 +207,7 @@ namespace PrireRa.Copters
 						{
 							throw new TimeoutException("repair log timeout.");
 						}
-						await _internalCopter.GeneratePacketAsync(119, request);
+						await _internalCopter.GeneratePacketAsync(mavlink_log_request_data_t.MAVLINK_MSG_ID, request);
 						lastReceived = DateTime.Now;
 						continue;
 					}
@@ -306,7 +306,7 @@ namespace PrireRa.Copters
 								nextBlock = block;
 								request.ofs = block * 90;
 								request.count = count;
-								await _internalCopter.GeneratePacketAsync(119, request);
+								await _internalCopter.GeneratePacketAsync(mavlink_log_request_data_t.MAVLINK_MSG_ID, request);
 								lastReceived = DateTime.Now;
 							}
 							break;
@@ -364,7 +364,7 @@ namespace PrireRa.Copters
 			{
 				// Runs on every exit, including timeout and cancel, so the aircraft always stops
 				// sending.
-				await _internalCopter.GeneratePacketAsync((byte)122, new mavlink_log_request_end_t
+				await _internalCopter.GeneratePacketAsync(mavlink_log_request_end_t.MAVLINK_MSG_ID, new mavlink_log_request_end_t
 				{
 					target_component = _internalCopter.compid,
 					target_system = _internalCopter.sysid

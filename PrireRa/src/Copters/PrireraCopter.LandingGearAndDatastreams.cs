@@ -268,7 +268,7 @@ namespace PrireRa.Copters
             data.param_id = bytes;
 
             data.param_value = value;
-            await GeneratePacketAsync(23, data);
+            await GeneratePacketAsync(MAVLINK_MSG_ID.PARAM_SET, data);
         }
 
         public async Task SetParamCoreAsync(string paramName, float paramValue, int millisecondsTimeout = -1)
@@ -295,7 +295,7 @@ namespace PrireRa.Copters
                 // Each round sends the same set request twice before reading the value back.
                 for (int i = 0; i < 2; i++)
                 {
-                    await GeneratePacketAsync(23, data).ConfigureAwait(false);
+                    await GeneratePacketAsync(MAVLINK_MSG_ID.PARAM_SET, data).ConfigureAwait(false);
                 }
                 try
                 {

@@ -290,8 +290,8 @@ namespace PrireRa.Copters
             };
             // The same request is sent twice in a row, so each stream request goes out twice over
             // the link.
-            await GeneratePacketAsync(66, request);
-            await GeneratePacketAsync(66, request);
+            await GeneratePacketAsync(MAVLINK_MSG_ID.REQUEST_DATA_STREAM, request);
+            await GeneratePacketAsync(MAVLINK_MSG_ID.REQUEST_DATA_STREAM, request);
         }
 
         public async Task StopDataStreamAsync(MAV_DATA_STREAM id)
@@ -304,8 +304,8 @@ namespace PrireRa.Copters
                 start_stop = 0,
                 req_stream_id = (byte)id
             };
-            await GeneratePacketAsync(66, request);
-            await GeneratePacketAsync(66, request);
+            await GeneratePacketAsync(MAVLINK_MSG_ID.REQUEST_DATA_STREAM, request);
+            await GeneratePacketAsync(MAVLINK_MSG_ID.REQUEST_DATA_STREAM, request);
         }
 
         public async Task SendBallCameraDataAsync(byte seq, byte[] data)
@@ -321,7 +321,7 @@ namespace PrireRa.Copters
             Buffer.BlockCopy(data, 0, payload, 0, data.Length);
             command.data = payload;
             command.len = (byte)data.Length;
-            await GeneratePacketAsync(187, command);
+            await GeneratePacketAsync(mavlink_ballcam_cmd_t.MAVLINK_MSG_ID, command);
         }
     }
 }
