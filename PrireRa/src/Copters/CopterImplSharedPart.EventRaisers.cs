@@ -768,17 +768,17 @@ namespace PrireRa.Copters
             // nibble; motor 1 takes the lowest nibble and motor 8 the highest. For example,
             // 0x0000F21A gives motor 1 = A (10), motor 2 = 1, motor 3 = 2, motor 4 = F (15), and
             // motors 5 to 8 = 0.
-            var tmpS = value.ToString("X").PadLeft(8, '0');
+            var hexDigits = value.ToString("X").PadLeft(8, '0');
             // Each nibble runs from 0 to 15, so Convert.ToInt32 with base 16 cannot fail here, and
             // Converter1_15to1_100 only ever sees values from 0 to 15.
-            this.Motor1SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(tmpS.Substring(tmpS.Length - 1, 1), 16)));
-            this.Motor2SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(tmpS.Substring(tmpS.Length - 2, 1), 16)));
-            this.Motor3SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(tmpS.Substring(tmpS.Length - 3, 1), 16)));
-            this.Motor4SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(tmpS.Substring(tmpS.Length - 4, 1), 16)));
-            this.Motor5SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(tmpS.Substring(tmpS.Length - 5, 1), 16)));
-            this.Motor6SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(tmpS.Substring(tmpS.Length - 6, 1), 16)));
-            this.Motor7SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(tmpS.Substring(tmpS.Length - 7, 1), 16)));
-            this.Motor8SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(tmpS.Substring(tmpS.Length - 8, 1), 16)));
+            this.Motor1SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(hexDigits.Substring(hexDigits.Length - 1, 1), 16)));
+            this.Motor2SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(hexDigits.Substring(hexDigits.Length - 2, 1), 16)));
+            this.Motor3SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(hexDigits.Substring(hexDigits.Length - 3, 1), 16)));
+            this.Motor4SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(hexDigits.Substring(hexDigits.Length - 4, 1), 16)));
+            this.Motor5SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(hexDigits.Substring(hexDigits.Length - 5, 1), 16)));
+            this.Motor6SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(hexDigits.Substring(hexDigits.Length - 6, 1), 16)));
+            this.Motor7SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(hexDigits.Substring(hexDigits.Length - 7, 1), 16)));
+            this.Motor8SpeedPercent = (Converter1_15to1_100(Convert.ToInt32(hexDigits.Substring(hexDigits.Length - 8, 1), 16)));
         }
 
         /// <summary>

@@ -585,11 +585,11 @@ namespace PrireRa.Copters {
                 BallCameraHeartbeatCount = BallCameraHeartbeatCount + 1UL > int.MaxValue ? 0UL : BallCameraHeartbeatCount + 1UL;
                 HasSdCard = (e.Data[4] == 1);
 
-                bool tempbool = (e.Data[7] == 1);
+                bool isInitializing = (e.Data[7] == 1);
                 // A connection error takes priority over the init flag in byte 7.
                 if (e.Data[8] == 1) {
                     CameraStatus = CameraStatusType.ConnectError;
-                } else if (!tempbool) {
+                } else if (!isInitializing) {
                     CameraStatus = CameraStatusType.Normal;
                 } else {
                     CameraStatus = CameraStatusType.Init;
